@@ -1,0 +1,9 @@
+namespace Seagull.Security
+{
+    public enum AccountType
+     {
+         Group,
+         User,
+         Computer
+     }
+}

@@ -1,0 +1,7 @@
+namespace Seagull.Security
+{
+    public enum EncryptionAlgorithm
+     {
+         AES
+     }
+}

@@ -1,0 +1,8 @@
+namespace Seagull.Security
+{
+    internal enum RefreshCondition
+    {
+        OnFileChanged,
+        Always
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Seagull.Data.Core
+{
+    public interface IFieldTypeProvider
+    {
+        Type GetFieldType (string fieldName);
+        bool IsStringField (string fieldName);
+    }
+}

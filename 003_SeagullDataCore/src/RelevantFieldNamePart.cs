@@ -1,0 +1,10 @@
+namespace Seagull.Data.Core
+{
+    public enum RelevantFieldNamePart
+    {
+        Uninitialized,
+        RecordSet, // Access
+        Table, // Oracle
+        Column
+    }
+}

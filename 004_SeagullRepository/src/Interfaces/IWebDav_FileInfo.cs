@@ -1,0 +1,7 @@
+namespace Seagull.Repository.Interfaces
+{
+    public interface IWebDav_FileInfo
+    {
+        bool Supported { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Seagull.Repository
+{
+    public class RepositoryFolderCollection : RepositoryItemCollection<RepositoryFolder>
+    {
+        public RepositoryFolderCollection()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Seagull.Forms
+{
+    public enum ControlDefaultValueSource
+    {
+        UseSampleData,
+        UseSpecifiedValue,
+        UseDataSource
+    }
+}

@@ -1,0 +1,12 @@
+namespace Seagull.Forms
+{
+    public enum ControlFrequency
+    {
+        StartOfJob,
+        EveryRecord,
+        EverySerialNumber,
+        EveryCopy,
+        EveryPage,
+        WhenDataChanges
+    }
+}

@@ -1,0 +1,81 @@
+namespace Seagull.Data
+{
+    using System.Data.Common;
+
+    using FirebirdSql.Data.FirebirdClient;
+
+    public class FirebirdConnectionStringBuilder : FbConnectionStringBuilder
+    {
+        #region Constructors and Destructors
+
+        public FirebirdConnectionStringBuilder()
+        {
+            SetDefaultValues();
+        }
+
+        public FirebirdConnectionStringBuilder(string connectionString)
+            : base(connectionString)
+        {
+            SetDefaultValues();
+        }
+        
+        #endregion
+
+        #region Public Properties
+
+        public bool IntegratedSecurity
+        {
+            get
+            {
+                if (this.ContainsKey("Integrated Security"))
+                {
+                    bool integratedSecurity;
+                    bool.TryParse(this["Integrated Security"] as string, out integratedSecurity);
+                    return integratedSecurity;
+                }
+
+                return false;
+            }
+
+            set
+            {
+                this["Integrated Security"] = value;
+            }
+        }
+
+        #endregion
+
+        #region Methods
+
+        private void SetDefaultValues()
+        {
+            if (!this.ContainsKey("User ID"))
+            {
+                UserID = string.Empty;
+            }
+
+            if (!this.ContainsKey("Password"))
+            {
+                Password = string.Empty;
+            }
+
+            if (!this.ContainsKey("port number"))
+            {
+                Port = 3050;
+            }
+
+            if (!this.ContainsKey("Initial Catalog"))
+            {
+                Database = string.Empty;
+            }
+
+            if (!this.ContainsKey("Data Source"))
+            {
+                DataSource = string.Empty;
+            }
+
+            Role = "READER";
+        }
+        #endregion
+    }
+}

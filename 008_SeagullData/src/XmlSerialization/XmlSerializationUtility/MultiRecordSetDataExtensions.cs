@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
+{
+	public static class MultiRecordSetDataExtensions
+	{
+
+		//Return List of JoinData. Using for backwards compatibility
+		//MLORA-7310            
+		public static List<JoinData> GetJoinDatas(this MultiRecordSetData multiRecordSetData)
+		{
+			if (multiRecordSetData.Joins != null && multiRecordSetData.Joins.Any())
+			{
+				return multiRecordSetData.Joins;
+			}
+			else if (multiRecordSetData.Join != null)
+			{
+				return new List<JoinData> {multiRecordSetData.Join};
+			}
+
+			return null;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Seagull.Forms.Controls
+{
+    public interface IDataEntryIOControl
+    {
+        void Connect();
+        void Disconnect();
+    }
+}

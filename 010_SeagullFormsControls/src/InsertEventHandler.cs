@@ -1,0 +1,4 @@
+namespace Seagull.Forms.Controls
+{
+    public delegate void InsertEventHandler(object sender, InsertEventArgs e);
+}

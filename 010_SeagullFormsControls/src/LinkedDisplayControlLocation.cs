@@ -1,0 +1,11 @@
+namespace Seagull.Forms.Controls
+{
+    public enum LinkedDisplayControlLocation
+    {
+        None,
+        Above,
+        Below,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,8 @@
+namespace Seagull.Forms.Controls
+{
+    public enum PadAlignment
+    {
+        Left,
+        Right
+    }
+}
