@@ -150,7 +150,7 @@ namespace Seagull.Data.Core
 					}
 
 					// Compare Criteria (six operators) Case.
-					if (queryData.Operator <= DbOperator.LessOrEqual || queryData.Operator == DbOperator.Like || queryData.Operator == DbOperator.NotLike)
+					if (queryData.Operator <= DbOperator.GreaterThanOrEqual || queryData.Operator == DbOperator.Like || queryData.Operator == DbOperator.NotLike)
 					{
 						if (queryData.Criteria[0] == "NULL")
 						{
@@ -272,7 +272,7 @@ namespace Seagull.Data.Core
 		/// True only if the collection exists on the server.  False otherwise, including because
 		/// of database issues.
 		/// </returns>
-		public static bool DoesSchemaCollectionExist(DbConnection connection, string collectionName, out Exception exception)
+		public static bool DoesSchemaCollectionExist(this DbConnection connection, string collectionName, out Exception exception)
 		{
 			exception = null;
 			if (connection == null)

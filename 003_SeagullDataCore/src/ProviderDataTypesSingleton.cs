@@ -63,7 +63,7 @@ namespace Seagull.Data.Core
                                             }
                                     },
                                     {
-                                        ConnectionType.Db2,
+                                        ConnectionType.DB2,
                                         new List<ProviderTypeInfo>
                                             {
                                                 new ProviderTypeInfo("Binary", "System.Byte[]", 15, "'", "'", true),
@@ -137,7 +137,7 @@ namespace Seagull.Data.Core
                                             }
                                     },
                                     {
-                                        ConnectionType.MySql,
+                                        ConnectionType.MySQL,
                                         new List<ProviderTypeInfo>
                                             {
                                                 new ProviderTypeInfo("Boolean", "System.Boolean", 3, "", "", true),

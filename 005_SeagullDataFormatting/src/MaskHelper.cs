@@ -29,7 +29,7 @@ namespace Seagull.Data.Formatting
             StringBuilder builder = new StringBuilder();
             for (int i = 0; i < mask.Length; i++)
             {
-                if (mask[i] == oldChar && i != 0 && mask[i - 1] != '\\')
+                if (mask[i] == oldChar && (i == 0 || mask[i - 1] != '\\'))
                 {
                     builder.Append(newChar);
                 }

@@ -76,7 +76,7 @@ namespace Seagull.Data.Formatting
                         formatString = "N30";
                     }
                     string result = number.ToString(formatString, formatInfo);
-                    if (Settings.Precision != NumericPrecisionType.Zero)
+                    if (Settings.Precision != NumericPrecisionType.FixedAt)
                     {
                         result = StripTrailingZeroes(result, formatInfo.NumberDecimalSeparator);
                     }
@@ -188,7 +188,7 @@ namespace Seagull.Data.Formatting
 
             string result = number.ToString(formatString);
 
-            if (Settings.Precision != NumericPrecisionType.Zero)
+            if (Settings.Precision != NumericPrecisionType.FixedAt)
             {
                 int exponentLocation = result.LastIndexOfAny("Ee".ToCharArray());
                 string mantissa = result.Substring(0, exponentLocation);
@@ -384,7 +384,7 @@ namespace Seagull.Data.Formatting
                 formatString = "C30";
             }
             string result = number.ToString(formatString, formatInfo);
-            if (Settings.Precision != NumericPrecisionType.Zero)
+            if (Settings.Precision != NumericPrecisionType.FixedAt)
             {
                 result = StripTrailingZeroes(result, formatInfo.NumberDecimalSeparator);
             }
@@ -412,7 +412,7 @@ namespace Seagull.Data.Formatting
                 formatString = "P30";
             }
             string result = number.ToString(formatString, formatInfo);
-            if (Settings.Precision != NumericPrecisionType.Zero)
+            if (Settings.Precision != NumericPrecisionType.FixedAt)
             {
                 result = StripTrailingZeroes(result, formatInfo.NumberDecimalSeparator);
             }

@@ -392,7 +392,7 @@ namespace Seagull.Data.Formatting
 
                 if( data.StartIndex != data.EndIndex )
                 {
-                    if( data.EndIndex != maxNumberOfRows )
+                    if( data.EndIndex + 1 != maxNumberOfRows )
                     {
                         validatedSelectionString.Append( '-' );
                         validatedSelectionString.Append( data.EndIndex + 1 );

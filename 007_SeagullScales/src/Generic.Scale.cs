@@ -884,7 +884,7 @@ namespace Seagull.Scales
                 }
                 else if (this.CurrentUnit != units)
                 {
-                    error = string.Format(Properties.Resources.IdsUnitsDontMatchScaleSettingsError, Weight.GetLocalizedUnitName(this.CurrentUnit));
+                    error = string.Format(Properties.Resources.IdsUnitsDontMatchScaleSettingsError, Weight.GetLocalizedUnitName(units), Weight.GetLocalizedUnitName(this.CurrentUnit));
                 }
                 if (error.Length == 0)
                 {
@@ -927,7 +927,7 @@ namespace Seagull.Scales
                 }
                 else
                 {
-                    error = string.Format(Properties.Resources.IdsUnitsDontMatchScaleSettingsError, Weight.GetLocalizedUnitName(this.CurrentUnit));
+                    error = string.Format(Properties.Resources.IdsUnitsDontMatchScaleSettingsError, Properties.Resources.WeightName_Pounds + "/" + Properties.Resources.WeightName_Ounces, Weight.GetLocalizedUnitName(this.CurrentUnit));
                 }
             }
             if (parsedWeightData != null)

@@ -577,7 +577,8 @@ namespace Seagull.Data.Core.DataAccess
                 }
                 else
                 {
-                    while (!IsAtEnd() && !char.IsWhiteSpace(_components.SelectStatement[_components.ParserIndex]))
+                    while (!IsAtEnd() && !char.IsWhiteSpace(_components.SelectStatement[_components.ParserIndex])
+                           && _components.SelectStatement[_components.ParserIndex] != ')')
                     {
                         ++_components.ParserIndex;
                     }
