@@ -5,6 +5,7 @@ namespace Seagull.Security
     /// </summary>
     public enum SecurityApplication
      {
+        None = 0,
         ActivationWizard = 1,
         BarTender = 2,
         IntegrationBuilder = 3,

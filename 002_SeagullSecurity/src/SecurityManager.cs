@@ -14,7 +14,7 @@ using Seagull.Security.Interop;
 
 namespace Seagull.Security
 {
-	public class SecurityManager
+	public partial class SecurityManager
 	{
 		private const int pollFrequency = 30 * 1000;
 

@@ -22,6 +22,8 @@ namespace Seagull.Security
          BarTender_SaveFormatAs = 0x2000C,
          BarTender_PrintPublishedBatchFiles = 0x2000D,
          BarTender_ModifyGlobalDataFields = 0x2000E,
+         ViewPublishedArchive = BarTender_PrintPublishedLabelFormats,
+         ViewArchive = BarTender_PrintUnpublishedLabelFormats,
          IntegrationBuilder_Administer = 0x30000,
          IntegrationBuilder_Run = 0x30001,
          IntegrationBuilder_ModifyTaskLists = 0x30002,

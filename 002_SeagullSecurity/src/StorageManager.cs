@@ -314,14 +314,14 @@ namespace Seagull.Security
 
             if (defaultAllow)
             {
-                foreach (SecurityApplication application in Enum.GetValues(typeof(SecurityApplication)))
+                foreach (SecurityApplication application in SecurityManager.ApplicationNames.Keys)
                 {
                     right.Application[application].Allow = SecurityManager.PermissionInfo.GetDefaultApplicationPermissions(application);
                 }
             }
             else
             {
-                foreach (SecurityApplication application in Enum.GetValues(typeof(SecurityApplication)))
+                foreach (SecurityApplication application in SecurityManager.ApplicationNames.Keys)
                 {
                     right.Application[application].Deny = 0xFFFFFFFF;
                 }

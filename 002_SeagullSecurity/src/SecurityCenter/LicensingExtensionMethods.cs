@@ -2,7 +2,6 @@ namespace Seagull.Security.SecurityCenter
 {
     using System;
     using System.Linq;
-    using BtSystem.Interfaces;
     using BtSystem.Support;
     using Licensing;
 

@@ -18,7 +18,7 @@ namespace Seagull.Drawing.ClipArt.Collections.Cache
         private ImageSearchCacheController()
         {
             _searchTTL = new TimeSpan(1,0,0,0);
-            _baseStorageDirectory = System.IO.Path.Combine(
+            _baseStorageDirectory = Environment.GetEnvironmentVariable("SEAGULL_CLIPART_CACHE") ?? System.IO.Path.Combine(
                                                         Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                                                         @"Seagull\BarTender\PictureSearchCache");
                         

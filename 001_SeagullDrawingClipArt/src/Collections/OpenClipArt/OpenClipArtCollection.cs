@@ -337,7 +337,7 @@ namespace Seagull.Drawing.ClipArt.Collections.OpenClipArt
                     return;
                 }
             }
-            while (current_page <= totalPages);
+            while (current_page <= Math.Max(totalPages, 1)); // a 503 on the first page retries it
 
             cacheController.AddItem(this, new OpenClipArtSearchCacheItem(searchString, totalSearchResults, true, current_page));
         }

@@ -1,0 +1,10 @@
+namespace Seagull.Security
+{
+    /// <summary>
+    /// The SecurityOptions element.
+    /// </summary>
+    public class SecurityOptionsElement
+    {
+        public bool AllowLoginOverride { get; set; }
+    }
+}
