@@ -50,7 +50,7 @@ namespace Seagull.Repository
                 return new SFTP_Repository(uriString, settings);
             }
             // UriString with cloud prefix
-            if (Path.HasWebDavPrefix(uriString) || Path.HasAmazonS3Prefix(uriString) || Path.HasOneDrivePrefix(uriString) || Path.HasCloudPrefix(uriString))
+            if (Path.HasDropboxPrefix(uriString) || Path.HasWebDavPrefix(uriString) || Path.HasAmazonS3Prefix(uriString) || Path.HasOneDrivePrefix(uriString) || Path.HasCloudPrefix(uriString))
             {
                 // Return the proper cloud repository
                 var accountType = GetCloudAccountType(uriString);

@@ -7,7 +7,6 @@ using Seagull.Repository.Repositories.FileSystem;
 using Seagull.Repository.Repositories.Librarian;
 using Seagull.Repository.Repositories.OneDrive;
 using Seagull.Repository.Repositories.WebDav;
-using Seagull.Security.Cryptography;
 using Seagull.Services.StorageSite.Accounts;
 using System;
 using System.IO;

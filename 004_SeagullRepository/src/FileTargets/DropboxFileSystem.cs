@@ -25,7 +25,7 @@ namespace Seagull.Repository.FileTargets
 
         public override bool IsCompatiblePath(string path)
         {
-            return Repositories.Path.HasDropboxPrefix(path) || Repositories.Path.HasCloudPrefix(path);
+            return Path.HasDropboxPrefix(path) || Path.HasCloudPrefix(path);
         }
 
         [XmlIgnore]

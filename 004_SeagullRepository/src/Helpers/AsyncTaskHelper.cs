@@ -45,7 +45,7 @@ namespace Seagull.Repository.Helpers
         /// </summary>
         /// <param name="action">The Action.</param>
         /// <param name="cancelToken">A Nullable <see cref="System.Threading.CancellationToken"/> containing optional cancellation information.</param>
-        public static void RunActionAsync(Action action, CancellationToken? cancelToken)
+        public static void RunActionAsync(Action action, CancellationToken? cancelToken = null)
         {
             // Start the lengthy operation executing on another thread.
             IAsyncResult asyncResult = action.BeginInvoke(null, null);

@@ -56,6 +56,9 @@ namespace Seagull.Repository.Helpers
                 return path;
             }
 
+            //A rooted path without a drive letter (e.g. /home on Unix) has no mapped drive.
+            if (GetDriveLetter(path).Length == 0) return path;
+
             string root = ResolveToRootUNC(path);
 
             //In the case of a subpath of a mapped drive being expanded, root is everything before the mapped folder, resulting in the path being resolved to the UNC equivalant.

@@ -145,7 +145,7 @@ namespace Seagull.Repository.Repositories.AmazonS3
 							if (o.Key.EndsWith("/"))
 								continue;
 
-							var f = new AmazonS3_File($"{o.FullPath}", this.Settings, _client);
+							var f = new AmazonS3_File($"{o.FullPath}", this.Settings, _client) { FileInfo = new AmazonS3_FileInfo(o, _prefix) };
 
 							if (ReferenceEquals(filter, null) || filter.IsMatch(f))
 								files.Add(f);
@@ -192,7 +192,7 @@ namespace Seagull.Repository.Repositories.AmazonS3
 							if (!useFilter || regex.IsMatch(o.Key))
 							{
 								if (!o.Key.EndsWith("/"))
-									files.Add(new AmazonS3_File($"{o.FullPath}", this.Settings, _client));
+									files.Add(new AmazonS3_File($"{o.FullPath}", this.Settings, _client) { FileInfo = new AmazonS3_FileInfo(o, _prefix) });
 							}
 						}
 					}

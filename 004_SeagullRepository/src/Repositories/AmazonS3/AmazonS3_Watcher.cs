@@ -157,7 +157,7 @@ namespace Seagull.Repository.Repositories.AmazonS3
 
         private List<RepositoryItem> GetDirectoryObjects(string uriPath)
         {
-            if (ReferenceEquals(_watchedFolder, null))
+            if (ReferenceEquals(_watchedFolder, null) || _watchedFolder.FullName != uriPath)
                 _watchedFolder = new AmazonS3_Folder(uriPath, RepositorySettings);
 
             RepositoryFolderCollection directories = _watchedFolder.GetFolders();
@@ -189,7 +189,7 @@ namespace Seagull.Repository.Repositories.AmazonS3
 
             if (IncludeSubdirectories)
             {
-                foreach (AmazonS3_Folder subFolder in currentFolderObjects)
+                foreach (AmazonS3_Folder subFolder in currentFolderObjects.OfType<AmazonS3_Folder>())
                 {
                     PollFolder(subFolder.FullName);
                 }

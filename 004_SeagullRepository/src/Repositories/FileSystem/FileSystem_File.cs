@@ -133,7 +133,7 @@ namespace Seagull.Repository.Repositories.FileSystem
 
                     if (_preview == null)
                     {
-                            var thumbnailGenerator = new Librarian.Core.ThumbnailCreator {DesiredSize = thumbnailSize};
+                            var thumbnailGenerator = new global::Seagull.Librarian.Core.ThumbnailCreator {DesiredSize = thumbnailSize};
                             var thumbnail = thumbnailGenerator.GetThumbnail(_realFileName);
                             if (thumbnail != null)
                             {
@@ -376,7 +376,7 @@ namespace Seagull.Repository.Repositories.FileSystem
             //there is no bytes to read
             if (fileSize <= 0)
             {
-                return null;
+                return new byte[0];
             }
 
             data = new byte[fileSize];
@@ -502,11 +502,17 @@ namespace Seagull.Repository.Repositories.FileSystem
             //Used for relative operation
             string currentDir = System.IO.Directory.GetCurrentDirectory();
             System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
-            if (!FileUtility.CopyFileEx(_realFileName, destination, overwrite, cancelToken))
+            try
             {
-                ThrowIfWin32Error();
+                if (!FileUtility.CopyFileEx(_realFileName, destination, overwrite, cancelToken))
+                {
+                    ThrowIfWin32Error();
+                }
             }
-            System.IO.Directory.SetCurrentDirectory(currentDir);
+            finally
+            {
+                System.IO.Directory.SetCurrentDirectory(currentDir);
+            }
             
             //Check the return target is correctly built (relative or not)
             return new FileSystem_File(destination, Settings);
@@ -528,12 +534,18 @@ namespace Seagull.Repository.Repositories.FileSystem
             //Used for relative operation
             string currentDir = System.IO.Directory.GetCurrentDirectory();
             System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
-            if (!FileUtility.MoveFileEx(_realFileName, destination, overwrite, cancelToken))
+            try
             {
-                ThrowIfWin32Error();
+                if (!FileUtility.MoveFileEx(_realFileName, destination, overwrite, cancelToken))
+                {
+                    ThrowIfWin32Error();
+                }
+                ChangeName(destination);
             }
-            ChangeName(destination);
-            System.IO.Directory.SetCurrentDirectory(currentDir);
+            finally
+            {
+                System.IO.Directory.SetCurrentDirectory(currentDir);
+            }
 
             Refresh(null);
         }

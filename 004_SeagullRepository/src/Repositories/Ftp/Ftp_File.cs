@@ -8,7 +8,6 @@ namespace Seagull.Repository.Repositories.Ftp
 	using System.Threading;
 
 	using Seagull.Drawing.Imaging;
-	using Seagull.Framework.Net;
 	using Seagull.Framework.Utility;
 
 	using Seagull.Repository.Exceptions;
@@ -290,7 +289,7 @@ namespace Seagull.Repository.Repositories.Ftp
 					resp.Close();
 				}
 			}
-			return null;
+			return new byte[0];
 		} // ReadAllBytes
 
 
@@ -534,7 +533,7 @@ namespace Seagull.Repository.Repositories.Ftp
 			var passwordIsIncoded = (Settings.Authorization.Password.SecureValue.Length > 0 &&
 					!string.IsNullOrEmpty(Settings.Authorization.UserName));
 			var uriUserInfo = passwordIsIncoded
-					? string.Format("{0}:{1}", Settings.Authorization.UserName, Settings.Authorization.Password)
+					? string.Format("{0}:{1}", Settings.Authorization.UserName, Settings.Authorization.Password.Value)
 					: Settings.Authorization.UserName;
 
 			bool returnValue = string.IsNullOrEmpty(targetUri.UserInfo) |

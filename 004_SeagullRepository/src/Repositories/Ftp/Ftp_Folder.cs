@@ -6,7 +6,6 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Seagull.Framework;
-using Seagull.Framework.Exceptions;
 using Seagull.Framework.Utility;
 using Seagull.Repository.Exceptions;
 using Seagull.Repository.Properties;
@@ -48,6 +47,7 @@ namespace Seagull.Repository.Repositories.Ftp
 
             _uri = new Uri(FtpUtilities.NormalizePath(name, Settings.Connection));
             FullName = _uri.ToString();
+            Name = Path.GetDirectoryName(FullName);
         }
         #endregion
 
@@ -537,7 +537,7 @@ namespace Seagull.Repository.Repositories.Ftp
                             {
                                 var lwtTest = ftpdir.LastWriteTime;
                             }
-                            catch(FormatException)
+                            catch(RepositoryException)
                             {
                                 DateTime? timestamp = TryGetFileTimestamp(FullName, cancelToken);
                                 if (timestamp.HasValue)

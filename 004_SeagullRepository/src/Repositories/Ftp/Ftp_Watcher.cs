@@ -431,7 +431,7 @@ namespace Seagull.Repository.Repositories.Ftp
 				}
 			}
 
-			var subFolder = new Ftp_Folder(subFolderInfo.Name, RepositorySettings);
+			var subFolder = new Ftp_Folder(subFolderInfo.FullName, RepositorySettings);
 			childWatcher = new Ftp_Watcher();
 			childWatcher.Path = subFolder.FullName;
 			childWatcher.IncludeSubdirectories = true;
@@ -488,6 +488,7 @@ namespace Seagull.Repository.Repositories.Ftp
 							if (regex == null || regex.IsMatch(filename))
 							{
 								var key = file.Name;
+								file.FullName_Internal = GetFullPath(file.Name);
 								fileCollection[key] = file;
 							}
 						}

@@ -96,6 +96,26 @@ namespace Seagull.Repository.Repositories.Librarian
             WriteAllBytes(buffer, token);
         }
 
+        /// <summary>
+        /// Appends bytes to the file. A vault entry is written whole, so the entry gets the old data followed by the new.
+        /// </summary>
+        public override void AppendBytes(byte[] data, CancellationToken? token)
+        {
+            var old = (Exists(token) ? ReadAllBytes(token) : null) ?? new byte[0];
+            var buffer = new byte[old.Length + data.Length];
+            old.CopyTo(buffer, 0);
+            data.CopyTo(buffer, old.Length);
+            WriteAllBytes(buffer, token);
+        }
+
+        /// <summary>
+        /// Appends the specified string to the file using the specified <see cref="System.Text.Encoding"/>.
+        /// </summary>
+        public override void AppendText(string data, System.Text.Encoding encoding, CancellationToken? token)
+        {
+            AppendBytes(encoding.GetBytes(data), token);
+        }
+
         #endregion
 
         #region Constructor

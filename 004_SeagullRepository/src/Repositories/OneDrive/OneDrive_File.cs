@@ -201,7 +201,7 @@ namespace Seagull.Repository.Repositories.OneDrive
 				try
 				{
 					var newFile = _oneDriveClient.CopyFileTo(_fileObject, destinationFile, overwrite);
-					return new OneDrive_File(newFile, String.Empty, _oneDriveClient, Settings);
+					return new OneDrive_File(newFile, _prefix, _oneDriveClient, Settings);
 				}
 				catch (IOException e)
 				{

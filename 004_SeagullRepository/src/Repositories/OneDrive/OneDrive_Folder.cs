@@ -26,7 +26,7 @@ namespace Seagull.Repository.Repositories.OneDrive
         //Thread safe
         private Object _lock = new Object();
 
-        private string _prefix = string.Empty;
+        private string _prefix = "onedrive://";
         #endregion
 
         #region Constructors

@@ -271,6 +271,7 @@ namespace Seagull.Repository.Repositories.SFTP
                 if (r == 0)
                 {
                     _sftpClient.KeyStorage.Add(key);
+                    _sftpClient.Username = Settings.Authorization.UserName;
                     _sftpClient.AuthenticationTypes |= 2;
                     return;
                 }
@@ -620,13 +621,13 @@ namespace Seagull.Repository.Repositories.SFTP
 
                     var data = ReadAllBytes(cancelToken);
                     // open the destination file
-                    int openMode = 138;
+                    int openMode = 154;
                     using (var stream = _sftpClient.OpenStream(remoteDest, openMode))
                     {
                         if (stream.CanWrite)
                             stream.Write(data, 0, data.Length);
                     }
-                    return Repository.RepositoryFile.FromPath(destination, this.Settings);
+                    return RepositoryFile.FromPath(destination, this.Settings);
                 }
                 else
                 {

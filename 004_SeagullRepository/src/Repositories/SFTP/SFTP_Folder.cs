@@ -523,6 +523,7 @@ namespace Seagull.Repository.Repositories.SFTP
                 if (result == 0)
                 {
                     _sftpClient.KeyStorage.Add(elSshKey);
+                    _sftpClient.Username = Settings.Authorization.UserName;
                     _sftpClient.AuthenticationTypes = _sftpClient.AuthenticationTypes | AuthTypePublicKey;
 
                    //       Add the key to known private key collection. The client will perform a public
@@ -604,7 +605,7 @@ namespace Seagull.Repository.Repositories.SFTP
             FullName = SFTPUtilities.NormalizePath(fullFolderPath, Settings.Connection);
             if (!_folderPath.Equals(".") && !_folderPath.Equals("/"))
             {
-                Name = Path.GetDirectoryName(fullFolderPath);
+                Name = Path.GetFileName(_folderPath.TrimEnd('/'));
             }
             else
             {

@@ -1,11 +1,8 @@
 using Seagull.CloudStorage;
 using Seagull.Drawing.Imaging;
 using Seagull.Framework;
-using Seagull.Repository.Caching;
 using Seagull.Repository.Exceptions;
 using Seagull.Repository.Helpers;
-using Seagull.Repository.Modeling;
-using Seagull.Security.Cryptography;
 using System;
 using System.IO;
 using System.Threading;
@@ -168,7 +165,7 @@ namespace Seagull.Repository.Repositories.WebDav
 
         public override RepositoryFile CopyTo(string destination, bool overwrite, CancellationToken? cancelToken)
         {
-            if (Path.HasWebDavPrefix(destination))
+            if (Path.HasWebDavPrefix(destination) || Path.HasCloudPrefix(destination))
             {
                 destination = this.GetHttpAddressFromWebDavUri(destination);
             }
@@ -215,7 +212,7 @@ namespace Seagull.Repository.Repositories.WebDav
 
         public override void MoveTo(string destination, bool overwrite, CancellationToken? cancelToken)
         {
-            if (Path.HasWebDavPrefix(destination))
+            if (Path.HasWebDavPrefix(destination) || Path.HasCloudPrefix(destination))
             {
                 destination = this.GetHttpAddressFromWebDavUri(destination);
             }

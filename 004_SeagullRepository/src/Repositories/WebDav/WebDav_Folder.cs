@@ -270,7 +270,7 @@ namespace Seagull.Repository.Repositories.WebDav
         /// <param name="cancelToken">Structure to cancel the action</param>
         public override void MoveTo(string destination, bool overwrite, System.Threading.CancellationToken? cancelToken)
         {
-            if (Path.HasWebDavPrefix(destination))
+            if (Path.HasWebDavPrefix(destination) || Path.HasCloudPrefix(destination))
             {
                 destination = GetHttpAddressFromWebDavUri(destination);
             }
@@ -479,7 +479,7 @@ namespace Seagull.Repository.Repositories.WebDav
 
         private void UpdateName(string uri)
         {
-            if (Path.HasWebDavPrefix(uri))
+            if (Path.HasWebDavPrefix(uri) || Path.HasCloudPrefix(uri))
             {
                 if (Path.HasCloudPrefix(uri))
                 {
@@ -504,7 +504,7 @@ namespace Seagull.Repository.Repositories.WebDav
             }
 
             Uri path = new Uri(uri);
-            this.Name = Path.GetFileName(path.LocalPath);
+            this.Name = Path.GetFileName(path.LocalPath.TrimEnd('/'));
         }
     }
 }

@@ -9,7 +9,6 @@ using Seagull.CloudStorage;
 using Seagull.Repository.Exceptions;
 using Pth = Seagull.Repository.Path;
 using Rsc = Seagull.Repository.Properties.Resources;
-using Seagull.CloudStorage.Helpers;
 
 namespace Seagull.Repository.Repositories.WebDav
 {
@@ -250,7 +249,7 @@ namespace Seagull.Repository.Repositories.WebDav
 
         private List<WebDavObject> GetDirectoryObjects(string uriPath)
         {
-            if (ReferenceEquals(_client, null)) _client = new WebDavClient();
+            if (ReferenceEquals(_client, null)) _client = new WebDavClient { Username = RepositorySettings?.Authorization?.UserName, Password = RepositorySettings?.Authorization?.Password };
             if (!uriPath.EndsWith("/")) uriPath = uriPath + "/";
 
             List<WebDavObject> hierarchy = _client.ListFolder(uriPath);
@@ -419,7 +418,7 @@ namespace Seagull.Repository.Repositories.WebDav
         {
             string httpAddr = string.Empty;
 
-            if (Pth.HasWebDavPrefix(uri))
+            if (Pth.HasWebDavPrefix(uri) || Pth.HasCloudPrefix(uri))
             {
                 if (Pth.HasCloudPrefix(uri))
                 {

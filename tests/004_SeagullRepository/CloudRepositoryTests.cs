@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Seagull.Repository;
+using Xunit;
+
+namespace Seagull.Tests.Repository
+{
+    /// <summary>
+    /// The cloud backends through their stand-ins: WebDAV (Apache mod_dav), Amazon S3 (moto_server), Dropbox and
+    /// OneDrive (local folders), cloud:// (by the account's type) and the Librarian vault (a local folder).
+    /// </summary>
+    public class CloudRepositoryTests
+    {
+        /// <summary>A throw-away account store, cloud folders and vault; the WebDAV account is the server's host:port.</summary>
+        internal static readonly string WebDavHost = new Uri(Settings.Get("SEAGULL_WEBDAV_URL", "http://127.0.0.1:58090/dav/")).Authority;
+        internal static readonly string WebDavPath = new Uri(Settings.Get("SEAGULL_WEBDAV_URL", "http://127.0.0.1:58090/dav/")).AbsolutePath;
+
+        static CloudRepositoryTests()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "seagull-cloud-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
+            File.WriteAllLines(System.IO.Path.Combine(root, "accounts.txt"), new[]
+            {
+                WebDavHost + " WebDav user=" + Settings.Get("SEAGULL_WEBDAV_USER", "seagull") + " password=" + Settings.Get("SEAGULL_WEBDAV_PASSWORD", "seagull"),
+                "s3 AmazonS3 endpoint=" + Settings.Get("SEAGULL_S3_URL", "http://127.0.0.1:55500") + " accessKey=" + Settings.Get("SEAGULL_S3_ACCESS_KEY", "seagull")
+                    + " secretKey=" + Settings.Get("SEAGULL_S3_SECRET_KEY", "seagullsecret"),
+                "dbx Dropbox",
+                "od OneDrive",
+            });
+            Environment.SetEnvironmentVariable("SEAGULL_CLOUD_ACCOUNTS", System.IO.Path.Combine(root, "accounts.txt"));
+            Environment.SetEnvironmentVariable("SEAGULL_CLOUD_ROOT", System.IO.Path.Combine(root, "cloud"));
+            Environment.SetEnvironmentVariable("SEAGULL_LIBRARIAN_VAULT", System.IO.Path.Combine(root, "vault"));
+        }
+
+        internal static void Init()
+        {
+        }
+
+        internal static string Unique(string root)
+        {
+            return root.Replace("{webdav}", WebDavHost + WebDavPath.TrimEnd('/')).Replace("{id}", Guid.NewGuid().ToString("N").Substring(0, 8));
+        }
+
+        private static string[] Names(RepositoryFolder folder)
+        {
+            return folder.GetFiles().Cast<RepositoryFile>().Select(f => f.Name).OrderBy(n => n).ToArray();
+        }
+
+        [Theory]
+        [InlineData("webdav://{webdav}/t{id}")]
+        [InlineData("cloud://{webdav}/t{id}")]
+        [InlineData("amazon://s3/us-east-1/b{id}")]
+        [InlineData("amazon://s3/us-east-1/b{id}/t{id}")]
+        [InlineData("dropbox://dbx/t{id}")]
+        [InlineData("cloud://dbx/t{id}")]
+        [InlineData("onedrive://od/t{id}")]
+        [InlineData("cloud://od/t{id}")]
+        [InlineData("lib://t{id}")]
+        public void FilesAndFoldersRoundTrip(string uri)
+        {
+            string root = Unique(uri);
+            RepositoryFolder folder = Seagull.Repository.Repository.CreateInstance(root, null).RootFolder;
+            folder.Create();
+            Assert.True(folder.Exists());
+
+            RepositoryFile a = RepositoryFile.FromPath(root + "/a.txt", null);
+            a.WriteAllText("hello world", Encoding.UTF8);
+            Assert.Equal("hello world", RepositoryFile.FromPath(root + "/a.txt", null).ReadAllText(Encoding.UTF8));
+
+            a.CopyTo(root + "/b.txt", false);
+            Assert.ThrowsAny<Exception>(() => a.CopyTo(root + "/b.txt", false));
+            Assert.Equal(new[] { "a.txt", "b.txt" }, Names(folder));
+
+            a.Rename("c.txt");
+            RepositoryFolder sub = Seagull.Repository.Repository.CreateInstance(root + "/sub", null).RootFolder;
+            sub.Create();
+            RepositoryFile.FromPath(root + "/b.txt", null).MoveTo(root + "/sub/b.txt", false);
+            Assert.Equal(new[] { "c.txt" }, Names(folder));
+            Assert.Equal("hello world", RepositoryFile.FromPath(root + "/sub/b.txt", null).ReadAllText(Encoding.UTF8));
+            Assert.Equal(new[] { "sub" }, folder.GetFolders().Cast<RepositoryFolder>().Select(f => f.Name).ToArray());
+
+            RepositoryFile.FromPath(root + "/c.txt", null).Delete();
+            Assert.False(RepositoryFile.FromPath(root + "/c.txt", null).Exists());
+            if (!uri.StartsWith("lib")) // the vault deletes a folder whole
+            {
+                Record.Exception(() => folder.Delete(false));
+                Assert.True(folder.Exists()); // a folder that holds items stays
+            }
+            folder.Delete(true);
+            Assert.False(Seagull.Repository.Repository.CreateInstance(root, null).RootFolder.Exists());
+        }
+    }
+}
