@@ -1695,7 +1695,7 @@ namespace Seagull.Text.Symbols
 				modelessForm.Show(args.Parent);
 				modelessForm.ModelessResetEvent.Set();
 
-				System.Windows.Forms.Application.Run();
+				System.Windows.Forms.Application.Run(new ApplicationContext(modelessForm));
 			}
 			catch (System.Threading.ThreadAbortException)
 			{
@@ -1751,7 +1751,10 @@ namespace Seagull.Text.Symbols
 		private void _modelessForm_CharacterInsertedEventHandler(object from, RecentCharacter character)
 		{
 			RecentCharacter newArgs = new RecentCharacter(character);
-			BeginInvoke(CharacterInsertedEventHandler, new object[] { from, newArgs });
+			if (CharacterInsertedEventHandler != null)
+			{
+				BeginInvoke(CharacterInsertedEventHandler, new object[] { from, newArgs });
+			}
 		}
 
 		/// <summary>
@@ -1769,7 +1772,10 @@ namespace Seagull.Text.Symbols
 				}
 				ModelessVisible = !_modelessVisible;
 			}
-			BeginInvoke(_modelessVisibilityChanged, sender, e);
+			if (_modelessVisibilityChanged != null)
+			{
+				BeginInvoke(_modelessVisibilityChanged, sender, e);
+			}
 		}
 
 		/// <summary>
@@ -1782,7 +1788,7 @@ namespace Seagull.Text.Symbols
 		{
 			_modelessForm.HideAndSave();
 			_modelessResetEvent.Set();
-			if (IsDummyClosing)
+			if (_modelessForm.IsDummyClosing)
 			{
 				Application.ExitThread();
 				return;
