@@ -35,15 +35,15 @@ namespace Seagull.Data
     static DatabaseInterfaceFactory()
     {
       SyntaxHelpers = new Dictionary<ConnectionType, DatabaseSyntaxHelper>() {
-          { ConnectionType.AccessOleDb, MSACEorJetHelper},
-          { ConnectionType.ExcelOleDb, MSACEorJetHelper },
+          { ConnectionType.Access, MSACEorJetHelper},
+          { ConnectionType.Excel, MSACEorJetHelper },
           { ConnectionType.DB2, DB2Helper },
           { ConnectionType.Informix, InformixHelper },
-          { ConnectionType.OracleOleDb, OracleHelper },
-          { ConnectionType.TextFile, TextAndSAPIDocServerHelper }, { ConnectionType.SqlServerOleDb, SqlServerHelper },
+          { ConnectionType.Oracle, OracleHelper },
+          { ConnectionType.TextFile, TextAndSAPIDocServerHelper }, { ConnectionType.SqlServer, SqlServerHelper },
           { ConnectionType.MySQL, MySQLHelper }, { ConnectionType.PostgreSQL, PostgreSQLHelper },
           { ConnectionType.Firebird, FirebirdHelper }, { ConnectionType.SAPIDocFile, TextAndSAPIDocServerHelper },
-          { ConnectionType.DevExpress, DevExpressHelper }, { ConnectionType.NotSet, QuotedHelper }
+          { ConnectionType.DevExpress, DevExpressHelper }, { ConnectionType.Unknown, QuotedHelper }
         }; // SCR 48456/33750 - taking out Oracle ODBC since it isn't functional/supported, replaced Microsoft with SqlServer and did cleanup (alphabetizing by database name) as well
     }
 
@@ -62,19 +62,19 @@ namespace Seagull.Data
       DatabaseInterface databaseInterface;
       switch (databaseConnectionData.Type)
       {
-        case ConnectionType.AccessOleDb:
+        case ConnectionType.Access:
           databaseInterface = new AccessOleDbDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
-        case ConnectionType.SqlServerOleDb:
+        case ConnectionType.SqlServer:
           databaseInterface = new SqlServerDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
-        case ConnectionType.ExcelOleDb:
+        case ConnectionType.Excel:
           databaseInterface = new ExcelOleDbDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
         case ConnectionType.Informix:
           databaseInterface = new InformixDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
-        case ConnectionType.OracleOleDb:
+        case ConnectionType.Oracle:
           databaseInterface = new OracleDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
         case ConnectionType.MySQL:
@@ -100,7 +100,7 @@ namespace Seagull.Data
         case ConnectionType.Firebird:
           databaseInterface = new FirebirdDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
-        case ConnectionType.OleDb:
+        case ConnectionType.OLEDB:
           databaseInterface = new OleDbDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
         case ConnectionType.ODBC:
@@ -133,19 +133,19 @@ namespace Seagull.Data
       DatabaseInterface databaseInterface;
       switch (databaseConnectionData.Type)
       {
-        case ConnectionType.AccessOleDb:
+        case ConnectionType.Access:
           databaseInterface = new AccessOleDbDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
-        case ConnectionType.SqlServerOleDb:
+        case ConnectionType.SqlServer:
           databaseInterface = new SqlServerDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
-        case ConnectionType.ExcelOleDb:
+        case ConnectionType.Excel:
           databaseInterface = new ExcelOleDbDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
         case ConnectionType.Informix:
           databaseInterface = new InformixDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
-        case ConnectionType.OracleOleDb:
+        case ConnectionType.Oracle:
           databaseInterface = new OracleDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
         case ConnectionType.MySQL:
@@ -166,7 +166,7 @@ namespace Seagull.Data
         case ConnectionType.Firebird:
           databaseInterface = new FirebirdDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
-        case ConnectionType.OleDb:
+        case ConnectionType.OLEDB:
           databaseInterface = new OleDbDatabaseInterface(databaseConnectionData.ConnectionString, credentials);
           break;
         case ConnectionType.ODBC:
@@ -188,26 +188,26 @@ namespace Seagull.Data
 
     public static DatabaseInterface CreateDatabaseInterface(ConnectionType connectionType, string connectionString, SelectCommandData selectCommandData)
     {
-      if (connectionType == ConnectionType.NotSet)
+      if (connectionType == ConnectionType.Unknown)
       {
         return null;
       }
       DatabaseInterface databaseInterface;
       switch (connectionType)
       {
-        case ConnectionType.AccessOleDb:
+        case ConnectionType.Access:
           databaseInterface = new AccessOleDbDatabaseInterface(connectionString, "");
           break;
-        case ConnectionType.SqlServerOleDb:
+        case ConnectionType.SqlServer:
           databaseInterface = new SqlServerDatabaseInterface(connectionString, "");
           break;
-        case ConnectionType.ExcelOleDb:
+        case ConnectionType.Excel:
           databaseInterface = new ExcelOleDbDatabaseInterface(connectionString, "");
           break;
         case ConnectionType.Informix:
           databaseInterface = new InformixDatabaseInterface(connectionString, "");
           break;
-        case ConnectionType.OracleOleDb:
+        case ConnectionType.Oracle:
           databaseInterface = new OracleDatabaseInterface(connectionString, "");
           break;
         case ConnectionType.MySQL:
@@ -228,7 +228,7 @@ namespace Seagull.Data
         case ConnectionType.Firebird:
           databaseInterface = new FirebirdDatabaseInterface(connectionString, "");
           break;
-        case ConnectionType.OleDb:
+        case ConnectionType.OLEDB:
           databaseInterface = new OleDbDatabaseInterface(connectionString, "");
           break;
         case ConnectionType.ODBC:

@@ -26,7 +26,7 @@ namespace Seagull.Data
         public DatabaseErrorCode ErrorCode { get; private set; }
         public string ErrorMessage { get; private set; }
 
-        public bool HasError => !string.IsNullOrEmpty(ErrorMessage) || !(ErrorCode == DatabaseErrorCode.NoError);
+        public bool HasError => !string.IsNullOrEmpty(ErrorMessage) || !(ErrorCode == DatabaseErrorCode.None);
 
         public string Name { get; private set; }
 
@@ -114,11 +114,11 @@ namespace Seagull.Data
             _ignoreQueryPrompts = recordSetOptions.IgnoreQueryPrompts;
             _usedFields = recordSetOptions.UsedFields == null ? null : recordSetOptions.UsedFields.Distinct().ToList();
             DateTimeFormat = recordSetOptions.DateTimeFormat;
-            ErrorCode = DatabaseErrorCode.NoError;
+            ErrorCode = DatabaseErrorCode.None;
 
             if (databaseConnectionData == null || recordSetData == null)
             {
-                ErrorCode = DatabaseErrorCode.InvalidParameters;
+                ErrorCode = DatabaseErrorCode.MissingConfiguration;
                 return;
             }
 
@@ -136,7 +136,7 @@ namespace Seagull.Data
         {
             if (databaseConnectionData == null || recordSetData == null)
             {
-                ErrorCode = DatabaseErrorCode.InvalidParameters;
+                ErrorCode = DatabaseErrorCode.MissingConfiguration;
                 return;
             }
 
@@ -146,7 +146,7 @@ namespace Seagull.Data
 
             if (databaseInterface == null)
             {
-                ErrorCode = DatabaseErrorCode.DataProviderLoadFailure;
+                ErrorCode = DatabaseErrorCode.DatabaseTypeNotFound;
                 return;
             }
 
@@ -157,12 +157,12 @@ namespace Seagull.Data
             var selectStatement = CreateSelectStatement(recordSetData.SelectCommand, databaseInterface,
                 out var exception);
 
-            if (ErrorCode != DatabaseErrorCode.NoError)
+            if (ErrorCode != DatabaseErrorCode.None)
                 return;
 
             if (exception != null)
             {
-                ErrorCode = DatabaseErrorCode.BadSelectStatement;
+                ErrorCode = DatabaseErrorCode.CouldNotCreateDataAdapter;
                 ErrorMessage = exception.FlattenMessage();
                 return;
             }
@@ -172,7 +172,7 @@ namespace Seagull.Data
                 ErrorCode = databaseInterface.ErrorCode;
                 ErrorMessage = databaseInterface.ErrorMessage;
 
-                if (databaseInterface.ErrorCode == DatabaseErrorCode.LoginFailure)
+                if (databaseInterface.ErrorCode == DatabaseErrorCode.MissingOrIncorrectCredentials)
                     ConnectionStringWithoutCredentials = databaseInterface.ConnectionStringWithoutCredentials;
 
                 return;
@@ -195,14 +195,14 @@ namespace Seagull.Data
                     {
                         if (startIndex == 0)
                         {
-                            ErrorCode = DatabaseErrorCode.BadSelectStatement;
+                            ErrorCode = DatabaseErrorCode.CouldNotCreateDataAdapter;
                             ErrorMessage = databaseInterface.ErrorMessage;
                         }
                     }
                     else
                     {
                         _dbDataAdapter.Fill(DataSet);
-                        ErrorCode = DatabaseErrorCode.NoError;
+                        ErrorCode = DatabaseErrorCode.None;
                         ErrorMessage = "";
                         filled = true;
                         break;
@@ -212,14 +212,14 @@ namespace Seagull.Data
                 {
                     if (databaseInterface.IsLoginFailure(ex))
                     {
-                        ErrorCode = DatabaseErrorCode.LoginFailure;
+                        ErrorCode = DatabaseErrorCode.MissingOrIncorrectCredentials;
                         ConnectionStringWithoutCredentials = databaseInterface.ConnectionStringWithoutCredentials;
                         break;
                     }
 
                     if (startIndex == 0)
                     {
-                        ErrorCode = DatabaseErrorCode.BadSelectStatement;
+                        ErrorCode = DatabaseErrorCode.CouldNotCreateDataAdapter;
                         ErrorMessage = ex.FlattenMessage();
                     }
                 }
@@ -240,7 +240,7 @@ namespace Seagull.Data
             {
                 if (DataSet.IsNullOrEmpty())
                 {
-                    ErrorCode = DatabaseErrorCode.BadSelectStatement;
+                    ErrorCode = DatabaseErrorCode.CouldNotCreateDataAdapter;
                     return;
                 }
 
@@ -256,7 +256,7 @@ namespace Seagull.Data
 
                     if (exception != null)
                     {
-                        ErrorCode = DatabaseErrorCode.BadSelectStatement;
+                        ErrorCode = DatabaseErrorCode.CouldNotCreateDataAdapter;
                         ErrorMessage = exception.FlattenMessage();
                         return;
                     }
@@ -282,7 +282,7 @@ namespace Seagull.Data
         {
             if (databaseConnectionData == null || recordSetData == null)
             {
-                ErrorCode = DatabaseErrorCode.InvalidParameters;
+                ErrorCode = DatabaseErrorCode.MissingConfiguration;
                 return true;
             }
 
@@ -291,11 +291,11 @@ namespace Seagull.Data
 
             if (databaseInterface == null)
             {
-                ErrorCode = DatabaseErrorCode.DataProviderLoadFailure;
+                ErrorCode = DatabaseErrorCode.DatabaseTypeNotFound;
                 return true;
             }
 
-            if (databaseInterface.ErrorCode == DatabaseErrorCode.LoginFailure)
+            if (databaseInterface.ErrorCode == DatabaseErrorCode.MissingOrIncorrectCredentials)
             {
                 ConnectionStringWithoutCredentials = databaseInterface.ConnectionStringWithoutCredentials;
                 ErrorCode = databaseInterface.ErrorCode;
@@ -325,7 +325,7 @@ namespace Seagull.Data
             var selectStatement = CreateSelectStatement(recordSetData.SelectCommand, databaseInterface,
                 out var exception);
 
-            if (ErrorCode != DatabaseErrorCode.NoError)
+            if (ErrorCode != DatabaseErrorCode.None)
                 return true;
 
             if (exception != null)
@@ -339,7 +339,7 @@ namespace Seagull.Data
                 ErrorCode = databaseInterface.ErrorCode;
                 ErrorMessage = databaseInterface.ErrorMessage;
 
-                if (databaseInterface.ErrorCode == DatabaseErrorCode.LoginFailure)
+                if (databaseInterface.ErrorCode == DatabaseErrorCode.MissingOrIncorrectCredentials)
                     ConnectionStringWithoutCredentials = databaseInterface.ConnectionStringWithoutCredentials;
 
                 return true;
@@ -349,7 +349,7 @@ namespace Seagull.Data
 
             if (!databaseInterface.OpenDbConnection(_dbConnection))
             {
-                if (databaseInterface.ErrorCode == DatabaseErrorCode.LoginFailure)
+                if (databaseInterface.ErrorCode == DatabaseErrorCode.MissingOrIncorrectCredentials)
                 {
                     ErrorCode = databaseInterface.ErrorCode;
                     ConnectionStringWithoutCredentials = databaseInterface.ConnectionStringWithoutCredentials;
@@ -379,7 +379,7 @@ namespace Seagull.Data
 
             var tryStrippingQueryPrompts = _isCustomSql && _getSchemaOnly && HasEmptyQueryPromptValues();
 
-            if (ConnectionType == ConnectionType.MySqlConnector || ConnectionType == ConnectionType.SqlServer)
+            if (ConnectionType == ConnectionType.MySQL || ConnectionType == ConnectionType.SqlServer)
             {
                 if (tryStrippingQueryPrompts)
                 {
@@ -396,7 +396,7 @@ namespace Seagull.Data
                 try
                 {
                     _dbDataReader = _dbCommand.ExecuteReader(commandBehavior);
-                    ErrorCode = DatabaseErrorCode.NoError;
+                    ErrorCode = DatabaseErrorCode.None;
                     ErrorMessage = "";
                     break;
                 }
@@ -404,7 +404,7 @@ namespace Seagull.Data
                 {
                     if (level == 0)
                     {
-                        ErrorCode = DatabaseErrorCode.DatabaseQueryFailure;
+                        ErrorCode = DatabaseErrorCode.CouldNotCreateDataReader;
                         ErrorMessage = ex.FlattenMessage();
                     }
 
@@ -440,7 +440,7 @@ namespace Seagull.Data
 
                     if (exception != null)
                     {
-                        ErrorCode = DatabaseErrorCode.DatabaseQueryFailure;
+                        ErrorCode = DatabaseErrorCode.CouldNotCreateDataReader;
                         ErrorMessage = exception.FlattenMessage();
                     }
                 }
@@ -460,7 +460,7 @@ namespace Seagull.Data
             ReadMethod = recordSetOptions.ReadMethod;
             var needToEvaluateDataSet = true;
 
-            if (ReadMethod == RecordSet.DatabaseReadMethod.DefaultRead)
+            if (ReadMethod == RecordSet.DatabaseReadMethod.ForwardReadOnly)
                 needToEvaluateDataSet = !ConstructDbDataReader(databaseConnectionData, recordSetData);
 
             if (needToEvaluateDataSet)
@@ -747,7 +747,7 @@ namespace Seagull.Data
         {
             try
             {
-                if (ReadMethod == RecordSet.DatabaseReadMethod.DefaultRead)
+                if (ReadMethod == RecordSet.DatabaseReadMethod.ForwardReadOnly)
                 {
                     if (!GetStringFromDataReader(column, _columnTypes[column], out data))
                     {
@@ -763,7 +763,7 @@ namespace Seagull.Data
                     if (dr == null)
                     {
                         _log.Assert("null CurrentRecordDataRow");
-                        ErrorCode = DatabaseErrorCode.DatabaseReadFailure;
+                        ErrorCode = DatabaseErrorCode.CouldNotCreateDataReader;
                         data = "";
                         return;
                     }
@@ -781,7 +781,7 @@ namespace Seagull.Data
                 else
                 {
                     _log.Assert("unknown ReadMethod");
-                    ErrorCode = DatabaseErrorCode.DatabaseReadFailure;
+                    ErrorCode = DatabaseErrorCode.CouldNotCreateDataReader;
                     data = "";
                 }
             }
@@ -795,7 +795,7 @@ namespace Seagull.Data
 
         public bool GoToLastRecord()
         {
-            if (ReadMethod == RecordSet.DatabaseReadMethod.DefaultRead)
+            if (ReadMethod == RecordSet.DatabaseReadMethod.ForwardReadOnly)
             {
                 _log.Assert(_dbDataReader != null, "invalid inputs");
 
@@ -831,7 +831,7 @@ namespace Seagull.Data
 
         public bool GoToRecord(int recordNumber)
         {
-            if (ReadMethod == RecordSet.DatabaseReadMethod.DefaultRead)
+            if (ReadMethod == RecordSet.DatabaseReadMethod.ForwardReadOnly)
             {
                 if (_dbDataReader == null)
                 {
@@ -888,7 +888,7 @@ namespace Seagull.Data
         {
             bool read;
 
-            if (ReadMethod == RecordSet.DatabaseReadMethod.DefaultRead)
+            if (ReadMethod == RecordSet.DatabaseReadMethod.ForwardReadOnly)
             {
                 ++CurrentRecordNumber;
 
@@ -989,7 +989,7 @@ namespace Seagull.Data
         {
             if (_dbDataAdapter == null)
             {
-                ErrorCode = DatabaseErrorCode.DataAdapterFailure;
+                ErrorCode = DatabaseErrorCode.DataAdapterNotCreated;
                 return;
             }
 
@@ -1573,7 +1573,7 @@ namespace Seagull.Data
                         var offset = blobOffset;
                         uint bytesLeft = (blobSize == 0) ? uint.MaxValue : blobSize;
 
-                        while (bytesLeft > 0 && valueRead == kHeaderBufferSize)
+                        while (bytesLeft > 0 && valueRead > 0)
                         {
                             valueRead = (int) _dbDataReader.GetBytes(i, offset, buffer, 0, (int) Math.Min(kHeaderBufferSize, bytesLeft ));
                             writer.Write(buffer, 0, valueRead);
@@ -1633,7 +1633,7 @@ namespace Seagull.Data
 
             foreach (AliasData aliasData in recordSetData.AliasList)
             {
-                if (aliasData.Type == AliasType.Column)
+                if (aliasData.Type == AliasType.Field)
                 {
                     if (_aliasNames == null)
                         _aliasNames = new Dictionary<FieldName, List<FieldName>>();
@@ -1907,7 +1907,7 @@ namespace Seagull.Data
                     if (_filterVariables.WillReplaceWithEmptyStringOccur(selectCommandData.Command) &&
                         AreQueryPromptValuesInvalid(databaseInterface, selectCommandData.Command))
                     {
-                        ErrorCode = DatabaseErrorCode.InvalidQueryPromptValuesForTypes;
+                        ErrorCode = DatabaseErrorCode.InvalidQueryPromptValue;
                         return selectCommandData.Command;
                     }
 

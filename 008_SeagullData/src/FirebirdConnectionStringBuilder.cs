@@ -59,17 +59,17 @@ namespace Seagull.Data
                 Password = string.Empty;
             }
 
-            if (!this.ContainsKey("port number"))
+            if (Port == 0)
             {
                 Port = 3050;
             }
 
-            if (!this.ContainsKey("Initial Catalog"))
+            if (string.IsNullOrEmpty(Database))
             {
                 Database = string.Empty;
             }
 
-            if (!this.ContainsKey("Data Source"))
+            if (string.IsNullOrEmpty(DataSource))
             {
                 DataSource = string.Empty;
             }

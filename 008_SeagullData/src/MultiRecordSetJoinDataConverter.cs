@@ -4,6 +4,7 @@ namespace Seagull.Data
     using System.Linq;
     using Seagull.Data.Core;
     using Seagull.Data.XmlSerialization;
+    using Seagull.Data.XmlSerialization.XmlSerializationUtility;
     using Seagull.Framework.Logging;
 
     internal static class MultiRecordSetJoinDataConverter
@@ -107,12 +108,12 @@ namespace Seagull.Data
                 var multiDatabaseJoinRowInfo = new MultiDatabaseJoinRowInfo();
                 multiDatabaseJoinRowInfoList.Add(multiDatabaseJoinRowInfo);
                 multiDatabaseJoinRowInfo.OriginalRowNumber = rowNumber;
-                DbOperator dbOperator = Seagull.Data.Core.DbOperator.Unspecified;
+                DbOperator dbOperator = Seagull.Data.Core.DbOperator.Equal;
                 FieldName joinFieldName1;
                 FieldName joinFieldName2;
                 if (!DatabaseParser.ParseJoinCondition(join.Condition, '[', ']', out joinFieldName1, out joinFieldName2, ref dbOperator))
                 {
-                    errorCode = DatabaseErrorCode.MultiDatabaseInvalidInnerJoin;
+                    errorCode = DatabaseErrorCode.InvalidJoinFormat;
                     return false;
                 }
 
@@ -121,7 +122,7 @@ namespace Seagull.Data
                 multiDatabaseJoinRowInfo.LeftRecordSet = FindRecordSet(joinFieldName1.RecordSetName, databaseRecordSets);
                 if (multiDatabaseJoinRowInfo.LeftRecordSet == null)
                 {
-                    errorCode = DatabaseErrorCode.MultiDatabaseDatabaseNotFound;
+                    errorCode = DatabaseErrorCode.JoinRecordSetNotFound;
                     additionalErrorText.Clear();
                     additionalErrorText.Add(joinFieldName1.RecordSetName);
                     return false;
@@ -130,7 +131,7 @@ namespace Seagull.Data
                 multiDatabaseJoinRowInfo.RightRecordSet = FindRecordSet(joinFieldName2.RecordSetName, databaseRecordSets);
                 if (multiDatabaseJoinRowInfo.RightRecordSet == null)
                 {
-                    errorCode = DatabaseErrorCode.MultiDatabaseDatabaseNotFound;
+                    errorCode = DatabaseErrorCode.JoinRecordSetNotFound;
                     additionalErrorText.Clear();
                     additionalErrorText.Add(joinFieldName2.RecordSetName);
                     return false;
@@ -139,7 +140,7 @@ namespace Seagull.Data
                 int fieldNumber;
                 if (!multiDatabaseJoinRowInfo.LeftRecordSet.FindField(joinFieldName1, out fieldNumber))
                 {
-                    errorCode = DatabaseErrorCode.MultiDatabaseJoinFieldNameNotFound;
+                    errorCode = DatabaseErrorCode.JoinFieldNotFound;
                     additionalErrorText.Clear();
                     additionalErrorText.Add(joinFieldName1.TableName + "." + joinFieldName1.ColumnName);
                     return false;
@@ -150,7 +151,7 @@ namespace Seagull.Data
 
                 if (!multiDatabaseJoinRowInfo.RightRecordSet.FindField(joinFieldName2, out fieldNumber))
                 {
-                    errorCode = DatabaseErrorCode.MultiDatabaseJoinFieldNameNotFound;
+                    errorCode = DatabaseErrorCode.JoinFieldNotFound;
                     additionalErrorText.Clear();
                     additionalErrorText.Add(joinFieldName2.TableName + "." + joinFieldName2.ColumnName);
                     return false;
@@ -241,7 +242,7 @@ namespace Seagull.Data
 
                 if (!found)
                 {
-                    errorCode = DatabaseErrorCode.MultiDatabaseRecordSetNotLinked;
+                    errorCode = DatabaseErrorCode.JoinRecordSetNotUsed;
                     additionalErrorText.Clear();
                     additionalErrorText.Add(databaseRecordSet.Name);
                     return false;
@@ -274,7 +275,7 @@ namespace Seagull.Data
 
                     if (foundLeft && foundRight)
                     {
-                        errorCode = DatabaseErrorCode.MultiDatabaseRecordSetCircularReference;
+                        errorCode = DatabaseErrorCode.JoinCircularReference;
                         additionalErrorText.Clear();
                         additionalErrorText.Add((index).ToString());
                         additionalErrorText.Add((i).ToString());
@@ -295,7 +296,7 @@ namespace Seagull.Data
                     if ((multiDatabaseJoinRowInfoList[index].LeftRecordSet == multiDatabaseJoinRowInfoList[nextIndex].LeftRecordSet && multiDatabaseJoinRowInfoList[index].RightRecordSet == multiDatabaseJoinRowInfoList[nextIndex].RightRecordSet)
                         || (multiDatabaseJoinRowInfoList[index].LeftRecordSet == multiDatabaseJoinRowInfoList[nextIndex].RightRecordSet && multiDatabaseJoinRowInfoList[index].RightRecordSet == multiDatabaseJoinRowInfoList[nextIndex].LeftRecordSet))
                     {
-                        errorCode = DatabaseErrorCode.MultiDatabaseInnerJoinDuplicated;
+                        errorCode = DatabaseErrorCode.JoinDuplicateRows;
                         additionalErrorText.Clear();
                         additionalErrorText.Add(multiDatabaseJoinRowInfoList[index].OriginalRowNumber.ToString());
                         additionalErrorText.Add(multiDatabaseJoinRowInfoList[nextIndex].OriginalRowNumber.ToString());
@@ -313,7 +314,7 @@ namespace Seagull.Data
             {
                 if (multiDatabaseJoinRowInfo.LeftRecordSet == multiDatabaseJoinRowInfo.RightRecordSet)
                 {
-                    errorCode = DatabaseErrorCode.MultiDatabaseJoinDatabaseSame;
+                    errorCode = DatabaseErrorCode.JoinWithSameRecordSet;
                     additionalErrorText.Clear();
                     additionalErrorText.Add(multiDatabaseJoinRowInfo.LeftRecordSet.Name);
                     additionalErrorText.Add(multiDatabaseJoinRowInfo.OriginalRowNumber.ToString());
@@ -335,7 +336,7 @@ namespace Seagull.Data
                 {
                     if (multiDatabaseJoinRowInfo.LeftDbType.IsNumeric() != multiDatabaseJoinRowInfo.RightDbType.IsNumeric())
                     {
-                        errorCode = DatabaseErrorCode.MultiDatabaseJoinType;
+                        errorCode = DatabaseErrorCode.JoinMismatchedTypes;
                         additionalErrorText.Clear();
                         additionalErrorText.Add(multiDatabaseJoinRowInfo.OriginalRowNumber.ToString());
                         var columnName = "" + leftRecordSet.GetColumnName(multiDatabaseJoinRowInfo.LeftFieldNumber);
@@ -379,7 +380,7 @@ namespace Seagull.Data
 
                 if (!found)
                 {
-                    errorCode = DatabaseErrorCode.MultiDatabaseInnerJoinNotLinked;
+                    errorCode = DatabaseErrorCode.JoinUnlinkedRow;
                     additionalErrorText.Clear();
                     additionalErrorText.Add(multiDatabaseJoinRowInfoList[index].OriginalRowNumber.ToString());
                     return false;

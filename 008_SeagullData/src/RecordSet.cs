@@ -105,19 +105,19 @@ namespace Seagull.Data
         {
             get
             {
-                if (_errorCode != DatabaseErrorCode.NoError)
+                if (_errorCode != DatabaseErrorCode.None)
                 {
                     return _errorCode;
                 }
 
                 foreach (DatabaseRecordSet databaseRecordSet in _databaseRecordSets)
                 {
-                    if (databaseRecordSet.ErrorCode != DatabaseErrorCode.NoError)
+                    if (databaseRecordSet.ErrorCode != DatabaseErrorCode.None)
                     {
                         return databaseRecordSet.ErrorCode;
                     }
                 }
-                return DatabaseErrorCode.NoError;
+                return DatabaseErrorCode.None;
             }
         }
 
@@ -149,7 +149,7 @@ namespace Seagull.Data
         {
             get
             {
-                return !string.IsNullOrEmpty(ErrorMessage) || ErrorCode != DatabaseErrorCode.NoError;
+                return !string.IsNullOrEmpty(ErrorMessage) || ErrorCode != DatabaseErrorCode.None;
             }
         }
 
@@ -242,11 +242,11 @@ namespace Seagull.Data
             {
                 return Resources.IDS_Db_Database_Primary_Record_Set_Not_Found;
             }
-            if (errorCode == DatabaseErrorCode.ConfigurationMissingOrEmpty)
+            if (errorCode == DatabaseErrorCode.MissingConfiguration)
             {
                 return Resources.IDS_Db_Database_Configuration_Missing_or_Empty;
             }
-            if (errorCode == DatabaseErrorCode.ConnectionNotFound)
+            if (errorCode == DatabaseErrorCode.DatabaseConnectionNotFound)
             {
                 return Resources.IDS_Db_Database_Connection_Not_Found;
             }
@@ -266,7 +266,7 @@ namespace Seagull.Data
             {
                 return Resources.IDS_Db_Database_Could_Not_Create_Data_Reader;
             }
-            if (errorCode == DatabaseErrorCode.CredentialsMissingOrIncorrect)
+            if (errorCode == DatabaseErrorCode.MissingOrIncorrectCredentials)
             {
                 return Resources.IDS_Db_Missing_or_incorrect_credentials;
             }
@@ -274,39 +274,39 @@ namespace Seagull.Data
             {
                 return Resources.IDS_Invalid_Join_Format;
             }
-            if (errorCode == DatabaseErrorCode.RecordSetNotFound)
+            if (errorCode == DatabaseErrorCode.JoinRecordSetNotFound)
             {
                 return string.Format(Resources.IDS_RecordSet_Not_Found, _additionalErrorText[0]);
             }
-            if (errorCode == DatabaseErrorCode.FieldNotFound)
+            if (errorCode == DatabaseErrorCode.JoinFieldNotFound)
             {
                 return string.Format(Resources.IDS_Field_Not_Found, _additionalErrorText[0]);
             }
-            if (errorCode == DatabaseErrorCode.JoinDatabaseMissing)
+            if (errorCode == DatabaseErrorCode.JoinRecordSetNotUsed)
             {
                 return string.Format(Resources.IDS_DB_ERRMSG_JOIN_DATABASE_MISSING, _additionalErrorText[0]);
             }
-            if (errorCode == DatabaseErrorCode.SameJoinDatabase)
+            if (errorCode == DatabaseErrorCode.JoinWithSameRecordSet)
             {
                 return string.Format(Resources.IDS_DB_ERRMSG_SAME_JOIN_DATABASE, _additionalErrorText[0], _additionalErrorText[1]);
             }
-            if (errorCode == DatabaseErrorCode.DuplicateJoinRowsDatabase)
+            if (errorCode == DatabaseErrorCode.JoinDuplicateRows)
             {
                 return string.Format(Resources.IDS_DB_ERRMSG_DUPLICATE_JOIN_ROWS_DATABASE, _additionalErrorText[0], _additionalErrorText[1]);
             }
-            if (errorCode == DatabaseErrorCode.UnlinkedJoinRowDatabase)
+            if (errorCode == DatabaseErrorCode.JoinUnlinkedRow)
             {
                 return string.Format(Resources.IDS_DB_ERRMSG_UNLINKED_JOIN_ROW_DATABASE, _additionalErrorText[0]);
             }
-            if (errorCode == DatabaseErrorCode.MismatchedTypesInJoin)
+            if (errorCode == DatabaseErrorCode.JoinMismatchedTypes)
             {
                 return string.Format(Resources.IDS_DB_ERRMSG_MISMATCHED_TYPES_IN_JOIN, _additionalErrorText[0], _additionalErrorText[1], _additionalErrorText[2], _additionalErrorText[3], _additionalErrorText[4]);
             }
-            if (errorCode == DatabaseErrorCode.CircularReferenceDatabase)
+            if (errorCode == DatabaseErrorCode.JoinCircularReference)
             {
                 return string.Format(Resources.IDS_DB_ERRMSG_CIRCULAR_REFERENCE_DATABASE, _additionalErrorText[0], _additionalErrorText[1]);
             }
-            if (errorCode == DatabaseErrorCode.EmptyQueryValueWithNumericField)
+            if (errorCode == DatabaseErrorCode.InvalidQueryPromptValue)
             {
                 return Resources.Empty_Query_Value_With_Numeric_Field;
             }
@@ -458,7 +458,7 @@ namespace Seagull.Data
             bool sort = (getFieldOptions & GetFieldOption.Sort) != 0;
             if (allMemberOfSingleRecordSet)
             {
-                relevancyPart = Seagull.Data.Core.RelevantFieldNamePart.ChosenRecordSet;
+                relevancyPart = Seagull.Data.Core.RelevantFieldNamePart.RecordSet;
                 if (sort)
                 {
                     fieldNames.Sort((fn1, fn2) =>
@@ -475,7 +475,7 @@ namespace Seagull.Data
             }
             else if (prevSameTable)
             {
-                relevancyPart = Seagull.Data.Core.RelevantFieldNamePart.ChosenRecordTable;
+                relevancyPart = Seagull.Data.Core.RelevantFieldNamePart.Table;
                 if (sort)
                 {
                     fieldNames.Sort((fn1, fn2) =>
@@ -487,7 +487,7 @@ namespace Seagull.Data
             }
             else
             {
-                relevancyPart = Seagull.Data.Core.RelevantFieldNamePart.ColumnNameOnly;
+                relevancyPart = Seagull.Data.Core.RelevantFieldNamePart.Column;
                 if (sort)
                 {
                     fieldNames.Sort((fn1, fn2) => fn1.ColumnName.CompareTo(fn2.ColumnName));
@@ -1453,11 +1453,11 @@ namespace Seagull.Data
                         individualRecordSetData,
                         recordSetOptions);
 
-                    if (databaseRecordSet.ErrorCode == DatabaseErrorCode.NoError)
+                    if (databaseRecordSet.ErrorCode == DatabaseErrorCode.None)
                     {
                         _databaseRecordSets.Add(databaseRecordSet);
                     }
-                    else if (databaseRecordSet.ErrorCode == DatabaseErrorCode.CredentialsMissingOrIncorrect)
+                    else if (databaseRecordSet.ErrorCode == DatabaseErrorCode.MissingOrIncorrectCredentials)
                     {
                         // We still add this recordset because the result may disappear with the introduction of credentials
                         _databaseRecordSets.Add(databaseRecordSet);
@@ -1491,11 +1491,11 @@ namespace Seagull.Data
                         primaryRecordSetData,
                         recordSetOptions);
 
-                    if (databaseRecordSet.ErrorCode == DatabaseErrorCode.NoError)
+                    if (databaseRecordSet.ErrorCode == DatabaseErrorCode.None)
                     {
                         _databaseRecordSets.Add(databaseRecordSet);
                     }
-                    else if (databaseRecordSet.ErrorCode == DatabaseErrorCode.CredentialsMissingOrIncorrect)
+                    else if (databaseRecordSet.ErrorCode == DatabaseErrorCode.MissingOrIncorrectCredentials)
                     {
                         // We still add this recordset because the result may disappear with the introduction of credentials
                         _databaseRecordSets.Add(databaseRecordSet);

@@ -23,8 +23,8 @@ namespace Seagull.Data
 
             while ((databaseRecordSet = recordSet.GetDatabaseRecordSet(index)) != null)
             {
-                if (databaseRecordSet.ErrorCode != DatabaseErrorCode.NoError
-                    && databaseRecordSet.ErrorCode != DatabaseErrorCode.MissingCredentials)
+                if (databaseRecordSet.ErrorCode != DatabaseErrorCode.None
+                    && databaseRecordSet.ErrorCode != DatabaseErrorCode.MissingOrIncorrectCredentials)
                 {
                     return recordSet;
                 }
@@ -39,7 +39,7 @@ namespace Seagull.Data
             while (
                 (databaseRecordSet = recordSet.GetDatabaseRecordSet(index++)) != null)
             {
-                if (databaseRecordSet.ErrorCode == DatabaseErrorCode.MissingCredentials)
+                if (databaseRecordSet.ErrorCode == DatabaseErrorCode.MissingOrIncorrectCredentials)
                 {
                     DatabaseInterface databaseInterface = DatabaseInterfaceFactory.CreateDatabaseInterface(databaseRecordSet.ConnectionType, databaseRecordSet.ConnectionStringWithoutCredentials, null);
 

@@ -10,7 +10,7 @@ namespace Seagull.Data.Databases
     public AccessOleDbDatabaseInterface(string connectionString, string credentials)
       : base(connectionString, credentials)
     {
-      DatabaseType = ConnectionType.AccessOleDb;
+      DatabaseType = ConnectionType.Access;
       _fieldStartQuote = "`";
       _fieldEndQuote = "`";
     }
@@ -66,7 +66,7 @@ namespace Seagull.Data.Databases
     {
       get
       {
-        return LimitStyle.Top;
+        return LimitStyle.TopN;
       }
     }
 

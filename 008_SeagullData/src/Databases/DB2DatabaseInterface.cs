@@ -284,7 +284,7 @@ namespace Seagull.Data.Databases
         #region Properties
         public override LimitStyle RowLimitStyle
         {
-            get { return LimitStyle.Db2FetchFirst; }
+            get { return LimitStyle.FetchFirstN; }
         }
 
         #endregion

@@ -325,7 +325,7 @@ namespace Seagull.Data.Databases
                 {
                     if (IsLoginFailure(ex))
                     {
-                        ErrorCode = DatabaseErrorCode.LoginFailed;
+                        ErrorCode = DatabaseErrorCode.MissingOrIncorrectCredentials;
                     } 
                     else 	
                     {
@@ -402,8 +402,8 @@ namespace Seagull.Data.Databases
             }
             catch (Exception ex)
             {
-                this.ErrorCode = this.IsLoginFailure(ex) == true ? DatabaseErrorCode.LoginFailed : DatabaseErrorCode.ConnectionFailed;
-                if (this.ErrorCode != DatabaseErrorCode.LoginFailed)
+                this.ErrorCode = this.IsLoginFailure(ex) == true ? DatabaseErrorCode.MissingOrIncorrectCredentials : DatabaseErrorCode.DatabaseConnectionNotFound;
+                if (this.ErrorCode != DatabaseErrorCode.MissingOrIncorrectCredentials)
                 {
                     this.ErrorMessage = ex.FlattenMessage();
                 }
@@ -524,11 +524,11 @@ namespace Seagull.Data.Databases
                 {
                     dbCommand.CommandText =  "SELECT ";
 
-                    if (RowLimitStyle == LimitStyle.TSql)
+                    if (RowLimitStyle == LimitStyle.TopN)
                     {
                         dbCommand.CommandText += "Top 1 ";
                     }
-                    else if (RowLimitStyle == LimitStyle.Informix)
+                    else if (RowLimitStyle == LimitStyle.FirstN)
                     {
                         dbCommand.CommandText += " FIRST 1 ";
                     }
@@ -536,17 +536,17 @@ namespace Seagull.Data.Databases
                     // Build the table name without limits.
                     dbCommand.CommandText = dbCommand.CommandText + "* FROM " + tableName.FullyQualifiedWithQuotesEscaped;
 
-                    if (RowLimitStyle == LimitStyle.Oracle)
+                    if (RowLimitStyle == LimitStyle.WhereRowNum)
                     {
                         dbCommand.CommandText += " WHERE ROWNUM <= 1";
                     }
 
-                    if (RowLimitStyle == LimitStyle.Ansi2008)
+                    if (RowLimitStyle == LimitStyle.FetchFirstN)
                     {
                         dbCommand.CommandText += " FETCH FIRST 1 ROWS ONLY";
                     }
 
-                    if (RowLimitStyle == LimitStyle.MySql)
+                    if (RowLimitStyle == LimitStyle.LimitN)
                     {
                         dbCommand.CommandText += " Limit 1";
                     }
@@ -779,7 +779,7 @@ namespace Seagull.Data.Databases
             {
                 switch((TableTypes)tableType)
                 {
-                    case TableTypes.All:
+                    case TableTypes.AllTypes:
                     case TableTypes.None:
                         continue;
                 }

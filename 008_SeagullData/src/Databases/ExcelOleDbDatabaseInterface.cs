@@ -62,7 +62,7 @@ namespace Seagull.Data.Databases
 
         public override LimitStyle RowLimitStyle
         {
-            get { return LimitStyle.RowsFetched; }
+            get { return LimitStyle.TopN; }
         }
 
         public override bool IsShareable()

@@ -27,7 +27,7 @@ namespace Seagull.Data.Databases
 
 		public override LimitStyle RowLimitStyle
 		{
-			get { return LimitStyle.SelectFirst; }
+			get { return LimitStyle.FirstN; }
 		}
 
 		public override bool IsDistinctKeywordSupported
@@ -122,10 +122,10 @@ namespace Seagull.Data.Databases
 			}
 			catch (Exception ex)
 			{
-				ErrorCode = IsLoginFailure(ex) ? DatabaseErrorCode.LoginAuthenticationFailed :
-					DatabaseErrorCode.UnableToOpenDatabaseConnection;
+				ErrorCode = IsLoginFailure(ex) ? DatabaseErrorCode.MissingOrIncorrectCredentials :
+					DatabaseErrorCode.DatabaseConnectionNotFound;
 
-				if (ErrorCode != DatabaseErrorCode.LoginAuthenticationFailed)
+				if (ErrorCode != DatabaseErrorCode.MissingOrIncorrectCredentials)
 				{
 					ErrorMessage = ex.FlattenMessage();
 				}
@@ -139,7 +139,7 @@ namespace Seagull.Data.Databases
 		public override JoinMethod GetJoinSupport(out Exception exception)
 		{
 			exception = null;
-			return JoinMethod.innerConditionLeftConditionRightCondition;
+			return JoinMethod.Inner | JoinMethod.LeftOuter | JoinMethod.RightOuter;
 		}
 
 		public override Dictionary<string, string> GetViewMap(DbConnection dbConnection)

@@ -10,7 +10,6 @@ using IBM.Data.DB2;
 using Seagull.Data.Core;
 using Seagull.Data.XmlSerialization;
 using Seagull.Framework.Logging;
-using Seagull.Framework.Xml.Schema;
 
 namespace Seagull.Data.Databases
 {
@@ -18,6 +17,26 @@ namespace Seagull.Data.Databases
   {
     [DllImport("kernel32.dll", EntryPoint = "GetModuleHandle", CharSet = CharSet.Auto)]
     private static extern IntPtr GetModuleHandle(String moduleName);
+
+    // Mono has no kernel32: there the provider assembly being loadable by this process tells.
+    private static bool IsModuleLoaded(String moduleName)
+    {
+      try
+      {
+        return GetModuleHandle(moduleName) != IntPtr.Zero;
+      }
+      catch (Exception ex) when (ex is EntryPointNotFoundException || ex is DllNotFoundException)
+      {
+        try
+        {
+          return System.Reflection.Assembly.Load(Path.GetFileNameWithoutExtension(moduleName)) != null;
+        }
+        catch (IOException)
+        {
+          return false;
+        }
+      }
+    }
     private static Log _log = new Log();
     private static bool _isIBMDataServerDriverInstalledValid = false;
     private static bool _isIBMDataServerDriverInstalledValue = false;
@@ -37,7 +56,7 @@ namespace Seagull.Data.Databases
           return _isIBMDataServerDriverInstalledValue;
         }
 
-        if (DatabaseUtility.IsIBMOLEDBProviderAvailable() || GetModuleHandle("IBM.Data.DB2.dll") != IntPtr.Zero)
+        if (DatabaseUtility.IsIBMOLEDBProviderAvailable() || IsModuleLoaded("IBM.Data.DB2.dll"))
         {
           _isIBMDataServerDriverInstalledValue = true;
         }
@@ -170,7 +189,7 @@ namespace Seagull.Data.Databases
       List<TableInfo> tableNames = new List<TableInfo>();
       errorMessage = String.Empty;
 
-      TableTypes tableTypes = TableTypes.IBM;
+      TableTypes tableTypes = TableTypes.AllTypes;
       List<string> tableTypeArray = TableTypesToList(tableTypes);
 
       try
@@ -194,7 +213,7 @@ namespace Seagull.Data.Databases
           {
             var tableType = row["TABLE_TYPE"].ToString();
             // if all tables or (selective and table type selected)
-            if ((tableTypes == TableTypes.IBM) || (IsTableTypeSelected(tableType, tableTypeArray)))
+            if ((tableTypes == TableTypes.AllTypes) || (IsTableTypeSelected(tableType, tableTypeArray)))
             {
               tableNames.Add(new TableInfo(row["TABLE_NAME"].ToString(), tableType, row["TABLE_SCHEMA"].ToString()));
             }

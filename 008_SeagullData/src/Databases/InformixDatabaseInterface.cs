@@ -283,7 +283,7 @@ namespace Seagull.Data.Databases
 
         public override LimitStyle RowLimitStyle
         {
-            get { return LimitStyle.SqlServerRowCount; ; }
+            get { return LimitStyle.LimitN; ; }
         }
 
         public static bool IsInformixInstalled

@@ -21,7 +21,7 @@ namespace Seagull.Data.Databases
 	{
 		public MySQLDatabaseInterface(string connectionString, string credentials) : base(connectionString, credentials)
 		{
-			DatabaseType                            = Seagull.Data.Core.ConnectionType.MySql;
+			DatabaseType                            = Seagull.Data.Core.ConnectionType.MySQL;
 
 			_fieldStartQuote = "`";
 			_fieldEndQuote   = "`";
@@ -36,7 +36,7 @@ namespace Seagull.Data.Databases
 		{
 			get
 			{
-				return Seagull.Data.Core.LimitStyle.SelectTopN;
+				return Seagull.Data.Core.LimitStyle.LimitN;
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace Seagull.Data.Databases
 		public override Seagull.Data.Core.JoinMethod GetJoinSupport(out Exception exception)
 		{
 			exception = null;
-			return Seagull.Data.Core.JoinMethod.NestingOfSubqueries;
+			return Seagull.Data.Core.JoinMethod.Inner | Seagull.Data.Core.JoinMethod.LeftOuter | Seagull.Data.Core.JoinMethod.RightOuter;
 		}
 
 		public override Dictionary<string, string> GetViewMap(DbConnection dbConnection)

@@ -17,12 +17,12 @@ namespace Seagull.Data.Databases
     /// </summary>
     public class ODBCDatabaseInterface : SqlDatabaseInterface
     {
-        private JoinMethod JoinMethodsSupported = JoinMethod.Error;
+        private JoinMethod JoinMethodsSupported = JoinMethod.Uninitialized;
 
         public ODBCDatabaseInterface(string connectionString, string credentials)
             : base(connectionString, credentials)
         {
-            DatabaseType = ConnectionType.Odbc;
+            DatabaseType = ConnectionType.ODBC;
             GetIdentifierQuotes();
         }
 
@@ -33,7 +33,7 @@ namespace Seagull.Data.Databases
 
         public override LimitStyle RowLimitStyle
         {
-            get { return LimitStyle.None; }
+            get { return LimitStyle.NoSupport; }
         }
 
         public override string DatabaseName
@@ -76,7 +76,7 @@ namespace Seagull.Data.Databases
         public override JoinMethod GetJoinSupport(out Exception exception)
         {
             exception = null;
-            if (JoinMethodsSupported == JoinMethod.Error)
+            if (JoinMethodsSupported == JoinMethod.Uninitialized)
             {
                 using (DbConnection connection = CreateDbConnection())
                 {
@@ -175,7 +175,7 @@ namespace Seagull.Data.Databases
         {
             Exception exception = null;
             errorMessage = string.Empty;
-            TableTypes tableTypes = TableTypes.All;
+            TableTypes tableTypes = TableTypes.AllTypes;
 
             try
             {
@@ -216,11 +216,11 @@ namespace Seagull.Data.Databases
                     // Connection may not be correct yet
                     if (DatabaseUtility.IsExcelConnection(connection))
                     {
-                        tableTypes = TableTypes.All;
+                        tableTypes = TableTypes.AllTypes;
                         retries++; // data sources are quirky, just give up
                     }
                     else
-                        tableTypes = (retries == 0) ? TableTypes.Table | TableTypes.View : TableTypes.All;
+                        tableTypes = (retries == 0) ? TableTypes.Table | TableTypes.View : TableTypes.AllTypes;
 
                     var tableTypeList = TableTypesToList(tableTypes);
                     foreach (DataRow row in tables.Rows)
@@ -228,7 +228,7 @@ namespace Seagull.Data.Databases
                         // row["TABLE_TYPE"] will throw an exception and the FindByColumn family of functions also throws, so be absolutely sure everything is kosher first.
                         object value = null;
                         value = row.GetColumnValue("TABLE_TYPE");
-                        if (tableTypes == TableTypes.All || (value != null && value != System.DBNull.Value && IsTableTypeSelected(value.ToString(), tableTypeList)))
+                        if (tableTypes == TableTypes.AllTypes || (value != null && value != System.DBNull.Value && IsTableTypeSelected(value.ToString(), tableTypeList)))
                         {
 							object tableNameObject = row.GetColumnValue("TABLE_NAME");
 							if (tableNameObject != null && tableNameObject != System.DBNull.Value)

@@ -55,7 +55,7 @@ namespace Seagull.Data.Databases
 
         public override LimitStyle RowLimitStyle
         {
-            get { return LimitStyle.None; }
+            get { return LimitStyle.NoSupport; }
         }
 
         public override DbCommandBuilder CreateDbCommandBuilder(DbDataAdapter dbDataAdapter)
@@ -77,7 +77,7 @@ namespace Seagull.Data.Databases
         {
             exception = null;
 
-            return JoinMethod.InnerJoin | JoinMethod.OuterJoin;
+            return JoinMethod.Inner | JoinMethod.FullOuter;
         }
 
         public override bool IsLoginFailure(Exception ex)
@@ -126,7 +126,7 @@ namespace Seagull.Data.Databases
                     foreach (DataRow tableRow in tables.Rows)
                     {
                         tableType = tableRow["TABLE_TYPE"].ToString();
-                        if (tableTypes == TableTypes.All || IsTableTypeSelected(tableType, tableTypeList))
+                        if (tableTypes == TableTypes.AllTypes || IsTableTypeSelected(tableType, tableTypeList))
                         {
                             tableList.Add(new TableInfo(
                                 tableRow["TABLE_NAME"].ToString(),

@@ -10,12 +10,12 @@ namespace Seagull.Data.Databases
 {
     public class OleDbDatabaseInterface : OleDbBaseDatabaseInterface
     {
-        private JoinMethod JoinMethodsSupported = JoinMethod.Error;
+        private JoinMethod JoinMethodsSupported = JoinMethod.Uninitialized;
 
         public OleDbDatabaseInterface(string connectionString, string credentials)
             : base(connectionString, credentials)
         {
-            DatabaseType = ConnectionType.OleDb;
+            DatabaseType = ConnectionType.OLEDB;
             GetIdentifierQuotes();
         }
 
@@ -27,13 +27,13 @@ namespace Seagull.Data.Databases
                 var connectionStringBuilder = new OleDbConnectionStringBuilder(this.ConnectionStringWithoutCredentials);
                 switch (DatabaseUtility.GetConnectionTypeFromProvider(connectionStringBuilder))
                 {
-                    case ConnectionType.MsSql:
+                    case ConnectionType.SqlServer:
                         if (connectionStringBuilder.TryGetValue(ConnectionStringParameterName.InitialCatalog, out databaseName))
                         {
                             return databaseName as string;
                         }
                         break;
-                    case ConnectionType.Text:
+                    case ConnectionType.TextFile:
                         return string.Empty;
                 }
                 return base.DatabaseName;
@@ -51,7 +51,7 @@ namespace Seagull.Data.Databases
                 var connectionStringBuilder = new OleDbConnectionStringBuilder(this.ConnectionStringWithoutCredentials);
                 switch (DatabaseUtility.GetConnectionTypeFromProvider(connectionStringBuilder))
                 {
-                    case ConnectionType.MsAccess:
+                    case ConnectionType.Access:
                     case ConnectionType.Excel:
                         return string.Empty;
 
@@ -98,7 +98,7 @@ namespace Seagull.Data.Databases
         public override JoinMethod GetJoinSupport(out Exception exception)
         {
             exception = null;
-            if (JoinMethodsSupported == JoinMethod.Error)
+            if (JoinMethodsSupported == JoinMethod.Uninitialized)
             {
                 using (DbConnection connection = CreateDbConnection())
                 {

@@ -24,7 +24,7 @@ namespace Seagull.Data.Databases
 		public OracleDatabaseInterface(string connectionString, string credentials)
 			: base(connectionString, credentials)
 		{
-            DatabaseType = ConnectionType.ORACLE_ODP_NET_MANAGED;
+            DatabaseType = ConnectionType.Oracle;
 			_fieldStartQuote = "\"";
 			_fieldEndQuote = "\"";
 			_tableTypeName = "BASE TABLE";
@@ -103,7 +103,7 @@ namespace Seagull.Data.Databases
 			var tableList = new List<TableInfo>();
 			errorMessage = string.Empty;
 
-			TableTypes selectedTableTypes = TableTypes.All;
+			TableTypes selectedTableTypes = TableTypes.AllTypes;
 			List<string> selectedTableTypesList = TableTypesToList(selectedTableTypes);
 
 			try
@@ -153,10 +153,10 @@ namespace Seagull.Data.Databases
 		{
 			exception = null;
 
-			return JoinMethod.InnerJoin |
-				   JoinMethod.LeftJoin |
-				   JoinMethod.OuterJoin |
-				   JoinMethod.RightJoin;
+			return JoinMethod.Inner |
+				   JoinMethod.LeftOuter |
+				   JoinMethod.FullOuter |
+				   JoinMethod.RightOuter;
 		}
 
         public override bool IsLoginFailure(Exception ex)
@@ -166,7 +166,7 @@ namespace Seagull.Data.Databases
 
         public override LimitStyle RowLimitStyle
         {
-            get { return LimitStyle.Where; }
+            get { return LimitStyle.WhereRowNum; }
         }
 
         public static bool IsLoginFailureException(Exception ex)
@@ -198,7 +198,7 @@ namespace Seagull.Data.Databases
 			Exception exception = null;
 			errorMessage = string.Empty;
 
-			TableTypes selectedTableTypes = TableTypes.All;
+			TableTypes selectedTableTypes = TableTypes.AllTypes;
 			List<string> selectedTableTypesList = TableTypesToList(selectedTableTypes);
 
 			try
@@ -229,7 +229,7 @@ namespace Seagull.Data.Databases
 					{
 						var tableType = tableTypeObject.ToString();
 
-						if (selectedTableTypes != TableTypes.All)
+						if (selectedTableTypes != TableTypes.AllTypes)
 						{
 							if (!IsTableTypeSelected(tableType, selectedTableTypesList))
 							{

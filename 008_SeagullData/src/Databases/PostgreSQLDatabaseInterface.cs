@@ -26,7 +26,7 @@ namespace Seagull.Data.Databases
             DatabaseType = ConnectionType.PostgreSQL;
             _fieldStartQuote = "\"";
             _fieldEndQuote = "\"";
-            DataTypesSchemaProviderTypeColumnName = "DataType";
+            DataTypesSchemaProviderTypeColumnName = "ProviderDbType";
         }
 
         #endregion
@@ -38,7 +38,7 @@ namespace Seagull.Data.Databases
         {
             get
             {
-                return LimitStyle.ZeroBased;
+                return LimitStyle.LimitN;
             }
         }
 
@@ -121,7 +121,7 @@ namespace Seagull.Data.Databases
         public override JoinMethod GetJoinSupport(out Exception exception)
         {
             exception = null;
-            return JoinMethod.TableJoin | JoinMethod.ViewJoin | JoinMethod.InSela;
+            return JoinMethod.Inner | JoinMethod.LeftOuter | JoinMethod.RightOuter | JoinMethod.FullOuter;
         }
 
         public override Dictionary<string, string> GetViewMap(DbConnection dbConnection)
@@ -170,7 +170,7 @@ namespace Seagull.Data.Databases
         public static bool IsLoginFailureException(Exception ex)
         {
             var npGex = ex as NpgsqlException;
-            if (npGex != null && npGex.ErrorCode == -2147467259 && (npGex.Code == "28P01" || npGex.Code == "28000"))
+            if (npGex != null && npGex.ErrorCode == -2147467259 && ((npGex as PostgresException)?.SqlState == "28P01" || (npGex as PostgresException)?.SqlState == "28000"))
             {
                 return true;
             }

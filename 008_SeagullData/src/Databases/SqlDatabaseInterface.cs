@@ -34,7 +34,7 @@ namespace Seagull.Data.Databases
 
 		public override LimitStyle RowLimitStyle
 		{
-			get { return LimitStyle.Top; }
+			get { return LimitStyle.TopN; }
 		}
 
 		public override bool IsCustomSqlSupported
@@ -65,7 +65,7 @@ namespace Seagull.Data.Databases
 
 			StringBuilder selectStatement = new StringBuilder();
 
-			if (RowLimitStyle == LimitStyle.First)
+			if (RowLimitStyle == LimitStyle.FirstN)
 			{
 				//select first X columnNames from a table
 				selectStatement.Append("SELECT ");
@@ -88,7 +88,7 @@ namespace Seagull.Data.Databases
 				selectStatement.Append(sqlComponents.AllowDuplicates ? "SELECT " : "SELECT DISTINCT ");
 
                 //MLORA-8477 add distinct with TOP
-                if (RowLimitStyle == LimitStyle.Top && sqlComponents.TopNRows > 0)
+                if (RowLimitStyle == LimitStyle.TopN && sqlComponents.TopNRows > 0)
 				{
 					//select top X columnNames from a table
 					selectStatement.Append("TOP ");
@@ -181,7 +181,7 @@ namespace Seagull.Data.Databases
                 selectStatement.Append(filter);
             }
 
-			if (RowLimitStyle == LimitStyle.Where && sqlComponents.TopNRows > 0)
+			if (RowLimitStyle == LimitStyle.WhereRowNum && sqlComponents.TopNRows > 0)
 			{
 				//MLORA-8507 Oracle does not support TOP. Add ROWNUM to the WHERE clause instead.
                 //MLORAXPRIVATE-496
@@ -203,7 +203,7 @@ namespace Seagull.Data.Databases
 				selectStatement.Append(DatabaseUtility.CreateSortClause(sqlComponents.OrderBy, isSingleTable));
 			}
 
-			if (RowLimitStyle == LimitStyle.TransactSql2012 && sqlComponents.TopNRows > 0)
+			if (RowLimitStyle == LimitStyle.FetchFirstN && sqlComponents.TopNRows > 0)
 			{
 				//MLORA-8507 Teradata and MSSQLServer
 				selectStatement.Append(" FETCH FIRST ");
@@ -211,7 +211,7 @@ namespace Seagull.Data.Databases
 				selectStatement.Append(" ROWS ONLY");
 			}
 
-			if (RowLimitStyle == LimitStyle.Limit && sqlComponents.TopNRows > 0)
+			if (RowLimitStyle == LimitStyle.LimitN && sqlComponents.TopNRows > 0)
 			{
 				selectStatement.Append(" LIMIT ");
 				selectStatement.Append(sqlComponents.TopNRows);
@@ -279,11 +279,11 @@ namespace Seagull.Data.Databases
 
 					//MLORA-8192 Teradata does not have Top. Teradata has SAMPLE 1. 
 					//Removed Teradata from this statement and added to below.
-					if (RowLimitStyle == LimitStyle.Top)
+					if (RowLimitStyle == LimitStyle.TopN)
 					{
 						commandText.Append("TOP 1 ");
 					}
-					else if (RowLimitStyle == LimitStyle.First)
+					else if (RowLimitStyle == LimitStyle.FirstN)
 					{
 						commandText.Append(" FIRST 1 ");
 					}
@@ -395,17 +395,17 @@ namespace Seagull.Data.Databases
 					}
 
 					//MLORA-8192 Added Teradata row limit style.
-					if (RowLimitStyle == LimitStyle.Where)
+					if (RowLimitStyle == LimitStyle.WhereRowNum)
 					{
 						commandText.Append(" WHERE ROWNUM <= 1");
 					}
 
-					if (RowLimitStyle == LimitStyle.TransactSql2012)
+					if (RowLimitStyle == LimitStyle.FetchFirstN)
 					{
 						commandText.Append(" FETCH FIRST 1 ROWS ONLY");
 					}
 
-					if (RowLimitStyle == LimitStyle.Limit)
+					if (RowLimitStyle == LimitStyle.LimitN)
 					{
 						commandText.Append(" Limit 1");
 					}
@@ -610,18 +610,18 @@ namespace Seagull.Data.Databases
 
 				switch (joinData.JoinMethod)
 				{
-					case JoinMethod.InnerJoin:
+					case JoinMethod.Inner:
 						fromClause.Append("INNER JOIN ");
 						break;
-					case JoinMethod.LeftJoin:
+					case JoinMethod.LeftOuter:
 						//MLORA-5597 Do not use AInvF operator. Not all databases support it.
 						fromClause.Append("LEFT OUTER JOIN ");
 						break;
-					case JoinMethod.RightJoin:
+					case JoinMethod.RightOuter:
 						//MLORA-5597 Do not use AInvF operator. Not all databases support it.
 						fromClause.Append("RIGHT OUTER JOIN ");
 						break;
-					case JoinMethod.OuterJoin:
+					case JoinMethod.FullOuter:
 						fromClause.Append("FULL OUTER JOIN ");
 						break;
 					default:

@@ -16,7 +16,7 @@ namespace Seagull.Data.Databases
 		public SqlServerDatabaseInterface(string connectionString, string credentials)
 			: base(connectionString, credentials)
 		{
-			DatabaseType = ConnectionType.MicrosoftSQLServer;
+			DatabaseType = ConnectionType.SqlServer;
 
 			_fieldStartQuote = "[";
 			_fieldEndQuote = "]";
@@ -99,7 +99,7 @@ namespace Seagull.Data.Databases
 		public override JoinMethod GetJoinSupport(out Exception exception)
 		{
 			exception = null;
-			return JoinMethod.innerConditionLeftConditionRightCondition;
+			return JoinMethod.Inner | JoinMethod.LeftOuter | JoinMethod.RightOuter;
 		}
 
 		public override Dictionary<string, string> GetViewMap(DbConnection dbConnection)
@@ -143,7 +143,7 @@ namespace Seagull.Data.Databases
 
 			errorMessage = string.Empty;
 
-			TableTypes tableTypesExclude = TableTypes.All;
+			TableTypes tableTypesExclude = TableTypes.AllTypes;
 			List<string> excludeTableTypeKeywords = TableTypesToList(tableTypesExclude);
 
 			try
@@ -171,7 +171,7 @@ namespace Seagull.Data.Databases
 					foreach (DataRow row in table.Rows)
 					{
 						string tableType = row["TABLE_TYPE"].ToString();
-						if (!(tableTypesExclude == TableTypes.All || IsTableTypeSelected(tableType, excludeTableTypeKeywords)))
+						if (!(tableTypesExclude == TableTypes.AllTypes || IsTableTypeSelected(tableType, excludeTableTypeKeywords)))
 						{
 							continue;
 						}

@@ -134,7 +134,7 @@ namespace Seagull.Data.Databases
         public override JoinMethod GetJoinSupport(out Exception exception)
         {
             exception = null;
-            return JoinMethod.NoJoin;
+            return JoinMethod.None;
         }
 
         public override string CreateWhereClause(SqlComponents sqlComponents, out Exception exception)
@@ -170,7 +170,7 @@ namespace Seagull.Data.Databases
                         return null;
                     }
 
-                    tableInfoItems.Add(new TableInfo(tableDataTable.TableName, TableTypeToTypeName(TableTypes.Text), string.Empty));
+                    tableInfoItems.Add(new TableInfo(tableDataTable.TableName, TableTypeToTypeName(TableTypes.Table), string.Empty));
                 }
             }
             catch (Exception ex)

@@ -10,7 +10,7 @@ namespace Seagull.Data.Databases
         public UDLDatabaseInterface(string connectionString, string credentials)
             : base(connectionString, credentials)
         {
-            DatabaseType = ConnectionType.Udl;
+            DatabaseType = ConnectionType.UDL;
             GetIdentifierQuotes();
         }
 

@@ -18,7 +18,7 @@ namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
 		/// Get the database connection data based on the connection name and list of already loaded database connections
 		/// </summary>
 		/// <param name="databaseConnections">list of loaded database connections</param>
-		public static DatabaseConnectionData GetDatabaseConnectionData(string connectionName,
+		public static DatabaseConnectionData GetDatabaseConnectionData(this string connectionName,
 			List<DatabaseConnectionData> databaseConnections, string databaseConnectionsPath, out DatabaseErrorCode errorCode, out string errorMessage)
 		{
 			errorCode = DatabaseErrorCode.Unknown;
@@ -46,7 +46,7 @@ namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
 
 				if (databaseConnectionData != null)
 				{
-					errorCode = DatabaseErrorCode.NoError;
+					errorCode = DatabaseErrorCode.None;
 				}
 
 				return databaseConnectionData;
@@ -75,7 +75,7 @@ namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
 				//tied to the original code still.
 				if (!File.Exists(xmlFilePath))
 				{
-					errorCode = DatabaseErrorCode.MissingFieldTable;
+					errorCode = DatabaseErrorCode.DatabaseConnectionFileNotFound;
 					return null;
 				}
 			}
@@ -95,7 +95,7 @@ namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
 				return null;
 			}
 
-			errorCode = DatabaseErrorCode.NoError;
+			errorCode = DatabaseErrorCode.None;
 			return databaseConnection;
 		}
 

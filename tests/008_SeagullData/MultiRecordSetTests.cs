@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using Seagull.Data;
+using Seagull.Data.Core;
+using Xunit;
+using static Seagull.Tests.Data.RecordSetTests;
+
+namespace Seagull.Tests.Data
+{
+    /// <summary>MultiRecordSet: record sets of two databases (PostgreSQL and MariaDB) joined in memory.</summary>
+    public class MultiRecordSetTests
+    {
+        private static string Setup(string joins)
+        {
+            string myHost = Settings.Get("SEAGULL_MYSQL_HOST", "127.0.0.1"), myPort = Settings.Get("SEAGULL_MYSQL_PORT", "53306"),
+                myUser = Settings.Get("SEAGULL_MYSQL_USER", "seagull"), myPassword = Settings.Get("SEAGULL_MYSQL_PASSWORD", "seagull"),
+                myDatabase = Settings.Get("SEAGULL_MYSQL_DATABASE", "seagull");
+            MakePgParts("join_parts");
+            Execute(new MySqlConnector.MySqlConnection($"Server={myHost};Port={myPort};User={myUser};Password={myPassword};Database={myDatabase}"),
+                "DROP TABLE IF EXISTS join_customers", "CREATE TABLE join_customers (code varchar(20), city varchar(20))",
+                "INSERT INTO join_customers VALUES ('Zenith', 'Oslo'), ('ACME', 'Lyon')");
+            return "<DatabaseSetup><DatabaseConnections>" +
+                $"<DatabaseConnection Name=\"@Pg\" Type=\"PostgreSQL\" Credentials=\"{Credentials(PgUser, PgPassword)}\">Host={PgHost};Port={PgPort};Database={PgDatabase}</DatabaseConnection>" +
+                $"<DatabaseConnection Name=\"@My\" Type=\"MySQL\" Credentials=\"{Credentials(myUser, myPassword)}\">Server={myHost};Port={myPort};Database={myDatabase}</DatabaseConnection>" +
+                "</DatabaseConnections><RecordSets><MultiRecordSet Name=\"All\" Primary=\"true\"><Joins>" + joins + "</Joins><RecordSets>" +
+                "<RecordSet Name=\"Parts\" Connection=\"@Pg\"><SelectCommand>SELECT \"part\", \"customer\" FROM \"join_parts\" ORDER BY \"part\"</SelectCommand></RecordSet>" +
+                "<RecordSet Name=\"Customers\" Connection=\"@My\"><SelectCommand>SELECT `code`, `city` FROM `join_customers`</SelectCommand></RecordSet>" +
+                "</RecordSets></MultiRecordSet></RecordSets></DatabaseSetup>";
+        }
+
+        [Fact]
+        public void JoinsRowsOfTwoDatabasesInMemory()
+        {
+            var recordSet = new RecordSet(Setup("<Join Type=\"Inner\">[Parts].[join_parts].[customer] = [Customers].[join_customers].[code]</Join>"),
+                new RecordSetOptions());
+            Assert.False(recordSet.HasError, recordSet.ErrorCode + " " + recordSet.ErrorMessage);
+            var rows = new List<string>();
+            while (recordSet.Read())
+            {
+                recordSet.GetString(new FieldKey(0, 0), out string part);
+                recordSet.GetString(new FieldKey(1, 1), out string city);
+                rows.Add(part + "|" + city);
+            }
+            Assert.Equal(new[] { "bolt|Lyon", "nut|Oslo", "washer|Lyon" }, rows);
+        }
+
+        [Theory]
+        [InlineData("<Join Type=\"Inner\">[Parts].[join_parts].[customer] = [Others].[join_customers].[code]</Join>", DatabaseErrorCode.JoinRecordSetNotFound, "Recordset Others not found.")]
+        [InlineData("<Join Type=\"Inner\">[Parts].[join_parts].[customer] = [Customers].[join_customers].[country]</Join>", DatabaseErrorCode.JoinFieldNotFound, "Field [join_customers.country] not contained in the recordset.")]
+        [InlineData("<Join Type=\"Inner\">[Parts].[join_parts].[customer] = [Parts].[join_parts].[part]</Join>", DatabaseErrorCode.JoinRecordSetNotUsed, "Join database “Customers” is missing. Check your database setup .")]
+        [InlineData("<Join Type=\"Inner\">[Parts].[join_parts].[customer] = [Customers].[join_customers].[code]</Join><Join Type=\"Inner\">[Customers].[join_customers].[code] = [Parts].[join_parts].[customer]</Join>", DatabaseErrorCode.JoinDuplicateRows, null)]
+        [InlineData("<Join Type=\"Inner\">[Parts].[join_parts].[customer] [Customers].[join_customers].[code]</Join>", DatabaseErrorCode.InvalidJoinFormat, null)]
+        public void ReportsBadJoins(string joins, DatabaseErrorCode errorCode, string message)
+        {
+            var recordSet = new RecordSet(Setup(joins), new RecordSetOptions());
+            Assert.Equal(errorCode, recordSet.ErrorCode);
+            if (message != null)
+                Assert.Equal(message, recordSet.FormulateErrorMessage());
+        }
+    }
+}
