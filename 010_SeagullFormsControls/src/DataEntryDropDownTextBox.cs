@@ -3,17 +3,12 @@ namespace Seagull.Forms.Controls
     using System;
     using System.Windows.Forms;
     using System.ComponentModel;
-    using DevExpress.Data;
     using DevExpress.Utils;
-    using DevExpress.Utils.Controls;
     using DevExpress.XtraEditors;
-    using DevExpress.XtraEditors.Container;
-    using DevExpress.XtraEditors.ViewInfo;
     using DevExpress.XtraEditors.Repository;
     using DevExpress.XtraEditors.Popup;
     using DevExpress.XtraEditors.Mask;
     using System.Drawing;
-    using DevExpress.XtraEditors.Registrator;
     using Seagull.Data.Formatting;
     using System.Text.RegularExpressions;
     using System.Text;

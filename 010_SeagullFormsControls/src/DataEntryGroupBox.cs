@@ -53,7 +53,7 @@ namespace Seagull.Forms.Controls
             int textHeight = (int)textSize.Height + 1;
 
             var alignment = this.Alignment;
-            if (alignment == DataEntryControlAlignment.Inherit)
+            if (alignment == DataEntryControlAlignment.Auto)
             {
                 alignment = (this.RightToLeft == RightToLeft.Yes) ? DataEntryControlAlignment.Right : DataEntryControlAlignment.Left;
             }

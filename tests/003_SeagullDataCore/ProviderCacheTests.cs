@@ -32,8 +32,8 @@ namespace Seagull.Tests.DataCore
             {
                 Assert.Same(types, ProviderDataTypesSingleton.Instance.GetDataTypesSchema(ConnectionType.PostgreSQL, unreachable, out exception));
                 Assert.Same(information, ProviderDataSourceInformationSingleton.Instance.GetDataSourceInformationSchema(ConnectionType.PostgreSQL, unreachable, out exception));
-                Assert.Null(ProviderDataSourceInformationSingleton.Instance.GetDataSourceInformationSchema(ConnectionType.MySQL, unreachable, out exception));
-                Assert.Equal(JoinMethod.Inner, ProviderDataSourceInformationSingleton.Instance.GetJoinSupport(ConnectionType.MySQL, unreachable, out exception));
+                Assert.Null(ProviderDataSourceInformationSingleton.Instance.GetDataSourceInformationSchema(ConnectionType.SqlServer, unreachable, out exception));
+                Assert.Equal(JoinMethod.Inner, ProviderDataSourceInformationSingleton.Instance.GetJoinSupport(ConnectionType.SqlServer, unreachable, out exception));
             }
         }
 
