@@ -35,7 +35,15 @@ namespace Program
                     Console.Error.WriteLine("  Program " + command.Key + " " + command.Value.Key);
                 return 2;
             }
-            return _commands[args[0]].Value(args.Skip(1).ToArray());
+            try
+            {
+                return _commands[args[0]].Value(args.Skip(1).ToArray());
+            }
+            catch (Exception exception)
+            {
+                Console.Error.WriteLine(exception.GetType().Name + ": " + exception.Message);
+                return 1;
+            }
         }
     }
 }

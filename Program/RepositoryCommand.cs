@@ -16,19 +16,6 @@ namespace Program
         /// <summary>Runs a job on a repository (004): local paths, file://, ftp://, sftp://, lib://, webdav://, amazon://, dropbox://, onedrive://, cloud://.</summary>
         private static int Repository(string[] args)
         {
-            try
-            {
-                return RunRepository(args);
-            }
-            catch (Exception e)
-            {
-                Console.Error.WriteLine(e.GetType().Name + ": " + e.Message);
-                return 1;
-            }
-        }
-
-        private static int RunRepository(string[] args)
-        {
             int keyIndex = Array.IndexOf(args, "--key");
             string keyFile = keyIndex >= 0 && keyIndex + 1 < args.Length ? args[keyIndex + 1] : null;
             if (keyIndex >= 0) args = args.Where((a, i) => i != keyIndex && i != keyIndex + 1).ToArray();
@@ -89,6 +76,7 @@ namespace Program
         private static FileSystem FileSystemOf(string path, string keyFile)
         {
             if (RepositoryPath.HasLibPrefix(path)) return new LibrarianFileSystem();
+            if (CloudFileSystemOf(path) is FileSystem cloud) return cloud;
             if (!RepositoryPath.HasFTPPrefix(path) && !RepositoryPath.HasSFTPPrefix(path)) return new LocalFileSystem();
             var uri = new Uri(path);
             string[] user = Uri.UnescapeDataString(uri.UserInfo).Split(new[] { ':' }, 2);
