@@ -76,6 +76,7 @@ namespace Program
         private static FileSystem FileSystemOf(string path, string keyFile)
         {
             if (RepositoryPath.HasLibPrefix(path)) return new LibrarianFileSystem();
+            if (CloudFileSystemOf(path) is FileSystem cloud) return cloud;
             if (!RepositoryPath.HasFTPPrefix(path) && !RepositoryPath.HasSFTPPrefix(path)) return new LocalFileSystem();
             var uri = new Uri(path);
             string[] user = Uri.UnescapeDataString(uri.UserInfo).Split(new[] { ':' }, 2);

@@ -6,7 +6,7 @@ export SEAGULL_S3_URL=http://127.0.0.1:55500 SEAGULL_S3_ACCESS_KEY=seagull SEAGU
     SEAGULL_S3_REGION=us-east-1
 if ! python3 -c "import moto.server, flask_cors" >/dev/null 2>&1; then
     command -v pip3 >/dev/null || DEBIAN_FRONTEND=noninteractive apt-get install -y -q python3-pip >/dev/null 2>&1
-    pip3 install -q --break-system-packages 'moto[s3,server]' >/dev/null 2>&1 || pip3 install -q 'moto[s3,server]' >/dev/null 2>&1
+    pip3 install -q --break-system-packages 'moto[s3,server]' >/dev/null 2>&1 || pip3 install -q 'moto[s3,server]' >/dev/null 2>&1 || true
 fi
 if ! (echo > /dev/tcp/127.0.0.1/55500) >/dev/null 2>&1; then
     (cd /tmp && setsid python3 -m moto.server -H 127.0.0.1 -p 55500 >/tmp/seagull-moto.log 2>&1 &)

@@ -304,7 +304,7 @@ namespace Seagull.Repository
 
                 return prefixPath + "/";
             }
-            if (HasWebDavPrefix(path))
+            if (HasWebDavPrefix(path) || HasCloudPrefix(path))
             {
                 if (path.Length == WEBDAV_URI_PREFIX.Length) {return path;}
 

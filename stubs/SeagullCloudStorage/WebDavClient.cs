@@ -1,7 +1,8 @@
 // Stand-in for Seagull.CloudStorage.WebDavClient: a WebDAV client over HTTP (PROPFIND, GET, PUT, COPY, MOVE, DELETE,
 // MKCOL, LOCK, UNLOCK) with Basic authentication: the given user, else the user= and password= settings of the account
-// named by the server's host:port in the account store. 404 gives FileNotFoundException, 412 (precondition failed, e.g. an
-// existing destination) IOException, other failures SeagullCloudException.
+// named by the server's host:port in the account store. Requests on a URL this client locked send its lock token.
+// 404 gives FileNotFoundException, 412 (precondition failed, e.g. an existing destination) IOException, other failures
+// SeagullCloudException.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,6 +17,9 @@ namespace Seagull.CloudStorage
 {
     public class WebDavClient
     {
+        /// <summary>The lock tokens of the locks this client holds, by URL; its requests on a locked URL send the token.</summary>
+        private readonly Dictionary<string, string> _lockTokens = new Dictionary<string, string>();
+
         public string Username { get; set; }
         public EncryptedString Password { get; set; }
         public bool CheckCRL { get; set; }
@@ -101,12 +105,13 @@ namespace Seagull.CloudStorage
         {
             const string body = "<?xml version=\"1.0\" encoding=\"utf-8\"?><D:lockinfo xmlns:D=\"DAV:\"><D:lockscope><D:exclusive/></D:lockscope><D:locktype><D:write/></D:locktype></D:lockinfo>";
             using (var response = Send("LOCK", url, Encoding.UTF8.GetBytes(body), new Dictionary<string, string> { { "Timeout", "Second-3600" } }))
-                return response.Headers["Lock-Token"];
+                return _lockTokens[url] = response.Headers["Lock-Token"];
         }
 
         internal void Unlock(string url, string lockToken)
         {
             Send("UNLOCK", url, null, new Dictionary<string, string> { { "Lock-Token", lockToken } }).Close();
+            _lockTokens.Remove(url);
         }
 
         private List<WebDavObject> Propfind(string url, string depth)
@@ -160,6 +165,9 @@ namespace Seagull.CloudStorage
             }
             if (!string.IsNullOrEmpty(user))
                 request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+            string token;
+            if (_lockTokens.TryGetValue(url, out token))
+                request.Headers["If"] = "(" + token + ")";
             if (headers != null)
                 foreach (var header in headers) request.Headers[header.Key] = header.Value;
             try

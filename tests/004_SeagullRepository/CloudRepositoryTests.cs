@@ -43,6 +43,8 @@ namespace Seagull.Tests.Repository
             return root.Replace("{webdav}", WebDavHost + WebDavPath.TrimEnd('/')).Replace("{id}", Guid.NewGuid().ToString("N").Substring(0, 8));
         }
 
+        private static readonly Encoding Utf8 = new UTF8Encoding(false);
+
         private static string[] Names(RepositoryFolder folder)
         {
             return folder.GetFiles().Cast<RepositoryFile>().Select(f => f.Name).OrderBy(n => n).ToArray();
@@ -66,8 +68,8 @@ namespace Seagull.Tests.Repository
             Assert.True(folder.Exists());
 
             RepositoryFile a = RepositoryFile.FromPath(root + "/a.txt", null);
-            a.WriteAllText("hello world", Encoding.UTF8);
-            Assert.Equal("hello world", RepositoryFile.FromPath(root + "/a.txt", null).ReadAllText(Encoding.UTF8));
+            a.WriteAllText("hello world", Utf8);
+            Assert.Equal("hello world", RepositoryFile.FromPath(root + "/a.txt", null).ReadAllText(Utf8));
 
             a.CopyTo(root + "/b.txt", false);
             Assert.ThrowsAny<Exception>(() => a.CopyTo(root + "/b.txt", false));
@@ -76,9 +78,12 @@ namespace Seagull.Tests.Repository
             a.Rename("c.txt");
             RepositoryFolder sub = Seagull.Repository.Repository.CreateInstance(root + "/sub", null).RootFolder;
             sub.Create();
+            Assert.Equal("sub", sub.DirectoryInfo.Name);
             RepositoryFile.FromPath(root + "/b.txt", null).MoveTo(root + "/sub/b.txt", false);
             Assert.Equal(new[] { "c.txt" }, Names(folder));
-            Assert.Equal("hello world", RepositoryFile.FromPath(root + "/sub/b.txt", null).ReadAllText(Encoding.UTF8));
+            RepositoryFile moved = RepositoryFile.FromPath(root + "/sub/b.txt", null);
+            Assert.Equal("hello world", moved.ReadAllText(Utf8));
+            Assert.Equal(11, moved.FileInfo.Length);
             Assert.Equal(new[] { "sub" }, folder.GetFolders().Cast<RepositoryFolder>().Select(f => f.Name).ToArray());
 
             RepositoryFile.FromPath(root + "/c.txt", null).Delete();
@@ -90,6 +95,62 @@ namespace Seagull.Tests.Repository
             }
             folder.Delete(true);
             Assert.False(Seagull.Repository.Repository.CreateInstance(root, null).RootFolder.Exists());
+        }
+
+        [Fact]
+        public void WebDavLockKeepsOtherWritersOut()
+        {
+            string path = Unique("webdav://{webdav}/l{id}.txt");
+            RepositoryFile file = RepositoryFile.FromPath(path, null);
+            file.WriteAllText("1", Encoding.UTF8);
+            Assert.True(file.Lock());
+            file.WriteAllText("2", Encoding.UTF8);
+            RepositoryFile other = RepositoryFile.FromPath(path, null);
+            Assert.False(other.Lock());
+            Assert.ThrowsAny<Exception>(() => other.WriteAllText("3", Encoding.UTF8));
+            file.Unlock();
+            other.WriteAllText("3", Encoding.UTF8);
+            Assert.Equal("3", file.ReadAllText(Encoding.UTF8));
+            other.Delete();
+        }
+
+        [Fact]
+        public void AmazonS3CopyStaysInAccountAndRegionAndMoveKeepsConflicts()
+        {
+            string bucket = Unique("amazon://s3/us-east-1/b{id}");
+            Seagull.Repository.Repository.CreateInstance(bucket + "/a", null).RootFolder.Create();
+            Seagull.Repository.Repository.CreateInstance(bucket + "/b", null).RootFolder.Create();
+            RepositoryFile file = RepositoryFile.FromPath(bucket + "/a/x.txt", null);
+            file.WriteAllText("a", Encoding.UTF8);
+            Assert.Throws<Seagull.Repository.Exceptions.RepositoryException>(() => file.CopyTo(bucket.Replace("us-east-1", "eu-west-1") + "/y.txt", false));
+            Assert.Throws<Seagull.Repository.Exceptions.RepositoryException>(() => file.CopyTo(bucket.Replace("//s3/", "//other/") + "/y.txt", false));
+
+            RepositoryFile.FromPath(bucket + "/b/x.txt", null).WriteAllText("b", Encoding.UTF8);
+            Seagull.Repository.Repository.CreateInstance(bucket + "/a", null).RootFolder.MoveTo(bucket + "/b", false, null);
+            Assert.Equal("a", file.ReadAllText(Encoding.UTF8)); // not moved over b/x.txt, so a/ stays
+            Assert.Equal("b", RepositoryFile.FromPath(bucket + "/b/x.txt", null).ReadAllText(Encoding.UTF8));
+            Seagull.Repository.Repository.CreateInstance(bucket, null).RootFolder.Delete(true);
+        }
+
+        [Fact]
+        public void LibrarianKeepsRevisionsAndDeletedFiles()
+        {
+            var settings = new RepositorySettings();
+            settings.Librarian.AllowRevisionNumberIncrement = true;
+            settings.Librarian.AutoPurgeAfterDelete = false;
+            RepositoryFile file = RepositoryFile.FromPath(Unique("lib://r{id}.txt"), settings);
+            file.WriteAllText("1", Encoding.UTF8);
+            file.WriteAllText("22", Encoding.UTF8);
+            file.Refresh();
+            Assert.Equal(2, file.FileInfo.Librarian.Revision);
+            Assert.Equal("22", file.ReadAllText(Encoding.UTF8));
+
+            file.Delete();
+            Assert.False(file.Exists());
+            Assert.True(file.ExistsOrReserved(null));
+            file.Undelete(null);
+            Assert.Equal("22", file.ReadAllText(Encoding.UTF8));
+            Assert.Throws<Seagull.Repository.Exceptions.RepositoryException>(() => file.Undelete(null));
         }
     }
 }

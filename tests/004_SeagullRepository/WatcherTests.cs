@@ -20,13 +20,24 @@ namespace Seagull.Tests.Repository
         private static void Expect(BlockingCollection<string> events, string expected)
         {
             var seen = new List<string>();
+            DateTime end = DateTime.Now.AddSeconds(20);
             string e;
-            while (events.TryTake(out e, 20000))
+            while (events.TryTake(out e, (int)Math.Max(0, (end - DateTime.Now).TotalMilliseconds)))
             {
                 if (e == expected) return;
                 seen.Add(e);
             }
             Assert.True(false, expected + " was not raised; raised: " + string.Join(", ", seen));
+        }
+
+        private static string Root(string uri)
+        {
+            CloudRepositoryTests.Init();
+            string id = Guid.NewGuid().ToString("N").Substring(0, 8);
+            return uri == "local" ? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "w" + id)
+                : uri == "ftp" ? string.Format("ftp://{0}:{1}@{2}:{3}/w{4}", Settings.Get("SEAGULL_FTP_USER", "seagullftp"), Settings.Get("SEAGULL_FTP_PASSWORD", "seagullftp"),
+                    Settings.Get("SEAGULL_FTP_HOST", "127.0.0.1"), Settings.Get("SEAGULL_FTP_PORT", "2121"), id)
+                : CloudRepositoryTests.Unique(uri);
         }
 
         /// <param name="renames">
@@ -41,12 +52,7 @@ namespace Seagull.Tests.Repository
         [InlineData("amazon://s3/us-east-1/w{id}", false)]
         public void RaisesCreatedChangedRenamedDeleted(string uri, bool renames)
         {
-            CloudRepositoryTests.Init();
-            string id = Guid.NewGuid().ToString("N").Substring(0, 8);
-            string root = uri == "local" ? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "w" + id)
-                : uri == "ftp" ? string.Format("ftp://{0}:{1}@{2}:{3}/w{4}", Settings.Get("SEAGULL_FTP_USER", "seagullftp"), Settings.Get("SEAGULL_FTP_PASSWORD", "seagullftp"),
-                    Settings.Get("SEAGULL_FTP_HOST", "127.0.0.1"), Settings.Get("SEAGULL_FTP_PORT", "2121"), id)
-                : CloudRepositoryTests.Unique(uri);
+            string root = Root(uri);
             string separator = uri == "local" ? System.IO.Path.DirectorySeparatorChar.ToString() : "/";
             if (uri == "local")
                 Directory.CreateDirectory(root);
@@ -75,6 +81,32 @@ namespace Seagull.Tests.Repository
                 Expect(events, "Deleted b.txt");
             }
             folder.Delete(true);
+        }
+
+        /// <summary>With IncludeSubdirectories the polling watchers follow subfolders by their own URIs.</summary>
+        [Theory]
+        [InlineData("ftp")]
+        [InlineData("webdav://{webdav}/w{id}")]
+        [InlineData("amazon://s3/us-east-1/w{id}")]
+        public void RaisesChangesInSubfolders(string uri)
+        {
+            string root = Root(uri);
+            Seagull.Repository.Repository.CreateInstance(root, null).RootFolder.Create();
+            RepositoryFolder sub = Seagull.Repository.Repository.CreateInstance(root + "/sub", null).RootFolder;
+            sub.Create();
+            var events = new BlockingCollection<string>();
+            using (RepositoryWatcher watcher = RepositoryWatcher.CreateInstance(root, null))
+            {
+                watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.Size;
+                watcher.IncludeSubdirectories = true;
+                watcher.Created += (s, e) => events.Add("Created " + Leaf(e.FullPath));
+                watcher.Error += (s, e) => events.Add("Error " + e.Exception);
+                watcher.EnableRaisingEvents = true;
+                System.Threading.Thread.Sleep(1500);
+                RepositoryFile.FromPath(root + "/sub/x.txt", null).WriteAllText("x", Encoding.UTF8);
+                Expect(events, "Created x.txt");
+            }
+            Seagull.Repository.Repository.CreateInstance(root, null).RootFolder.Delete(true);
         }
     }
 }

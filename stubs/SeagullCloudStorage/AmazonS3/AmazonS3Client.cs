@@ -1,6 +1,7 @@
 // Stand-in for Seagull.CloudStorage.AmazonS3 (the Amazon S3 client of the cloud storage library): hands each call on to
 // AWSSDK.S3 with path-style addressing. The endpoint and keys are the account's settings in the account store
-// (endpoint=, accessKey=, secretKey=), else the settings SEAGULL_S3_ENDPOINT, AWS_ACCESS_KEY_ID and AWS_SECRET_ACCESS_KEY.
+// (endpoint=, accessKey=, secretKey=), else the settings SEAGULL_S3_URL, SEAGULL_S3_ACCESS_KEY and SEAGULL_S3_SECRET_KEY
+// (.ci/services/moto.sh).
 // A path is amazon://account/region/bucket/key.
 using System;
 using System.Collections.Generic;
@@ -73,12 +74,12 @@ namespace Seagull.CloudStorage.AmazonS3
                     var account = new CloudAccountVault().GetAccountInformation(AccountName);
                     var config = new AmazonS3Config
                     {
-                        ServiceURL = account.GetSetting("endpoint", Environment.GetEnvironmentVariable("SEAGULL_S3_ENDPOINT")),
+                        ServiceURL = account.GetSetting("endpoint", Environment.GetEnvironmentVariable("SEAGULL_S3_URL")),
                         ForcePathStyle = true,
                         AuthenticationRegion = string.IsNullOrEmpty(Region) ? "us-east-1" : Region,
                     };
-                    _s3 = new Amazon.S3.AmazonS3Client(account.GetSetting("accessKey", Environment.GetEnvironmentVariable("AWS_ACCESS_KEY_ID") ?? "test"),
-                        account.GetSetting("secretKey", Environment.GetEnvironmentVariable("AWS_SECRET_ACCESS_KEY") ?? "test"), config);
+                    _s3 = new Amazon.S3.AmazonS3Client(account.GetSetting("accessKey", Environment.GetEnvironmentVariable("SEAGULL_S3_ACCESS_KEY") ?? "test"),
+                        account.GetSetting("secretKey", Environment.GetEnvironmentVariable("SEAGULL_S3_SECRET_KEY") ?? "test"), config);
                 }
                 return _s3;
             }

@@ -259,7 +259,7 @@ namespace Seagull.Repository.Repositories.Dropbox
                     throw new RepositoryException(Resources.Msg_Repository_DestinationNull);
                 }
 
-                if (Path.HasDropboxPrefix(newFileName))
+                if (Path.HasDropboxPrefix(newFileName) || Path.HasCloudPrefix(newFileName))
                 {
                     if (!String.Equals(_dropboxClient.AccountName, SeagullDropboxClient.GetAccountNameFromUriString(newFileName), StringComparison.CurrentCultureIgnoreCase))
                     {

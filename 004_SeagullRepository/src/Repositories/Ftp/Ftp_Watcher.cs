@@ -431,8 +431,9 @@ namespace Seagull.Repository.Repositories.Ftp
 				}
 			}
 
-			var subFolder = new Ftp_Folder(subFolderInfo.FullName, RepositorySettings);
+			var subFolder = new Ftp_Folder(subFolderInfo.FullName, _rootFolder.Settings);
 			childWatcher = new Ftp_Watcher();
+			childWatcher.RepositorySettings = _rootFolder.Settings;
 			childWatcher.Path = subFolder.FullName;
 			childWatcher.IncludeSubdirectories = true;
 			childWatcher.NotifyFilter = NotifyFilter;

@@ -59,7 +59,7 @@ namespace Seagull.Repository.Repositories.WebDav
         {
             get
             {
-                return Path.GetDirectoryName(_folderObject.FullUrl);
+                return Path.GetDirectoryName(_folderObject.FullUrl.TrimEnd('/'));
             }
             protected set { base.Name = value; }
         }

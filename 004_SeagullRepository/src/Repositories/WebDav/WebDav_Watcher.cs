@@ -298,7 +298,7 @@ namespace Seagull.Repository.Repositories.WebDav
                             folder.FullName,
                             folder.Name,
                             oldPath,
-                            Pth.GetDirectoryName(item.FullUrl),
+                            Pth.GetDirectoryName(item.FullUrl.TrimEnd('/')),
                             folder
                             ));
                     }
@@ -352,7 +352,7 @@ namespace Seagull.Repository.Repositories.WebDav
                         // Deleted directory notification.
                         if(NotifingFor(NotifyFilters.DirectoryName))
                         {
-                            OnDeleted(new RepositoryWatcherEventArgs(WatcherChangeTypes.Deleted, obj.FullUrl, Pth.GetDirectoryName(obj.FullUrl), null));
+                            OnDeleted(new RepositoryWatcherEventArgs(WatcherChangeTypes.Deleted, obj.FullUrl, Pth.GetDirectoryName(obj.FullUrl.TrimEnd('/')), null));
                         }
                     }
                     else
