@@ -519,15 +519,17 @@ namespace Seagull.Forms
 							settings.Precision = NumericPrecisionType.LimitedTo;
 							break;
 						case "Maximum":
-							settings.Precision = NumericPrecisionType.Maximum;
+							settings.Precision = NumericPrecisionType.Unlimited;
 							break;
 					}
 					break;
 
-				case NumericType.Percent:
-					settings.Type = NumericType.Percent;
+				case NumericType.Percentage:
+					settings.Type = NumericType.Percentage;
 					if (dataSourceInfo.PositivePattern.HasValue)
 						settings.PositivePattern = dataSourceInfo.PositivePattern.Value;
+					if (dataSourceInfo.PadWithZeros.HasValue)
+						settings.Precision = dataSourceInfo.PadWithZeros.Value ? NumericPrecisionType.FixedAt : NumericPrecisionType.LimitedTo;
 					break;
 
 				case NumericType.Currency:
@@ -576,7 +578,7 @@ namespace Seagull.Forms
 			switch (controlElement.AttributeAsString("ButtonType", "FinishButton"))
 			{
 				case "FinishButton":
-					button.ButtonType = DataEntryButtonType.Finish;
+					button.ButtonType = DataEntryButtonType.Next;
 					button.DialogResult = DialogResult.OK;
 					if (Form != null && !hints.HasFlag(CreateControlHints.DesignMode))
 						Form.AcceptButton = button;

@@ -274,7 +274,7 @@ namespace Seagull.Forms
 							oneButton.Click += new EventHandler(OnHelpButton);
 						}
 						break;
-					case DataEntryButtonType.Previous:
+					case DataEntryButtonType.Back:
 						if (Engine.FormSequence != null && Engine.FormSequence.Count > 0)
 						{
 							oneButton.Visible = (Engine.FormSequence.Count > 1);

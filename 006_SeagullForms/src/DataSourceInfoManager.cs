@@ -186,6 +186,7 @@ namespace Seagull.Forms
                 numericDataType = currencyDataType;
                 data.NumberDataType = NumericType.Currency;
                 data.PositivePattern = currencyDataType.AttributeAsNullableInt("PositivePattern");
+                data.PadWithZeros = currencyDataType.AttributeAsNullableBool("PadWithZeros");
             }
             else if (percentageDataType != null)
             {

@@ -43,6 +43,9 @@ namespace Seagull.Forms.Controls
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            Form form = FindForm();
+            if (form != null)
+                form.FormClosed += (sender, args) => _dropDown.Dispose();
             Height = _text.PreferredHeight;
             ShowSelectedRecords();
         }

@@ -47,6 +47,7 @@ namespace Seagull.Forms.Controls
         private DataTable _table;
         private string _pendingSelection;
         private bool _updating;
+        private bool _closed;
 
         public RecordPicker()
         {
@@ -56,7 +57,12 @@ namespace Seagull.Forms.Controls
             _rows.MultiSelect = true;
             _rows.SelectionChanged += Rows_SelectionChanged;
             _rows.CellMouseDown += Rows_CellMouseDown;
-            _rows.HandleCreated += (sender, e) => BeginInvoke((MethodInvoker)ShowSelection);
+            _rows.HandleCreated += (sender, e) =>
+            {
+                // The grid makes its first row current as it is created: the selection shown again replaces it.
+                _updating = true;
+                BeginInvoke((MethodInvoker)ShowSelection);
+            };
 
             Button refresh = new Button { Text = "Refresh", AutoSize = true };
             refresh.Click += (sender, e) => { if (RefreshDataEvent != null) RefreshDataEvent(this, EventArgs.Empty); };
@@ -193,6 +199,10 @@ namespace Seagull.Forms.Controls
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            // Once the form is closed, the grid's rows are no longer the user's choice (they go as the grid is disposed).
+            Form form = FindForm();
+            if (form != null)
+                form.FormClosed += (sender, args) => _closed = true;
             ApplyView();
         }
 
@@ -310,7 +320,7 @@ namespace Seagull.Forms.Controls
 
         private void Rows_SelectionChanged(object sender, EventArgs e)
         {
-            if (_updating || SelectionMode == SelectionModeEnum.Toggle || _table == null)
+            if (_updating || SelectionMode == SelectionModeEnum.Toggle || _table == null || _closed)
                 return;
             _selected.Clear();
             foreach (DataGridViewRow row in _rows.SelectedRows)
