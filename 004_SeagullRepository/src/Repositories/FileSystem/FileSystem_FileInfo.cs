@@ -4,6 +4,7 @@ using Seagull.Repository.Interfaces;
 using System.IO;
 using Seagull.Framework.Utility;
 using Seagull.Repository.Exceptions;
+using Seagull.Repository.Common;
 using Seagull.Repository.Properties;
 
 namespace Seagull.Repository.Repositories.FileSystem

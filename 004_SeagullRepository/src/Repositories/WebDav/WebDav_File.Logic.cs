@@ -1,8 +1,10 @@
 using Seagull.CloudStorage;
 using Seagull.Drawing.Imaging;
 using Seagull.Framework;
+using Seagull.Repository.Caching;
 using Seagull.Repository.Exceptions;
 using Seagull.Repository.Helpers;
+using Seagull.Repository.Modeling;
 using System;
 using System.IO;
 using System.Threading;
