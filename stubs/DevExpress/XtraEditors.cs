@@ -1,6 +1,6 @@
 // Stand-in for DevExpress.XtraEditors and .Popup (DevExpress WinForms suite, not served), built on System.Windows.Forms:
 // MemoEdit (a multi-line text box whose changes can be vetted), MemoExEdit (a text box with a drop-down button
-// opening a MemoExPopupForm that edits the text in a memo; OK or Ctrl+Enter takes the text, Cancel or Esc drops it)
+// opening a MemoExPopupForm that edits the text in a memo, where typing goes; OK or Ctrl+Enter takes the text, Cancel or Esc drops it)
 // and SearchControl (a text box that filters its client a moment after the last key stroke).
 using System;
 using System.Drawing;
@@ -102,6 +102,14 @@ namespace DevExpress.XtraEditors
         public bool IsPopupOpen
         {
             get { return _popup != null && _popup.Visible; }
+        }
+
+        /// <summary>As in DevExpress, the text is edited in the popup: typed characters do not go into the edit box.</summary>
+        protected override void OnKeyPress(KeyPressEventArgs e)
+        {
+            base.OnKeyPress(e);
+            if (!char.IsControl(e.KeyChar) || e.KeyChar == '\b')
+                e.Handled = true;
         }
 
         protected virtual void DoShowPopup()
