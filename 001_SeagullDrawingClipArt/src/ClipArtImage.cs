@@ -40,16 +40,6 @@ namespace Seagull.Drawing.ClipArt
             return image;
         }
 
-        public string Name
-        {
-            get { return _item.Name; }
-        }
-
-        public PictureCollectionItem Item
-        {
-            get { return _item; }
-        }
-
         public Image Preview
         {
             get { return _preview; }

@@ -11,7 +11,7 @@ namespace Seagull.Forms.Controls
         /// <summary>
         /// Shows, at the location in the grid, a menu of the view's columns; choosing one shows or hides it.
         /// </summary>
-        public static ContextMenuStrip ShowDataEntryGridViewColumnMenu(DataEntryGridView view, object column, Point location)
+        public static void ShowDataEntryGridViewColumnMenu(DataEntryGridView view, object column, Point location)
         {
             ContextMenuStrip menu = new ContextMenuStrip();
             foreach (DataGridViewColumn gridColumn in view.Columns)
@@ -23,7 +23,6 @@ namespace Seagull.Forms.Controls
             }
             menu.Closed += (sender, e) => menu.BeginInvoke((MethodInvoker)menu.Dispose);
             menu.Show(view.GridControl, location);
-            return menu;
         }
     }
 }

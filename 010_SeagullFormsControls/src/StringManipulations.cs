@@ -10,10 +10,6 @@ namespace Seagull.Forms.Controls
         /// </summary>
         public static string PadToMinimum(string value, int minLength, string padCharacter, PadAlignment padAlignment)
         {
-            if (string.IsNullOrEmpty(padCharacter))
-            {
-                return value;
-            }
             return padAlignment == PadAlignment.Left ? value.PadLeft(minLength, padCharacter[0]) : value.PadRight(minLength, padCharacter[0]);
         }
     }

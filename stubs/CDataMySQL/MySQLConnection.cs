@@ -31,9 +31,7 @@ namespace System.Data.CData.MySQL
         }
         public override void Close() => _connection.Close();
         public override void ChangeDatabase(string databaseName) => _connection.ChangeDatabase(databaseName);
-        public new DbTransaction BeginTransaction(IsolationLevel isolationLevel) => _connection.BeginTransaction(isolationLevel);
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => _connection.BeginTransaction(isolationLevel);
-        public new DbCommand CreateCommand() => _connection.CreateCommand();
         protected override DbCommand CreateDbCommand() => _connection.CreateCommand();
         public override DataTable GetSchema() => _connection.GetSchema();
         public override DataTable GetSchema(string collectionName) => GetSchema(collectionName, null);

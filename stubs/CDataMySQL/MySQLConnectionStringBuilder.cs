@@ -16,13 +16,11 @@ namespace System.Data.CData.MySQL
 
         private string Get(string key) => TryGetValue(key, out object value) ? value.ToString() : "";
 
-        /// <summary>The connection string MySqlConnector takes: CData's runtime key and license left out.</summary>
+        /// <summary>The connection string MySqlConnector takes: CData's runtime key left out.</summary>
         internal static string Driver(string connectionString)
         {
             var builder = new DbConnectionStringBuilder { ConnectionString = connectionString ?? "" };
             builder.Remove("RTK");
-            builder.Remove("Runtime License");
-            builder.Remove("RuntimeLicense");
             return builder.ConnectionString;
         }
     }

@@ -12,8 +12,7 @@ namespace DevExpress.XtraEditors.Controls
     public enum PopupCloseMode
     {
         Normal,
-        Cancel,
-        Immediate
+        Cancel
     }
 
     public enum WeekNumberRule

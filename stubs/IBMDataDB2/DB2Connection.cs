@@ -1,6 +1,6 @@
 // Stand-in for IBM.Data.DB2.DB2Connection (IBM Data Server provider for DB2 and Informix: no net48 package served,
-// no such server here): hands on to Npgsql against PostgreSQL. "Server=host[:port]", "Database", "User ID"/"UID"
-// and "Password"/"PWD" become Npgsql's keys.
+// no such server here): hands on to Npgsql against PostgreSQL. "Server=host[:port]", "Database", "User ID"
+// and "Password" become Npgsql's keys.
 using System;
 using System.Data;
 using System.Data.Common;
@@ -109,8 +109,8 @@ namespace IBM.Data.DB2
                 if (hostAndPort.Length > 1) target.Port = int.Parse(hostAndPort[1]);
             }
             if (source.TryGetValue("Database", out object database)) target.Database = database.ToString();
-            if (source.TryGetValue("User ID", out object user) || source.TryGetValue("UID", out user)) target.Username = user.ToString();
-            if (source.TryGetValue("Password", out object password) || source.TryGetValue("PWD", out password)) target.Password = password.ToString();
+            if (source.TryGetValue("User ID", out object user)) target.Username = user.ToString();
+            if (source.TryGetValue("Password", out object password)) target.Password = password.ToString();
             return target.ConnectionString;
         }
     }

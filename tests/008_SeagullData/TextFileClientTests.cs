@@ -60,20 +60,7 @@ namespace Seagull.Tests.Data
             string xml = "<DatabaseSetup><DatabaseConnections><DatabaseConnection Name=\"@Data\" Type=\"" + type + "\">" + System.Security.SecurityElement.Escape(connectionString) +
                 "</DatabaseConnection></DatabaseConnections><RecordSets><RecordSet Name=\"Data\" Connection=\"@Data\" Primary=\"true\"><SelectCommand ProviderParameters=\"" +
                 providerParameters + "\">" + System.Security.SecurityElement.Escape(select) + "</SelectCommand><LastKnownSchema>" + schema + "</LastKnownSchema></RecordSet></RecordSets></DatabaseSetup>";
-            var recordSet = new RecordSet(xml, new RecordSetOptions { DatabaseConnectionsPath = Path.GetTempPath() });
-            Assert.False(recordSet.HasError, recordSet.ErrorCode + " " + recordSet.ErrorMessage);
-
-            var rows = new List<string>();
-            while (recordSet.Read())
-            {
-                rows.Add(string.Join("|", Enumerable.Range(0, recordSet.NumColumns).Select(column =>
-                {
-                    recordSet.GetString(new FieldKey(0, column), out string data);
-                    return data;
-                })));
-            }
-            recordSet.Close();
-            return rows;
+            return RecordSetTests.Rows(new RecordSet(xml, new RecordSetOptions { DatabaseConnectionsPath = Path.GetTempPath() }));
         }
 
         [Fact]

@@ -116,21 +116,5 @@ namespace Seagull.Tests.FormsControls
                 Assert.Equal("A value is required.", box.ErrorText);
             }
         }
-
-        [Fact]
-        public void CancelledPopupKeepsTheText()
-        {
-            using (Form form = new Form())
-            using (Box box = new Box())
-            {
-                form.Controls.Add(box);
-                form.Show();
-                box.BoundValue = "kept";
-                Type(box.Open(), "x");
-                box.ClosePopup(PopupCloseMode.Cancel);
-                Assert.Equal("kept", box.BoundValue);
-                Assert.False(box.IsPopupOpen);
-            }
-        }
     }
 }

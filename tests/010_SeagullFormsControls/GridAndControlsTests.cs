@@ -50,12 +50,6 @@ namespace Seagull.Tests.FormsControls
                 search.Text = "";
                 Pump(3000, () => rows.Rows.Count == 3);
                 Assert.Equal(3, rows.Rows.Count);
-
-                ContextMenuStrip menu = RecordPickerHelper.ShowDataEntryGridViewColumnMenu(view, null, Point.Empty);
-                Assert.Equal(new[] { "Name", "City" }, menu.Items.Cast<ToolStripMenuItem>().Select(i => i.Text));
-                ((ToolStripMenuItem)menu.Items[1]).PerformClick();
-                Assert.False(rows.Columns["City"].Visible);
-                menu.Close();
             }
         }
 

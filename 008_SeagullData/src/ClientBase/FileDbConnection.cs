@@ -96,7 +96,7 @@ namespace Seagull.Data.ClientBase
 
 		public Type GetFieldType(string fieldName)
 		{
-			int index = Table.IndexOf(SelectStatement.ColumnName(fieldName));
+			int index = Table.IndexOf(DatabaseParser.ParseBracketedFieldName(fieldName ?? string.Empty)?.ColumnName);
 			return (index < 0) ? null : Table.ColumnTypes[index];
 		}
 

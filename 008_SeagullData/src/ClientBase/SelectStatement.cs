@@ -105,15 +105,6 @@ namespace Seagull.Data.ClientBase
 		}
 
 		/// <summary>
-		/// The column name of a field name like [table].[column] or [column].
-		/// </summary>
-		public static string ColumnName(string fieldName)
-		{
-			Token last = Tokenize(fieldName ?? string.Empty).LastOrDefault(token => !token.IsSymbol("."));
-			return last?.Text;
-		}
-
-		/// <summary>
 		/// Runs the statement on the table: filters, sorts, takes the first TOP rows and selects the fields.
 		/// </summary>
 		public DataTable Execute(FileTable table)

@@ -40,7 +40,7 @@ namespace Seagull.Data.CommonDialogs.Utility
                 form.AcceptButton = ok;
                 form.CancelButton = cancel;
 
-                IWin32Window ownerWindow = owner == IntPtr.Zero ? null : new OwnerWindow(owner);
+                IWin32Window ownerWindow = owner == IntPtr.Zero ? null : new WindowWrapper(owner);
                 if (form.ShowDialog(ownerWindow) != DialogResult.OK)
                 {
                     return null;
@@ -48,13 +48,6 @@ namespace Seagull.Data.CommonDialogs.Utility
 
                 return Base64Encryptor.Encrypt(userName.Text + "\u0001" + password.Text);
             }
-        }
-
-        private class OwnerWindow : IWin32Window
-        {
-            public OwnerWindow(IntPtr handle) { Handle = handle; }
-
-            public IntPtr Handle { get; }
         }
     }
 }
