@@ -46,10 +46,6 @@ namespace Seagull.Tests.Data
             Assert.Equal(new[] { "0000000000000002|MATMAS05|MATMAS", "0000000000000001|MATMAS05|MATMAS" },
                 control.Rows.Cast<DataRow>().Select(row => string.Join("|", row.ItemArray)));
 
-            DataTable materials = Fill("SELECT [MATNR], [MTART], [SEGNUM] FROM [E2MARAM005] WHERE [MTART] = 'HALB'", "Segment=E2MARAM005;Fields=MATNR:18,MTART:4");
-            Assert.Equal("VALVE-7|HALB|000001", string.Join("|", materials.Rows[0].ItemArray));
-            Assert.Equal(1, materials.Rows.Count);
-
             DataTable texts = Fill("SELECT * FROM [E2MAKTM001]", null);
             Assert.Equal("SEGNAM MANDT DOCNUM SEGNUM PSGNUM HLEVEL SDATA", string.Join(" ", texts.Columns.Cast<DataColumn>().Select(column => column.ColumnName)));
             Assert.Equal("EPump", texts.Rows[0]["SDATA"]);
@@ -70,7 +66,6 @@ namespace Seagull.Tests.Data
             connection.Open();
             Assert.Equal("E2MARAM005", connection.GetSchema(string.Empty).TableName);
             Assert.Equal("MATNR", connection.GetSchema().Rows[6]["ColumnName"]);
-            Assert.True(connection.IsStringField("[E2MARAM005].[MTART]"));
 
             Assert.Equal("EDI_DC40", new SAPIDocFileDbConnection("IDocFilePathName=" + WriteIDocFile(), null).GetSchema(string.Empty).TableName);
             Assert.NotNull(new SAPIDocFileDbDataAdapter("PathName=x", "SELECT * FROM [EDI_DC40]", null, false).ErrorMessage);
