@@ -228,7 +228,7 @@ namespace Seagull.Forms.Controls
                     // Convert control location to form client coordinates
                     var formPoint = form.PointToClient(control.Parent.PointToScreen(control.Location));
                     e.Graphics.TranslateTransform(-formPoint.X, -formPoint.Y);
-                    mi.Invoke(form, new object[] { form, e });
+                    mi.Invoke(form, new object[] { form, new PaintEventArgs(e.Graphics, new Rectangle(e.ClipRectangle.X + formPoint.X, e.ClipRectangle.Y + formPoint.Y, e.ClipRectangle.Width, e.ClipRectangle.Height)) });
                     e.Graphics.TranslateTransform(formPoint.X, formPoint.Y);
                 }
             }
