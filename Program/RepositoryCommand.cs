@@ -54,9 +54,14 @@ namespace Program
                     Console.WriteLine(RepositoryFile.FromPath(uri, settings).Rename(argument));
                     return 0;
                 case "delete":
-                    RepositoryFile target = RepositoryFile.FromPath(uri, settings);
-                    if (target.Exists()) target.Delete();
-                    else RepositoryFolder.FromPath(uri, settings).Delete(true);
+                    // A folder first: some file classes (Dropbox) also find folders, some (S3) refuse a bucket;
+                    // a WebDAV server may refuse to list a file as a folder.
+                    RepositoryFolder folderToDelete = RepositoryFolder.FromPath(uri, settings);
+                    bool isFolder;
+                    try { isFolder = folderToDelete.Exists(); }
+                    catch (Exception) { isFolder = false; }
+                    if (isFolder) folderToDelete.Delete(true);
+                    else RepositoryFile.FromPath(uri, settings).Delete();
                     return 0;
                 case "mkdir":
                     RepositoryFolder.FromPath(uri, settings).Create();
