@@ -19,9 +19,9 @@ namespace Seagull.Tests.Repository
             Settings.Get("SEAGULL_FTP_HOST", "127.0.0.1"), Settings.Get("SEAGULL_FTP_PORT", "2121"));
 
         /// <summary>A new, created folder on the server.</summary>
-        internal static string NewFolder()
+        internal static string NewFolder(string server = null)
         {
-            string folder = Server + "/t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string folder = (server ?? Server) + "/t" + Guid.NewGuid().ToString("N").Substring(0, 8);
             RepositoryFolder.FromPath(folder, null).Create();
             return folder;
         }
@@ -29,7 +29,13 @@ namespace Seagull.Tests.Repository
         [Fact]
         public void Ftp_WriteAppendReadListCopyRenameMoveDelete()
         {
-            string root = NewFolder();
+            WriteAppendReadListCopyRenameMoveDelete(Server, root => "c.txt");
+        }
+
+        /// <summary>The round trip of a remote server's files and folders; the rename target is made from the folder.</summary>
+        internal static void WriteAppendReadListCopyRenameMoveDelete(string server, Func<string, string> renameTarget)
+        {
+            string root = NewFolder(server);
             RepositoryFile file = RepositoryFile.FromPath(root + "/a.txt", null);
             file.WriteAllText("hello", Utf8);
             file.AppendText(" world", Utf8);
@@ -42,7 +48,7 @@ namespace Seagull.Tests.Repository
             Assert.Equal(new[] { "a.txt" }, folder.GetFiles("*.txt").Select(f => f.Name));
 
             RepositoryFile copy = RepositoryFile.FromPath(root + "/sub/b.txt", null);
-            copy.Rename("c.txt");
+            copy.Rename(renameTarget(root));
             copy.MoveTo(root + "/d.txt", false);
             file.Delete();
             RepositoryFolder.FromPath(root + "/sub", null).Delete(true);

@@ -22,35 +22,13 @@ namespace Seagull.Tests.Repository
         /// <summary>A new, created folder in the user's home.</summary>
         internal static string NewFolder()
         {
-            string folder = Server + "/t" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            RepositoryFolder.FromPath(folder, null).Create();
-            return folder;
+            return FtpRepositoryTests.NewFolder(Server);
         }
 
         [Fact]
         public void Sftp_WriteAppendReadListCopyRenameMoveDelete()
         {
-            string root = NewFolder();
-            RepositoryFile file = RepositoryFile.FromPath(root + "/a.txt", null);
-            file.WriteAllText("hello", Utf8);
-            file.AppendText(" world", Utf8);
-            Assert.Equal("hello world", RepositoryFile.FromPath(root + "/a.txt", null).ReadAllText(Utf8));
-
-            RepositoryFolder.FromPath(root + "/sub", null).Create();
-            file.CopyTo(root + "/sub/b.txt", false);
-            RepositoryFolder folder = RepositoryFolder.FromPath(root, null);
-            Assert.Equal(new[] { "sub" }, folder.GetFolders().Select(f => f.Name));
-            Assert.Equal(new[] { "a.txt" }, folder.GetFiles("*.txt").Select(f => f.Name));
-
-            RepositoryFile copy = RepositoryFile.FromPath(root + "/sub/b.txt", null);
-            copy.Rename(root + "/sub/c.txt");
-            copy.MoveTo(root + "/d.txt", false);
-            file.Delete();
-            RepositoryFolder.FromPath(root + "/sub", null).Delete(true);
-            Assert.Equal(new[] { "d.txt" }, folder.GetFiles().Select(f => f.Name));
-            Assert.Equal(11, folder.GetFiles()[0].FileInfo.Length);
-            folder.Delete(true);
-            Assert.False(folder.Exists());
+            FtpRepositoryTests.WriteAppendReadListCopyRenameMoveDelete(Server, root => root + "/sub/c.txt");
         }
 
         [Fact]

@@ -40,10 +40,5 @@ namespace Seagull.Repository.FileTargets
                 return settings;
             }
         }
-
-        public override string ToString()
-        {
-            return RootPath;
-        }
     }
 }

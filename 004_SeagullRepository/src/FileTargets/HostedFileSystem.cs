@@ -43,6 +43,11 @@ namespace Seagull.Repository.FileTargets
                 && string.Equals(UserName, fs.UserName, StringComparison.CurrentCulture);
         }
 
+        public override string ToString()
+        {
+            return RootPath;
+        }
+
         /// <summary>A copy with its own password.</summary>
         public override FileSystem Clone()
         {
