@@ -12,6 +12,11 @@ namespace Program
         /// <summary>Searches clip art (001) through the proxy SEAGULL_CLIPART_PROXY names; prints each picture's id and name, then how the search ended.</summary>
         private static int ClipArt(string[] args)
         {
+            if (args.Length == 0 || string.IsNullOrEmpty(args[0]))
+            {
+                Console.Error.WriteLine("clipart: nothing to search; usage: Program clipart " + _commands["clipart"].Key);
+                return 2;
+            }
             string proxy = Environment.GetEnvironmentVariable("SEAGULL_CLIPART_PROXY");
             if (!string.IsNullOrEmpty(proxy))
                 WebRequest.DefaultWebProxy = new WebProxy(proxy, true);
@@ -24,7 +29,7 @@ namespace Program
                     Console.WriteLine("{0}\t{1}\t{2}", item.MetaData["id"], item.Name, e.Refreshed ? "server" : "cache");
             };
             controller.OnSearchFinished += (sender, e) => { end = e; finished.Set(); };
-            controller.Search(args.Length > 0 ? args[0] : string.Empty, args.Length > 1 && args[1] == "refresh");
+            controller.Search(args[0], args.Length > 1 && args[1] == "refresh");
             finished.WaitOne();
             Console.WriteLine(end.Exception == null ? "finished" : "failed: " + end.Exception.Message);
             return end.Exception == null ? 0 : 1;
