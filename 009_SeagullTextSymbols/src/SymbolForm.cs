@@ -1751,10 +1751,7 @@ namespace Seagull.Text.Symbols
 		private void _modelessForm_CharacterInsertedEventHandler(object from, RecentCharacter character)
 		{
 			RecentCharacter newArgs = new RecentCharacter(character);
-			if (CharacterInsertedEventHandler != null)
-			{
-				BeginInvoke(CharacterInsertedEventHandler, new object[] { from, newArgs });
-			}
+			BeginInvoke(CharacterInsertedEventHandler, new object[] { from, newArgs });
 		}
 
 		/// <summary>
@@ -1772,10 +1769,7 @@ namespace Seagull.Text.Symbols
 				}
 				ModelessVisible = !_modelessVisible;
 			}
-			if (_modelessVisibilityChanged != null)
-			{
-				BeginInvoke(_modelessVisibilityChanged, sender, e);
-			}
+			BeginInvoke(_modelessVisibilityChanged, sender, e);
 		}
 
 		/// <summary>

@@ -13,6 +13,7 @@ namespace Seagull.Tests.Repository
     {
         private static readonly Encoding Utf8 = new UTF8Encoding(false);
         private readonly string _root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "seagull-local-" + Guid.NewGuid().ToString("N"));
+        private readonly string _currentDirectory = Directory.GetCurrentDirectory();
 
         public LocalRepositoryTests()
         {
@@ -21,6 +22,8 @@ namespace Seagull.Tests.Repository
 
         public void Dispose()
         {
+            // A CopyTo or MoveTo that throws leaves the current directory in the source file's folder.
+            Directory.SetCurrentDirectory(_currentDirectory);
             Directory.Delete(_root, true);
         }
 

@@ -8,19 +8,6 @@ namespace Seagull.Tests.FormsControls
 {
     public class FocusControllerTests
     {
-        private sealed class FocusBox : TextBox, IFocusControl
-        {
-            public bool ChangeFocusByArrowKeys { get; set; }
-            public bool ChangeFocusAtMaxLength { get; set; }
-            public bool ChangeFocusAfterScan { get; set; }
-            public FocusController FocusController { get; set; }
-
-            public void AttachFocusController()
-            {
-                FocusController = new FocusController(this, this);
-            }
-        }
-
         private static void Raise(Control control, string method, object args)
         {
             typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new[] { args });
@@ -31,9 +18,10 @@ namespace Seagull.Tests.FormsControls
         {
             using (Form form = new Form())
             {
-                FocusBox first = new FocusBox { MaxLength = 3, ChangeFocusAtMaxLength = true, ChangeFocusByArrowKeys = true, ChangeFocusAfterScan = true };
-                FocusBox second = new FocusBox { Top = 30 };
-                FocusBox third = new FocusBox { Top = 60 };
+                // As DataEntryControlFactory.ApplyFocusBehavior joins them: the settings, then AttachFocusController.
+                DataEntryTextBox first = new DataEntryTextBox { ValidationSettings = new ValidationSettings { MaxLength = 3 }, ChangeFocusAtMaxLength = true, ChangeFocusByArrowKeys = true, ChangeFocusAfterScan = true };
+                DataEntryTextBox second = new DataEntryTextBox { Top = 30 };
+                DataEntryTextBox third = new DataEntryTextBox { Top = 60 };
                 form.Controls.AddRange(new Control[] { first, second, third });
                 first.AttachFocusController();
                 second.AttachFocusController();

@@ -502,17 +502,11 @@ namespace Seagull.Repository.Repositories.FileSystem
             //Used for relative operation
             string currentDir = System.IO.Directory.GetCurrentDirectory();
             System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
-            try
+            if (!FileUtility.CopyFileEx(_realFileName, destination, overwrite, cancelToken))
             {
-                if (!FileUtility.CopyFileEx(_realFileName, destination, overwrite, cancelToken))
-                {
-                    ThrowIfWin32Error();
-                }
+                ThrowIfWin32Error();
             }
-            finally
-            {
-                System.IO.Directory.SetCurrentDirectory(currentDir);
-            }
+            System.IO.Directory.SetCurrentDirectory(currentDir);
             
             //Check the return target is correctly built (relative or not)
             return new FileSystem_File(destination, Settings);
@@ -534,18 +528,12 @@ namespace Seagull.Repository.Repositories.FileSystem
             //Used for relative operation
             string currentDir = System.IO.Directory.GetCurrentDirectory();
             System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
-            try
+            if (!FileUtility.MoveFileEx(_realFileName, destination, overwrite, cancelToken))
             {
-                if (!FileUtility.MoveFileEx(_realFileName, destination, overwrite, cancelToken))
-                {
-                    ThrowIfWin32Error();
-                }
-                ChangeName(destination);
+                ThrowIfWin32Error();
             }
-            finally
-            {
-                System.IO.Directory.SetCurrentDirectory(currentDir);
-            }
+            ChangeName(destination);
+            System.IO.Directory.SetCurrentDirectory(currentDir);
 
             Refresh(null);
         }
