@@ -37,10 +37,21 @@ namespace Seagull.Forms.Controls
         /// </summary>
         public static void EnableTreatEnterKeyAsTab(Control control, bool enable)
         {
+            control.PreviewKeyDown -= EnterKeyAsInputKey;
             control.KeyDown -= EnterKeyAsTab;
             if (enable)
             {
+                control.PreviewKeyDown += EnterKeyAsInputKey;
                 control.KeyDown += EnterKeyAsTab;
+            }
+        }
+
+        /// <summary>Keeps Enter from the form's accept button, so that it reaches the control's KeyDown.</summary>
+        private static void EnterKeyAsInputKey(object sender, PreviewKeyDownEventArgs e)
+        {
+            if (e.KeyCode == Keys.Enter && !e.Control && !e.Alt)
+            {
+                e.IsInputKey = true;
             }
         }
 

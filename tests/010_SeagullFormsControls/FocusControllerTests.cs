@@ -1,5 +1,5 @@
+using System;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Seagull.Forms.Controls;
 using Xunit;
@@ -13,16 +13,31 @@ namespace Seagull.Tests.FormsControls
             typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new[] { args });
         }
 
+        /// <summary>What the message loop does with a key press: the control and the form's accept button see it first, then KeyDown.</summary>
+        private static void Press(Control control, Keys key)
+        {
+            Message message = Message.Create(control.Handle, 0x100 /* WM_KEYDOWN */, (IntPtr)key, IntPtr.Zero);
+            if (control.PreProcessControlMessage(ref message) != PreProcessControlState.MessageProcessed)
+            {
+                typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { message });
+            }
+        }
+
         [Fact]
         public void MovesTheFocusAsTheSettingsAsk()
         {
             using (Form form = new Form())
             {
-                // As DataEntryControlFactory.ApplyFocusBehavior joins them: the settings, then AttachFocusController.
+                // As DataEntryControlFactory.ApplyFocusBehavior joins them: the settings, then AttachFocusController;
+                // the keys go through the message loop, where the form's accept button takes Enter first.
                 DataEntryTextBox first = new DataEntryTextBox { ValidationSettings = new ValidationSettings { MaxLength = 3 }, ChangeFocusAtMaxLength = true, ChangeFocusByArrowKeys = true, ChangeFocusAfterScan = true };
                 DataEntryTextBox second = new DataEntryTextBox { Top = 30 };
                 DataEntryTextBox third = new DataEntryTextBox { Top = 60 };
-                form.Controls.AddRange(new Control[] { first, second, third });
+                Button accept = new Button { Top = 90 };
+                bool accepted = false;
+                accept.Click += delegate { accepted = true; };
+                form.Controls.AddRange(new Control[] { first, second, third, accept });
+                form.AcceptButton = accept;
                 first.AttachFocusController();
                 second.AttachFocusController();
                 FocusController.EnableTreatEnterKeyAsTab(second, true);
@@ -35,15 +50,15 @@ namespace Seagull.Tests.FormsControls
                 first.Text = "abc";
                 Assert.Same(second, form.ActiveControl);
 
-                KeyEventArgs enter = new KeyEventArgs(Keys.Enter);
-                Raise(second, "OnKeyDown", enter);
+                Press(second, Keys.Enter);
                 Assert.Same(third, form.ActiveControl);
-                Assert.True(enter.SuppressKeyPress);
-                Raise(second, "OnKeyDown", new KeyEventArgs(Keys.Down));
-                Assert.Same(third, form.ActiveControl);
+                Assert.False(accepted);
+                second.Focus();
+                Press(second, Keys.Down);
+                Assert.Same(second, form.ActiveControl);
 
                 first.Focus();
-                Raise(first, "OnKeyDown", new KeyEventArgs(Keys.Down));
+                Press(first, Keys.Down);
                 Assert.Same(second, form.ActiveControl);
 
                 first.Focus();
