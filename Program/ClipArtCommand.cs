@@ -13,10 +13,7 @@ namespace Program
         private static int ClipArt(string[] args)
         {
             if (args.Length == 0 || string.IsNullOrEmpty(args[0]))
-            {
-                Console.Error.WriteLine("clipart: nothing to search; usage: Program clipart " + _commands["clipart"].Key);
-                return 2;
-            }
+                return Usage("clipart");
             string proxy = Environment.GetEnvironmentVariable("SEAGULL_CLIPART_PROXY");
             if (!string.IsNullOrEmpty(proxy))
                 WebRequest.DefaultWebProxy = new WebProxy(proxy, true);

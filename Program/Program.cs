@@ -23,6 +23,13 @@ namespace Program
             return true;
         }
 
+        /// <summary>Prints the arguments a command takes and returns the exit code of a mistaken command line.</summary>
+        private static int Usage(string command)
+        {
+            Console.Error.WriteLine("usage: Program " + command + " " + _commands[command].Key);
+            return 2;
+        }
+
         #endregion
 
         [STAThread]

@@ -19,7 +19,7 @@ namespace Program
             int keyIndex = Array.IndexOf(args, "--key");
             string keyFile = keyIndex >= 0 && keyIndex + 1 < args.Length ? args[keyIndex + 1] : null;
             if (keyIndex >= 0) args = args.Where((a, i) => i != keyIndex && i != keyIndex + 1).ToArray();
-            if (args.Length < 2) return Usage();
+            if (args.Length < 2) return Usage("repository");
             string verb = args[0], uri = args[1], argument = args.Length > 2 ? args[2] : null;
             var settings = new RepositorySettings();
             settings.Authorization.PublicKeyFile = keyFile;
@@ -41,14 +41,14 @@ namespace Program
                     return 0;
                 case "copy":
                 case "move":
-                    if (argument == null) return Usage();
+                    if (argument == null) return Usage("repository");
                     var source = new FileTarget { FileSystem = FileSystemOf(uri, keyFile), Path = uri };
                     var destination = new FileTarget { FileSystem = FileSystemOf(argument, keyFile), Path = argument };
                     if (verb == "copy") FileTarget.Copy(source, destination, true, null);
                     else FileTarget.Move(source, destination, true, null);
                     return 0;
                 case "rename":
-                    if (argument == null) return Usage();
+                    if (argument == null) return Usage("repository");
                     if (!argument.Contains("://") && !System.IO.Path.IsPathRooted(argument))
                         argument = RepositoryPath.Combine(RepositoryPath.GetDirectory(uri), argument);
                     Console.WriteLine(RepositoryFile.FromPath(uri, settings).Rename(argument));
@@ -67,14 +67,8 @@ namespace Program
                     RepositoryFolder.FromPath(uri, settings).Create();
                     return 0;
                 default:
-                    return Usage();
+                    return Usage("repository");
             }
-        }
-
-        private static int Usage()
-        {
-            Console.Error.WriteLine("usage: Program repository " + _commands["repository"].Key);
-            return 2;
         }
 
         /// <summary>The file system a path lies in, with the host and credentials its URI names.</summary>
