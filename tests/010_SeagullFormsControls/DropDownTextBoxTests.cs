@@ -27,7 +27,7 @@ namespace Seagull.Tests.FormsControls
             }
         }
 
-        private static void Raise(Control control, string method, object args)
+        internal static void Raise(Control control, string method, object args)
         {
             typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new[] { args });
         }

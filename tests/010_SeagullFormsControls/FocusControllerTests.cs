@@ -8,11 +8,6 @@ namespace Seagull.Tests.FormsControls
 {
     public class FocusControllerTests
     {
-        private static void Raise(Control control, string method, object args)
-        {
-            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new[] { args });
-        }
-
         /// <summary>What the message loop does with a key press: the control and the form's accept button see it first, then KeyDown.</summary>
         private static void Press(Control control, Keys key)
         {
@@ -62,12 +57,12 @@ namespace Seagull.Tests.FormsControls
                 Assert.Same(second, form.ActiveControl);
 
                 first.Focus();
-                Raise(first, "OnKeyPress", new KeyPressEventArgs('1'));
+                DropDownTextBoxTests.Raise(first, "OnKeyPress", new KeyPressEventArgs('1'));
                 GridAndControlsTests.Pump(300);
                 Assert.Same(first, form.ActiveControl);
                 foreach (char c in "4006381333931")
                 {
-                    Raise(first, "OnKeyPress", new KeyPressEventArgs(c));
+                    DropDownTextBoxTests.Raise(first, "OnKeyPress", new KeyPressEventArgs(c));
                 }
                 GridAndControlsTests.Pump(1000, () => form.ActiveControl != first);
                 Assert.Same(second, form.ActiveControl);
