@@ -98,11 +98,14 @@ namespace Seagull.Drawing.ClipArt.Collections.OpenClipArt
                 }
             }
 
-            if (!String.IsNullOrEmpty(searchString))
             {
                 try
                 {
-                    if (!refresh)
+                    if (String.IsNullOrEmpty(searchString))
+                    {
+                        // nothing to search for
+                    }
+                    else if (!refresh)
                     {
                         // see if we already have a cache result
                         Cache.ImageSearchCacheController searchCache = Cache.ImageSearchCacheController.GetCacheController();
