@@ -58,6 +58,7 @@ namespace Seagull.Drawing.ClipArt.Collections.OpenClipArt
             {
                 MemoryStream memory = new MemoryStream();
                 stream.CopyTo(memory);
+                memory.Position = 0;
                 thumbnail = Image.FromStream(memory);
             }
 
