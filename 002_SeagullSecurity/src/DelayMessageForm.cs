@@ -52,6 +52,7 @@ namespace Seagull.Security
                 Thread.Sleep(1000);
                 worker.ReportProgress(++i);
             }
+            timeRunning = false;
         }
 
         void delayWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
