@@ -306,27 +306,28 @@ namespace Seagull.Security
             if ((buttonTexts == null) || (buttonTexts.Length == 0)) return;
 
             // update texts 
+            int first = m_buttons.Length - m_resultButtons.Count;
             if (!String.IsNullOrEmpty(buttonTexts[0]))
             {
-                m_leftButton.Text = buttonTexts[0];
+                m_buttons[first].Text = buttonTexts[0];
             }
 
             //----------
             if (buttonTexts.Length < 2) return;
             //----------
 
-            if (!String.IsNullOrEmpty(buttonTexts[1]))
+            if ((first + 1 < m_buttons.Length) && !String.IsNullOrEmpty(buttonTexts[1]))
             {
-                m_centerButton.Text = buttonTexts[1];
+                m_buttons[first + 1].Text = buttonTexts[1];
             }
 
             //----------
             if (buttonTexts.Length < 3) return;
             //----------
 
-            if (!String.IsNullOrEmpty(buttonTexts[2]))
+            if ((first + 2 < m_buttons.Length) && !String.IsNullOrEmpty(buttonTexts[2]))
             {
-                m_rightButtons.Text = buttonTexts[2];
+                m_buttons[first + 2].Text = buttonTexts[2];
             }
         }
 
