@@ -221,11 +221,12 @@ namespace Seagull.Security
 			if (!SystemDatabase.Configured)
 				return;
 
-			if (!force && _lastDynamicUpdateTime.AddSeconds(pollFrequency) >= DateTime.Now)
+			if (!force && _lastDynamicUpdateTime.AddMilliseconds(pollFrequency) >= DateTime.Now)
 			{
 				return;
 			}
 
+			_lastDynamicUpdateTime = DateTime.Now;
 			int updateTime = SystemDatabase.GetLastLibFileStateLastUpdate();
 
 			if (updateTime > _lastDynamicPermission)
