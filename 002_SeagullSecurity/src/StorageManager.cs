@@ -385,14 +385,14 @@ namespace Seagull.Security
             catch
             {
                 // We couldn't save stuff the normal way, probably a security error, so fall back to helper class
-                this.SafeExecuteImpersonated<int>(() =>
-                {
-                    using (new AutoMutex(_xmlFile_mutex))
-                    using (new ImpersonateBTSecurityUser())
-                        System.IO.File.WriteAllText(fileName, xml, Encoding.UTF8);
+                using (new AutoMutex(_xmlFile_mutex))
+                    this.SafeExecuteImpersonated<int>(() =>
+                    {
+                        using (new ImpersonateBTSecurityUser())
+                            System.IO.File.WriteAllText(Path.Combine(_localFolder, fileName), xml, Encoding.UTF8);
 
-                    return 0;
-                });
+                        return 0;
+                    });
             }
         }
 
