@@ -454,7 +454,11 @@ namespace Seagull.Data.Core.DataAccess
 
                     ++_components.ParserIndex;
                 }
-                else if (ParseToken("NOT"))
+                else if (IsAtToken("NOT")
+                         && _components.ParserIndex + 3 < _components.SelectStatementLength
+                         && (char.IsWhiteSpace(_components.SelectStatement[_components.ParserIndex + 3])
+                             || _components.SelectStatement[_components.ParserIndex + 3] == '(')
+                         && ParseToken("NOT"))
                 {
                     result.Append("NOT");
                     SkipSpaces();
@@ -1460,10 +1464,11 @@ namespace Seagull.Data.Core.DataAccess
                         // quoted: continue until an end quote
                         (hasStartQuote && _components.SelectStatement[_components.ParserIndex] != _components.FieldEndQuoteFirstChar) 
                         || 
-                        // unquoted: stop at an end quote, a dot or a space
+                        // unquoted: stop at an end quote, a dot, a comma or whitespace
                         (!hasStartQuote && _components.SelectStatement[_components.ParserIndex] != _components.FieldEndQuoteFirstChar && 
                         _components.SelectStatement[_components.ParserIndex] != '.' && 
-                        _components.SelectStatement[_components.ParserIndex] != ' ')))
+                        _components.SelectStatement[_components.ParserIndex] != ',' && 
+                        !char.IsWhiteSpace(_components.SelectStatement[_components.ParserIndex]))))
                 {
                     startName[currentLen++] = _components.SelectStatement[_components.ParserIndex++];
                 }
