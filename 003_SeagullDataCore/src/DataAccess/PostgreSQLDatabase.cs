@@ -116,7 +116,7 @@ namespace Seagull.Data.Core.DataAccess
 
             foreach (DataRow row in dataTypesSchema.Rows)
             {
-                if (string.Compare(row ["DataType"] as string, dotNetTypeName, true) == 0)
+                if (string.Compare(row ["TypeName"] as string, dotNetTypeName, true) == 0)
                 {
                     startLiteralDelimiter = row ["LiteralPrefix"] as string;
                     endLiteralDelimiter = row ["LiteralSuffix"] as string;
