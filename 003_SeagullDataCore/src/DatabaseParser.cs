@@ -12,7 +12,7 @@ namespace Seagull.Data.Core
          rightField = null;
          int index = 0;
 
-         const bool STOP_ON_SPACE = false;
+         const bool STOP_ON_SPACE = true;
          leftField = ParseFieldName(conditionString, ref index, leftDelimiter, rightDelimiter, STOP_ON_SPACE);
 
          if (leftField == null)
@@ -199,7 +199,7 @@ namespace Seagull.Data.Core
 
       static private bool ParseToken(string sourceString, ref int index, string token)
       {
-         bool found = (sourceString.Substring(index, token.Length).StartsWith(token, StringComparison.CurrentCultureIgnoreCase));
+         bool found = (index + token.Length <= sourceString.Length && sourceString.Substring(index, token.Length).StartsWith(token, StringComparison.CurrentCultureIgnoreCase));
          if (found)
             index += token.Length;
          return found;
