@@ -8,6 +8,7 @@ namespace Seagull.Data.Core
 	using System.IO;
 	using System.Linq;
 	using System.Text;
+	using System.Text.RegularExpressions;
 	using Microsoft.Win32;
 	using Seagull.Data.Core.DataAccess;
 	using Seagull.Framework.Extensions;
@@ -869,7 +870,8 @@ namespace Seagull.Data.Core
 					// biggest issue but this can be used in other cases.
 					if (builder.ContainsKey("Extended Properties"))
 					{
-						builder["Extended Properties"] = "Excel 12.0 Xml;HDR=YES;IMEX=1";
+						string extendedProperties = builder["Extended Properties"] as string ?? string.Empty;
+						builder["Extended Properties"] = Regex.Replace(extendedProperties, @"Excel 8\.0", "Excel 12.0 Xml", RegexOptions.IgnoreCase);
 					}
 
 					connectionString = builder.ConnectionString;
