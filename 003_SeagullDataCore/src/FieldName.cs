@@ -146,7 +146,7 @@ namespace Seagull.Data.Core
         {
             get
             {
-                var itsDatThere = GetHashCode();
+                var itsDatThere = string.Join("\t", SchemaName, RecordSetName, TableName, ColumnName).GetHashCode();
                 if (string.IsNullOrEmpty(_fullyQualifiedValue) || itsDatThere != _fullyQualifiedHash)
                 {
                     var sb = new StringBuilder(128);
