@@ -31,6 +31,10 @@ namespace Seagull.Data.Core
 
         public override void Add (string search, string replace)
         {
+            if (_escapementCompleted && (replace != null))
+            {
+                replace = replace.Replace("'", "''");
+            }
             if (search [0] == '?')
             {
                 base.Add((char) 0x01 + search.Substring(1), replace);
