@@ -710,7 +710,7 @@ namespace Seagull.Data.Core
                     case ConnectionType.ODBC:
                     case ConnectionType.UDL:
                         // is each connection type's providerTypeInfo available?
-                        if (_dataTypesSchemaDictionary2.TryGetValue(connectionString, out dataTypesTable))
+                        if (connectionString != null && _dataTypesSchemaDictionary2.TryGetValue(connectionString, out dataTypesTable))
                             return dataTypesTable;
                         break;
 
