@@ -199,7 +199,7 @@ namespace Seagull.Data.Core
                     break;
             }
 
-            foreach (var cur in Criteria)
+            foreach (var cur in Criteria.Where(c => c != null))
             {
                 var copy = string.Copy(cur);
                 filterVariables.DoReplacements(ref copy);
