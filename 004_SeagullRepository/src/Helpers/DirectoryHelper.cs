@@ -14,7 +14,7 @@ namespace Seagull.Repository.Helpers
 		{
 			WindowsIdentity user = WindowsIdentity.GetCurrent();
 			DirectoryInfo drInfo = new DirectoryInfo(directory);
-			WindowsPrincipal principal = Thread.CurrentPrincipal as WindowsPrincipal;
+			WindowsPrincipal principal = Thread.CurrentPrincipal as WindowsPrincipal ?? new WindowsPrincipal(user);
 
 			return HasReadAccess(user, principal, drInfo);
 		}
