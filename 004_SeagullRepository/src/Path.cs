@@ -42,7 +42,8 @@ namespace Seagull.Repository
 			_originalPath = path;
 			_separator = new char[1];
 			if (Path.HasLibPrefix(path) || (Path.HasFTPPrefix(path)) || (Path.HasSFTPPrefix(path))
-                || Path.HasFilePrefix(path) || HasDropboxPrefix(path) || HasAmazonS3Prefix(path) || HasOneDrivePrefix(path))
+                || Path.HasFilePrefix(path) || HasDropboxPrefix(path) || HasAmazonS3Prefix(path) || HasOneDrivePrefix(path)
+                || HasWebDavPrefix(path) || HasCloudPrefix(path))
 			{
 				_separator[0] = System.IO.Path.AltDirectorySeparatorChar;
 			}
@@ -306,12 +307,13 @@ namespace Seagull.Repository
             }
             if (HasWebDavPrefix(path) || HasCloudPrefix(path))
             {
-                if (path.Length == WEBDAV_URI_PREFIX.Length) {return path;}
+                string prefix = HasCloudPrefix(path) ? CLOUD_URI_PREFIX : WEBDAV_URI_PREFIX;
+                if (path.Length == prefix.Length) {return path;}
 
                 int index = path.LastIndexOf('/');
-                if (index < WEBDAV_URI_PREFIX.Length)
+                if (index < prefix.Length)
                 {
-                    return WEBDAV_URI_PREFIX;
+                    return prefix;
                 }
                 return path.Substring(0, index);
             }
@@ -418,6 +420,7 @@ namespace Seagull.Repository
                     HasDropboxPrefix(path) ||
                     HasAmazonS3Prefix(path) ||
                     HasOneDrivePrefix(path) ||
+                    HasWebDavPrefix(path) ||
                     HasCloudPrefix(path))
 				{
 					return GetFileName(path.TrimEnd('/'));
@@ -626,6 +629,7 @@ namespace Seagull.Repository
                 HasWebDavPrefix(path) || 
                 HasOneDrivePrefix(path) ||
                 HasAmazonS3Prefix(path) ||
+                HasDropboxPrefix(path) ||
                 HasCloudPrefix(path))
 			{
 				return path.TrimEnd('/') + '/';
@@ -731,7 +735,8 @@ namespace Seagull.Repository
                 Path.HasSFTPPrefix(path) ||
                 Path.HasWebDavPrefix(path) ||
                 Path.HasOneDrivePrefix(path) ||
-                Path.HasAmazonS3Prefix(path);
+                Path.HasAmazonS3Prefix(path) ||
+                Path.HasCloudPrefix(path);
 
             // if it is a known file repository type, then it is valid
             if (isHttp)
