@@ -142,7 +142,7 @@ namespace Seagull.Repository.Repositories.AmazonS3
 					{
 						foreach (var o in _client.ListObjects(_bucket, _folderPath))
 						{
-							if (o.Key.EndsWith("/"))
+							if (o.Key.EndsWith("/") || o.Key.Substring(_folderPath.Length).TrimStart('/').Contains("/"))
 								continue;
 
 							var f = new AmazonS3_File($"{o.FullPath}", this.Settings, _client) { FileInfo = new AmazonS3_FileInfo(o, _prefix) };
@@ -176,7 +176,7 @@ namespace Seagull.Repository.Repositories.AmazonS3
 
 				if (!String.IsNullOrEmpty(searchPattern))
 				{
-					string pattern = Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".");
+					string pattern = "^" + Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
 					regex = new Regex(pattern, RegexOptions.IgnoreCase);
 					useFilter = true;
 				}
@@ -189,9 +189,9 @@ namespace Seagull.Repository.Repositories.AmazonS3
 					{
 						foreach (var o in _client.ListObjects(_bucket, _folderPath))
 						{
-							if (!useFilter || regex.IsMatch(o.Key))
+							if (!useFilter || regex.IsMatch(o.Key.Substring(o.Key.LastIndexOf('/') + 1)))
 							{
-								if (!o.Key.EndsWith("/"))
+								if (!o.Key.EndsWith("/") && !o.Key.Substring(_folderPath.Length).TrimStart('/').Contains("/"))
 									files.Add(new AmazonS3_File($"{o.FullPath}", this.Settings, _client) { FileInfo = new AmazonS3_FileInfo(o, _prefix) });
 							}
 						}
@@ -281,8 +281,12 @@ namespace Seagull.Repository.Repositories.AmazonS3
 					}
 					catch (Exception)
 					{
+						deleteFolder = false;
 					}
 				}
+
+				if (deleteFolder && GetFolders().Count > 0)
+					deleteFolder = false; // a subfolder kept the files it could not move
 
 				if (deleteFolder)
 					Delete(true);
