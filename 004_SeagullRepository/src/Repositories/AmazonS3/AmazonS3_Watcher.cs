@@ -113,7 +113,10 @@ namespace Seagull.Repository.Repositories.AmazonS3
                     }
                 } while (pollingTime <= 0 && enabled != false);
 
-                if (enabled) _timer.Change(pollingTime, Timeout.Infinite);
+                lock (_watcherLock)
+                {
+                    if (enabled && _watcherRunning && _timer != null) _timer.Change(pollingTime, Timeout.Infinite);
+                }
             }
             catch (Exception ex)
             {
@@ -282,10 +285,13 @@ namespace Seagull.Repository.Repositories.AmazonS3
                     if (renamedItem is AmazonS3_Folder && NotifingFor(NotifyFilters.DirectoryName))
                     {
                         string oldPath = item.FullName;
-                        List<RepositoryItem> curFolderObjects = folderObjects[oldPath];
+                        List<RepositoryItem> curFolderObjects;
 
-                        folderObjects.Remove(oldPath);
-                        folderObjects.Add(renamedItem.FullName, curFolderObjects);
+                        if (folderObjects.TryGetValue(oldPath, out curFolderObjects))
+                        {
+                            folderObjects.Remove(oldPath);
+                            if (!folderObjects.ContainsKey(renamedItem.FullName)) folderObjects.Add(renamedItem.FullName, curFolderObjects);
+                        }
 
                         RepositoryFolder folder = renamedItem as RepositoryFolder;
 
@@ -298,7 +304,7 @@ namespace Seagull.Repository.Repositories.AmazonS3
                             folder
                             ));
                     }
-                    else if (NotifingFor(NotifyFilters.FileName))
+                    else if (renamedItem is RepositoryFile && NotifingFor(NotifyFilters.FileName))
                     {
                         string oldPath = item.FullName;
                         RepositoryFile file = renamedItem as RepositoryFile;
@@ -369,7 +375,7 @@ namespace Seagull.Repository.Repositories.AmazonS3
                         {
                             changedItem = newItem;
 
-                            if (NotifingFor(NotifyFilters.DirectoryName) || NotifingFor(NotifyFilters.FileName))
+                            if ((sizeChanged && NotifingFor(NotifyFilters.Size)) || (writeTimeChanged && NotifingFor(NotifyFilters.LastWrite)))
                                 OnChanged(new RepositoryWatcherEventArgs(WatcherChangeTypes.Changed, changedItem.FullName, changedItem.Name, changedItem));
                         }
                     }
