@@ -333,7 +333,7 @@ namespace Seagull.Repository.Repositories.Dropbox
                 }
 
                 Uri destUri;
-                if (Path.HasDropboxPrefix(destination))
+                if (Path.HasDropboxPrefix(destination) || Path.HasCloudPrefix(destination))
                 {
                     if (
                         !String.Equals(_dropboxClient.AccountName, SeagullDropboxClient.GetAccountNameFromUriString(destination),
@@ -427,7 +427,7 @@ namespace Seagull.Repository.Repositories.Dropbox
                 }
 
                 Uri destUri;
-                if (Path.HasDropboxPrefix(destination))
+                if (Path.HasDropboxPrefix(destination) || Path.HasCloudPrefix(destination))
                 {
                     if (
                         !String.Equals(_dropboxClient.AccountName, SeagullDropboxClient.GetAccountNameFromUriString(destination),
@@ -607,7 +607,7 @@ namespace Seagull.Repository.Repositories.Dropbox
         {
             AsyncTaskHelper.RunActionAsync(() =>
             {
-                if (!String.Equals(FullName, path) || _fileInfo == null)
+                if (!String.Equals(FullName, path) || _fileInfo == null || _fileObject == null)
                 {
                     if (cancelToken.HasValue)
                     {
@@ -616,7 +616,10 @@ namespace Seagull.Repository.Repositories.Dropbox
 
                     if (_fileInfo != null)
                     {
-                        ReleaseDataStorageObject();
+                        if (_fileObject != null)
+                        {
+                            ReleaseDataStorageObject();
+                        }
                         _fileInfo = null;
                     }
 
