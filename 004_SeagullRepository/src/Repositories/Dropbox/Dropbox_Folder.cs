@@ -179,7 +179,7 @@ namespace Seagull.Repository.Repositories.Dropbox
                 if (!string.IsNullOrEmpty(searchPattern))
                 {
                     //Convert the search pattern into a regular expression
-                    string regExText        = Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".");
+                    string regExText        = "^" + Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
                     rx                      = new Regex(regExText, RegexOptions.IgnoreCase);
                     useRegex                = true;
                 }
