@@ -371,6 +371,7 @@ namespace Seagull.Repository.Repositories.FileSystem
         public override byte[] ReadAllBytes(CancellationToken? cancelToken)
         {
             byte[] data;
+            Init(_realFileName);
             var fileSize = FileInfo != null ? (int)FileInfo.Length : -1; //warning about numeric cast to integer
 
             //there is no bytes to read
@@ -500,16 +501,27 @@ namespace Seagull.Repository.Repositories.FileSystem
             }
 
             //Used for relative operation
-            string currentDir = System.IO.Directory.GetCurrentDirectory();
-            System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
-            if (!FileUtility.CopyFileEx(_realFileName, destination, overwrite, cancelToken))
+            FileSystem_File copy;
+            lock (CurrentDirectoryLock)
             {
-                ThrowIfWin32Error();
+                string currentDir = System.IO.Directory.GetCurrentDirectory();
+                System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
+                try
+                {
+                    if (!FileUtility.CopyFileEx(_realFileName, destination, overwrite, cancelToken))
+                    {
+                        ThrowIfWin32Error();
+                    }
+                    copy = new FileSystem_File(destination, Settings);
+                }
+                finally
+                {
+                    System.IO.Directory.SetCurrentDirectory(currentDir);
+                }
             }
-            System.IO.Directory.SetCurrentDirectory(currentDir);
             
             //Check the return target is correctly built (relative or not)
-            return new FileSystem_File(destination, Settings);
+            return copy;
         }
 
         /// <summary>
@@ -526,14 +538,23 @@ namespace Seagull.Repository.Repositories.FileSystem
             }
 
             //Used for relative operation
-            string currentDir = System.IO.Directory.GetCurrentDirectory();
-            System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
-            if (!FileUtility.MoveFileEx(_realFileName, destination, overwrite, cancelToken))
+            lock (CurrentDirectoryLock)
             {
-                ThrowIfWin32Error();
+                string currentDir = System.IO.Directory.GetCurrentDirectory();
+                System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
+                try
+                {
+                    if (!FileUtility.MoveFileEx(_realFileName, destination, overwrite, cancelToken))
+                    {
+                        ThrowIfWin32Error();
+                    }
+                    ChangeName(destination);
+                }
+                finally
+                {
+                    System.IO.Directory.SetCurrentDirectory(currentDir);
+                }
             }
-            ChangeName(destination);
-            System.IO.Directory.SetCurrentDirectory(currentDir);
 
             Refresh(null);
         }
@@ -771,6 +792,11 @@ namespace Seagull.Repository.Repositories.FileSystem
         /// Lock Token for locked files.
         /// </summary>
         private FileStream _lockTokenFileStream;
+
+        /// <summary>
+        /// Guards the process-wide current directory during relative operations.
+        /// </summary>
+        private static readonly object CurrentDirectoryLock = new object();
 
         /// <summary>
         /// Cached background color
