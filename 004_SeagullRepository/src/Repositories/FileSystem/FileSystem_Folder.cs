@@ -68,8 +68,15 @@ namespace Seagull.Repository.Repositories.FileSystem
                 // Windows Explorer shows shortcut icons over folder icons when files are in .lnk format.
                 if (System.IO.Path.GetExtension(file) == ".lnk")
                 {
-                    string realFilePath = SystemShortCut.GetRealFilePath(file);
-                    if ((File.GetAttributes(realFilePath) & FileAttributes.Directory) == FileAttributes.Directory)
+                    try
+                    {
+                        string realFilePath = SystemShortCut.GetRealFilePath(file);
+                        if ((File.GetAttributes(realFilePath) & FileAttributes.Directory) == FileAttributes.Directory)
+                        {
+                            continue;
+                        }
+                    }
+                    catch // skip shortcuts whose target cannot be read
                     {
                         continue;
                     }
