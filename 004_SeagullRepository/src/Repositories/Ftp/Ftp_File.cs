@@ -398,7 +398,8 @@ namespace Seagull.Repository.Repositories.Ftp
 			FtpWebRequest downloadSizeRequest = FtpUtilities.CreateFTPWebRequest(FullName, reqSize, Settings);
 			FtpWebResponse downloadSizeResponse = FtpUtilities.SendFTPRequest(downloadSizeRequest, cancelToken);
 
-			int size = (int)downloadSizeResponse.ContentLength;
+			long size = downloadSizeResponse.ContentLength;
+			downloadSizeResponse.Close();
 
 			// Read the source file.
 			const string reqRetr = "RETR";
@@ -509,8 +510,10 @@ namespace Seagull.Repository.Repositories.Ftp
 			FtpWebRequest cmdUpload =
 					FtpUtilities.CreateFTPWebRequest(path, reqMdtm, Settings);
 
-			FtpWebResponse response = FtpUtilities.SendFTPRequest(cmdUpload, cancelToken);
-			return response.LastModified;
+			using (FtpWebResponse response = FtpUtilities.SendFTPRequest(cmdUpload, cancelToken))
+			{
+				return response.LastModified;
+			}
 		}
 
 		private void ThrowIfDifferentAuthority(System.Uri targetUri)
@@ -552,7 +555,7 @@ namespace Seagull.Repository.Repositories.Ftp
 				FtpWebRequest deleteFileRequest = FtpUtilities.CreateFTPWebRequest(fileName, RequestMethodDeleteFile, Settings);
 
 				// Send the delete request.
-				FtpUtilities.SendFTPRequest(deleteFileRequest, cancelToken);
+				FtpUtilities.SendFTPRequest(deleteFileRequest, cancelToken).Close();
 			}
 			catch (WebException webExcep)
 			{
@@ -622,6 +625,7 @@ namespace Seagull.Repository.Repositories.Ftp
 
 			// Complete the upload.
 			FtpWebResponse writeResponse = (FtpWebResponse)writeRequest.GetResponse();
+			writeResponse.Close();
 		}
 
 		private void WriteDataToFile(byte[] data, FileMode writeMode, System.Nullable<CancellationToken> cancelToken)
@@ -639,6 +643,7 @@ namespace Seagull.Repository.Repositories.Ftp
 
 			// Complete the upload.
 			FtpWebResponse writeResponse = (FtpWebResponse)writeRequest.GetResponse();
+			writeResponse.Close();
 		}
 	} // Ftp_File
 } // Seagull.Repository.Repositories.Ftp namespace
