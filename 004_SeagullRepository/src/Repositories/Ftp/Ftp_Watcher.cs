@@ -438,7 +438,7 @@ namespace Seagull.Repository.Repositories.Ftp
 			childWatcher.IncludeSubdirectories = true;
 			childWatcher.NotifyFilter = NotifyFilter;
 			childWatcher.Filter = Filter;
-			childWatcher.EnableRaisingEvents = EnableRaisingEvents;
+			childWatcher._enableRaisingEvents = EnableRaisingEvents;
 			ChainEventsTo(childWatcher);
 
 			return childWatcher;
