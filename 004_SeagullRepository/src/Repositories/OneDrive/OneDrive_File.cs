@@ -47,7 +47,8 @@ namespace Seagull.Repository.Repositories.OneDrive
 			else
 				_path = $"{prefix}{client.AccountName}{file.Path}";
 
-			FullName = _path;
+			_fileObject = file;
+			UpdateName();
 		}
 
 		public override RepositoryFileInfo FileInfo
@@ -277,6 +278,10 @@ namespace Seagull.Repository.Repositories.OneDrive
 				return true;
 			}
 			catch (FileNotFoundException)
+			{
+				return false;
+			}
+			catch (DirectoryNotFoundException)
 			{
 				return false;
 			}
