@@ -105,6 +105,11 @@ namespace Seagull.Repository.Repositories.OneDrive
 					}
 				}
 
+				if (_path != value)
+				{
+					_rootFolder = null;
+					folderObjects.Clear();
+				}
 				_path = value;
 			}
 		}
@@ -167,7 +172,7 @@ namespace Seagull.Repository.Repositories.OneDrive
 			{
 				if (!string.IsNullOrEmpty(value))
 				{
-					string searchPattern = Regex.Escape(value).Replace(@"\*", ".*").Replace(@"\?", ".");
+					string searchPattern = "^" + Regex.Escape(value).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
 					regexSearchPattern = new Regex(searchPattern, RegexOptions.IgnoreCase);
 				}
 				else
@@ -381,7 +386,7 @@ namespace Seagull.Repository.Repositories.OneDrive
 				{
 					rItem = new OneDrive_Folder(GetFullUriPath(item.Path),RepositorySettings);
 				}
-				else if (NotifingFor(NotifyFilters.FileName))
+				else if (!(item is SeagullOneDriveFolder) && NotifingFor(NotifyFilters.FileName))
 				{
 					rItem = new OneDrive_File(GetFullUriPath(item.Path), RepositorySettings);
 				}
@@ -583,11 +588,14 @@ namespace Seagull.Repository.Repositories.OneDrive
                         string oldFolderName = GetFullUriPath(item.Path);
 
                         //We need to change the folders return key value
-                        List<SeagullOneDriveObject> objs = folderObjects[oldFolderName];
-                        // Remove task
-                        folderObjects.Remove(oldFolderName);
-                        // Insert task
-                        folderObjects.Add(GetFullUriPath(addedItem.Path), objs);
+                        List<SeagullOneDriveObject> objs;
+                        if (folderObjects.TryGetValue(item.Path, out objs))
+                        {
+                            // Remove task
+                            folderObjects.Remove(item.Path);
+                            // Insert task
+                            folderObjects[addedItem.Path] = objs;
+                        }
 
                         RepositoryFolder folder = new OneDrive_Folder(GetFullUriPath(addedItem.Path), RepositorySettings);
                         OnRenamed(new RepositoryRenameEventArgs(WatcherChangeTypes.Renamed, folder.FullName, folder.Name, oldFolderName, item.Name, folder));
