@@ -568,7 +568,7 @@ namespace Seagull.Repository.Repositories.SFTP
                     if (!this.Exists(cancelToken))
                         throw new RepositoryFileNotFoundException(string.Format(Resources.Msg_FileSystem_FileNotFound, _filePath));
 
-					string remoteDest = destUri.AbsolutePath;
+					string remoteDest = Uri.UnescapeDataString(destUri.AbsolutePath);
                     if (string.IsNullOrWhiteSpace(remoteDest))
                         throw new RepositoryException(Resources.Msg_Repository_DestinationNull);
 
@@ -615,9 +615,12 @@ namespace Seagull.Repository.Repositories.SFTP
                     if (string.IsNullOrWhiteSpace(_filePath))
                         throw new RepositoryException(string.Format(Resources.Msg_FilePath_Invalid, _filePath));
 
-                    string remoteDest = destUri.AbsolutePath;
+                    string remoteDest = Uri.UnescapeDataString(destUri.AbsolutePath);
                     if (string.IsNullOrWhiteSpace(remoteDest))
                         throw new RepositoryException(Resources.Msg_Repository_DestinationNull);
+
+                    if (!overwrite && RepositoryFile.FromPath(destination, this.Settings).Exists(cancelToken))
+                        throw new RepositoryFileAlreadyExistsException(Resources.Msg_FileSystem_FileExists, destination);
 
                     var data = ReadAllBytes(cancelToken);
                     // open the destination file
@@ -660,7 +663,7 @@ namespace Seagull.Repository.Repositories.SFTP
                 if (IsSameAuthority(_fileUri, destUri))
                 {
                     // WinSCP quotes the path so we need the original
-                    var remoteDest = destUri.AbsolutePath;
+                    var remoteDest = Uri.UnescapeDataString(destUri.AbsolutePath);
                     if (!_sftpClient.Active)
                         _sftpClient.Open();
 
@@ -697,7 +700,7 @@ namespace Seagull.Repository.Repositories.SFTP
                         }
                         else
                         {
-                            return;
+                            throw new RepositoryFileAlreadyExistsException(Resources.Msg_FileSystem_FileExists, destination);
                         }
                     }
                     _sftpClient.RenameFile(_filePath, remoteDest);
