@@ -73,15 +73,15 @@ namespace Seagull.Repository.Repositories.SFTP
                                 String sftpFolderPath;
                                 if ((_folderPath.Equals("/")))
                                 {
-                                    sftpFolderPath = string.Format("sftp://{0}//{1}", _folderUri.Authority, dirInfo.Name);
+                                    sftpFolderPath = string.Format("sftp://{0}//{1}", _folderUri.Authority, Uri.EscapeDataString(dirInfo.Name));
                                 }
                                 else if(_folderPath.Equals("."))
                                 {
-                                    sftpFolderPath = string.Format("sftp://{0}/{1}", _folderUri.Authority, dirInfo.Name);
+                                    sftpFolderPath = string.Format("sftp://{0}/{1}", _folderUri.Authority, Uri.EscapeDataString(dirInfo.Name));
                                 }
                                 else
                                 {
-                                    sftpFolderPath = string.Format("sftp://{0}/{1}/{2}", _folderUri.Authority, _folderPath, dirInfo.Name);
+                                    sftpFolderPath = string.Format("sftp://{0}/{1}/{2}", _folderUri.Authority, _folderUri.AbsolutePath, Uri.EscapeDataString(dirInfo.Name));
                                 }
                                 SFTP_Folder folder = new SFTP_Folder(sftpFolderPath, Settings);
                                 directories.Add(folder);
@@ -126,15 +126,15 @@ namespace Seagull.Repository.Repositories.SFTP
                         String sftpFilePath;
                         if ((_folderPath.Equals("/")))
                         {
-                            sftpFilePath = string.Format("sftp://{0}//{1}", _folderUri.Authority, dirInfo.Name);
+                            sftpFilePath = string.Format("sftp://{0}//{1}", _folderUri.Authority, Uri.EscapeDataString(dirInfo.Name));
                         }
                         else if (_folderPath.Equals("."))
                         {
-                            sftpFilePath = string.Format("sftp://{0}/{1}", _folderUri.Authority, dirInfo.Name);
+                            sftpFilePath = string.Format("sftp://{0}/{1}", _folderUri.Authority, Uri.EscapeDataString(dirInfo.Name));
                         }
                         else
                         {
-                            sftpFilePath = string.Format("sftp://{0}/{1}/{2}", _folderUri.Authority, _folderPath, dirInfo.Name);
+                            sftpFilePath = string.Format("sftp://{0}/{1}/{2}", _folderUri.Authority, _folderUri.AbsolutePath, Uri.EscapeDataString(dirInfo.Name));
                         }
 
                         SFTP_File sFile = new SFTP_File(sftpFilePath, Settings);
@@ -179,15 +179,15 @@ namespace Seagull.Repository.Repositories.SFTP
                         String sftpFilePath;
                         if ((_folderPath.Equals("/")))
                         {
-                            sftpFilePath = string.Format("sftp://{0}//{1}", _folderUri.Authority, dirInfo.Name);
+                            sftpFilePath = string.Format("sftp://{0}//{1}", _folderUri.Authority, Uri.EscapeDataString(dirInfo.Name));
                         }
                         else if (_folderPath.Equals("."))
                         {
-                            sftpFilePath = string.Format("sftp://{0}/{1}", _folderUri.Authority, dirInfo.Name);
+                            sftpFilePath = string.Format("sftp://{0}/{1}", _folderUri.Authority, Uri.EscapeDataString(dirInfo.Name));
                         }
                         else
                         {
-                            sftpFilePath = string.Format("sftp://{0}/{1}/{2}", _folderUri.Authority, _folderPath, dirInfo.Name);
+                            sftpFilePath = string.Format("sftp://{0}/{1}/{2}", _folderUri.Authority, _folderUri.AbsolutePath, Uri.EscapeDataString(dirInfo.Name));
                         }
 
                         SFTP_File sFile = new SFTP_File(sftpFilePath, Settings);
@@ -273,7 +273,7 @@ namespace Seagull.Repository.Repositories.SFTP
                    Uri destUri = new Uri(destination);
                    if (IsSameAuthority(_folderUri, destUri))
                    {                       
-                       string destPath = destUri.AbsolutePath; //Gets the absolute path but cuts off the domain/authority
+                       string destPath = Uri.UnescapeDataString(destUri.AbsolutePath); //Gets the absolute path but cuts off the domain/authority
 
                        if (!_sftpClient.Active)
                        {
@@ -311,7 +311,7 @@ namespace Seagull.Repository.Repositories.SFTP
                            }
                            else
                            {
-                               return;
+                               throw new RepositoryFolderAlreadyExistsException(string.Format(Resources.Msg_Repository_FolderExists, destination));
                            }
 
                        }
