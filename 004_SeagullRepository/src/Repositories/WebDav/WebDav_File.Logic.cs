@@ -377,13 +377,14 @@ namespace Seagull.Repository.Repositories.WebDav
 
         private string GetHttpAddressFromWebDavUri(string webdavUri)
         {
+            string prefix = Path.HasCloudPrefix(webdavUri) ? "cloud://" : "webdav://";
             if (Settings.Connection != null && Settings.Connection.UseSecureConnectionIfPossible)
             {
-                return webdavUri.Replace(_prefix.TrimEnd('/'), "https:");
+                return webdavUri.Replace(prefix.TrimEnd('/'), "https:");
             }
             else
             {
-                return webdavUri.Replace(_prefix.TrimEnd('/'), "http:");
+                return webdavUri.Replace(prefix.TrimEnd('/'), "http:");
             }
         }
 
