@@ -455,13 +455,16 @@ namespace Seagull.Repository.Repositories.WebDav
 
         private string GetHttpAddressFromWebDavUri(string webdavUri)
         {
+            string prefix = string.IsNullOrEmpty(this._prefix)
+                ? (Path.HasCloudPrefix(webdavUri) ? "cloud://" : "webdav://")
+                : this._prefix;
             if (this.Settings.Connection != null && this.Settings.Connection.UseSecureConnectionIfPossible)
             {
-                return webdavUri.Replace(this._prefix.TrimEnd('/'), "https:");
+                return webdavUri.Replace(prefix.TrimEnd('/'), "https:");
             }
             else
             {
-                return webdavUri.Replace(this._prefix.TrimEnd('/'), "http:");
+                return webdavUri.Replace(prefix.TrimEnd('/'), "http:");
             }
         }
 
