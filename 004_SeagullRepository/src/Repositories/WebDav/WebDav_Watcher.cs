@@ -115,7 +115,7 @@ namespace Seagull.Repository.Repositories.WebDav
                     }
                 } while (pollingTime <= 0 && enabled != false);
 
-                if (enabled) _timer.Change(pollingTime, Timeout.Infinite);
+                lock (_watcherLock) if (_watcherRunning && _timer != null) _timer.Change(pollingTime, Timeout.Infinite);
             }
             catch (Exception ex)
             {
@@ -286,10 +286,14 @@ namespace Seagull.Repository.Repositories.WebDav
                     if (renamedItem.IsFolder && NotifingFor(NotifyFilters.DirectoryName))
                     {
                         string oldPath = item.FullUrl;
-                        List<WebDavObject> curFolderObjects = folderObjects[oldPath];
+                        List<WebDavObject> curFolderObjects;
 
-                        folderObjects.Remove(oldPath);
-                        folderObjects.Add(renamedItem.FullUrl, curFolderObjects);
+                        if (folderObjects.TryGetValue(oldPath, out curFolderObjects))
+                        {
+                            folderObjects.Remove(oldPath);
+                            if (!folderObjects.ContainsKey(renamedItem.FullUrl))
+                                folderObjects.Add(renamedItem.FullUrl, curFolderObjects);
+                        }
 
                         RepositoryFolder folder = new WebDav_Folder(renamedItem.FullUrl, this.RepositorySettings);
 
