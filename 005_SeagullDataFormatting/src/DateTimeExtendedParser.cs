@@ -73,7 +73,7 @@ namespace Seagull.Data.Formatting
 			{
 				DateTime startDateOfWeek;
 
-				startDateOfWeek = new DateTime(year, 1, 8-(int)startOfThisYear.DayOfWeek+(int)firstDayOfWeek);
+				startDateOfWeek = new DateTime(year, 1, 8-((int)startOfThisYear.DayOfWeek-(int)firstDayOfWeek+7)%7);
 				GregorianCalendar cal = new GregorianCalendar(GregorianCalendarTypes.Localized);
 				return cal.AddWeeks(startDateOfWeek, (weekNumber-2)).AddDays((dayOfWeek-(int)firstDayOfWeek+7)%7);
 
@@ -166,6 +166,7 @@ namespace Seagull.Data.Formatting
 			int      dayOfWeekISO = 1;
 
 			bool     pmTimeIndicated = false;
+			bool     amTimeIndicated = false;
 
 			bool     utcTimeIndicated = false;
 
@@ -173,7 +174,7 @@ namespace Seagull.Data.Formatting
 			
 			try
 			{
-				while ((patIndex < pattern.Length) && (strIndex < stringIn.Length))
+				while ((patIndex < pattern.Length) && ((strIndex < stringIn.Length) || (pattern[patIndex] == 'K') || (pattern[patIndex] == 'F')))
 				{
 					int     tokenLen = 0;
 					int      numDigits = 0;
@@ -526,6 +527,7 @@ namespace Seagull.Data.Formatting
 								else if (ampmString == now.ToString("tt", System.Globalization.CultureInfo.InvariantCulture).Substring(0, tokenLen))
 								{
 									pmTimeIndicated = false;
+									amTimeIndicated = true;
 								}
 								else
 								{
@@ -558,18 +560,7 @@ namespace Seagull.Data.Formatting
 								fractionalSeconds = Int32.Parse(fractionalSeconds.ToString().Substring(0, 3));
 							}
 
-							if (fractionalSeconds < 10)
-							{
-								millisecond = fractionalSeconds * 100;
-							}
-							else if (fractionalSeconds < 100)
-							{
-								millisecond = fractionalSeconds * 10;
-							}
-							else
-							{
-								millisecond = fractionalSeconds;
-							}
+							millisecond = Int32.Parse(stringIn.Substring(strIndex, Math.Min(numDigits, 3)).PadRight(3, '0'));
 
 							patIndex += tokenLen;
 							strIndex += tokenLen;
@@ -598,18 +589,7 @@ namespace Seagull.Data.Formatting
 									fractionalSeconds = Int32.Parse(fractionalSeconds.ToString().Substring(0, 3));
 								}
 
-								if (fractionalSeconds < 10)
-								{
-									millisecond = fractionalSeconds*100;
-								}
-								else if (fractionalSeconds < 100)
-								{
-									millisecond = fractionalSeconds*10;
-								}
-								else
-								{
-									millisecond = fractionalSeconds;
-								}
+								millisecond = Int32.Parse(stringIn.Substring(strIndex, Math.Min(numDigits, 3)).PadRight(3, '0'));
 							}
 
 							patIndex += tokenLen;
@@ -711,6 +691,7 @@ namespace Seagull.Data.Formatting
 
 						dateTime = new DateTime(year, month, day);
 					}
+				}
 
 					if (hour >= 0)
 					{
@@ -720,6 +701,10 @@ namespace Seagull.Data.Formatting
 							{
 								hour += 12;
 							}
+						}
+						else if (amTimeIndicated && (hour == 12))
+						{
+							hour = 0;
 						}
 
 						dateTime = dateTime.AddHours(hour);
@@ -744,7 +729,6 @@ namespace Seagull.Data.Formatting
 					{
 						dateTime = dateTime.ToLocalTime();
 					}
-				}
 			}
 			catch
 			{
