@@ -122,9 +122,9 @@ namespace Seagull.Data.Formatting
             //search for "blah" strings
             String pattern = @"\\.";
             result = System.Text.RegularExpressions.Regex.Replace(result, pattern, "");
-            pattern = "\".*\"";
+            pattern = "\".*?\"";
             result = System.Text.RegularExpressions.Regex.Replace(result, pattern, "");
-            pattern = @"[^LiAaCc09#<>/:$]";
+            pattern = @"[^LlAaCc09#<>/:$]";
             result = System.Text.RegularExpressions.Regex.Replace(result, pattern, "");
             return result;
         }
