@@ -304,7 +304,13 @@ namespace Seagull.Data.Formatting
                 }
             }
 
-            string result = isNegative ? "-" : "";
+            if (Settings.ImproperFractionType == ImproperFractionType.Mixed && numerator != 0 && numerator == denominator)
+            {
+                integerPortion += 1;
+                numerator = 0;
+            }
+
+            string result = "";
             if (integerPortion != 0)
             {
                 result += integerPortion.ToString();
@@ -355,6 +361,11 @@ namespace Seagull.Data.Formatting
                         fractionString = "⅞";
                 }
                 result += fractionString;
+            }
+
+            if (isNegative && (integerPortion != 0 || numerator != 0))
+            {
+                result = "-" + result;
             }
 
             if (Settings.NativeDigits)
