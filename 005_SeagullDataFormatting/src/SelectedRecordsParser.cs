@@ -329,7 +329,7 @@ namespace Seagull.Data.Formatting
                     return null;
                 }
 
-                if( start > end || start > maxNumberOfRows || end > maxNumberOfRows )
+                if( start <= 0 || copies <= 0 || start > end || start > maxNumberOfRows || end > maxNumberOfRows )
                 {
                     return null;
                 }
@@ -403,7 +403,7 @@ namespace Seagull.Data.Formatting
                     }
                 }
 
-                if( data.Copies > 1 )
+                if( data.Copies != defaultCopiesCount )
                 {
                     validatedSelectionString.Append( '(' );
                     validatedSelectionString.Append( data.Copies );
