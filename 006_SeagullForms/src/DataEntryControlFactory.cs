@@ -1316,6 +1316,8 @@ namespace Seagull.Forms
 					timePicker.Offset = dataSourceInfo.DateOffset;
 				if (controlElement.AttributeAsBool("UseDataSourceFormat"))
 					format = dataSourceInfo.TimeFormatPattern;
+				if (format == null)
+					format = "@t";
 			}
 
 			if (format.StartsWith("@"))
