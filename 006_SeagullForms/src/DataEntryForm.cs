@@ -758,7 +758,13 @@ namespace Seagull.Forms
 		{
 			if (this.Created)
 			{
-				this.BeginInvoke(new Action(OnUpdateTimer));
+				try
+				{
+					this.BeginInvoke(new Action(OnUpdateTimer));
+				}
+				catch (InvalidOperationException)
+				{
+				}
 			}
 		}
 
