@@ -134,7 +134,7 @@ namespace Seagull.Forms
                     DataEntryGroupBox gb = controls[j] as DataEntryGroupBox;
                     if (gb != null)
                     {
-                        if (gb.Bounds.Contains(c1.Bounds))
+                        if (gb.Bounds.Contains(c1.Bounds) && !(c1 is DataEntryGroupBox && c1.Bounds == gb.Bounds))
                         {
                             controls.RemoveAt(j);
                             controls.Insert(i, gb);
