@@ -288,7 +288,7 @@ namespace Seagull.Scales
             AddUnitToRegularExpression(regExpr, prefix + CtFieldName, CtFieldName, "|");
             AddUnitToRegularExpression(regExpr, prefix + NewtonFieldName, NewtonFieldName, "|");
             AddUnitToRegularExpression(regExpr, prefix + OunceFieldName, OunceFieldName, "|");
-            AddUnitToRegularExpression(regExpr, prefix + GrainFieldName, GramFieldName, "|");
+            AddUnitToRegularExpression(regExpr, prefix + GrainFieldName, GrainFieldName, "|");
             AddUnitToRegularExpression(regExpr, prefix + DwtFieldName, DwtFieldName, "|");
             AddUnitToRegularExpression(regExpr, prefix + MommeFieldName, MommeFieldName, "|");
             AddUnitToRegularExpression(regExpr, prefix + TicalFieldName, TicalFieldName, "|");
@@ -915,7 +915,7 @@ namespace Seagull.Scales
                         double pounds = double.Parse(poundValueGroup.Value.Replace(',', '.'), ProtocolBase.USNumberFormatInfo) * 16;
                         if (ounceWeight != null)
                         {
-                            pounds += ounceWeight.Value;
+                            pounds += Math.Abs(ounceWeight.Value);
                         }
                         else
                         {
