@@ -161,6 +161,7 @@ namespace Seagull.Scales
                     m_protocolSettings = (ProtocolSettings)scaleDefinition.ProtocolSettings.Clone();
 
                     // set up our wait thread
+                    this.m_fireEventThread = new Thread(new ThreadStart(FireEventThreadRoutine));
                     this.m_fireEventThread.CurrentUICulture = m_currentCulture;
                     this.m_fireEventThread.Start();
 
@@ -403,7 +404,7 @@ namespace Seagull.Scales
                         if (m_tareMethod == TareMethod.Simulate)
                         {
 							// handled calculated gross weight
-							Weight simulatedNetWeight = calculatedNetWeight ?? parsedWeight;
+							Weight simulatedNetWeight = calculatedNetWeight ?? parsedWeight ?? parsedGrossWeight;
 							if (m_emulatedTareWeight != null)
 							{
 								// need to account for tare weight embedded in our weight value
@@ -681,8 +682,8 @@ namespace Seagull.Scales
                     {
                         m_netWeight.Add(m_emulatedTareWeight);
 						tareWeight = new Weight(0, m_netWeight.Units);
-                        m_emulatedTareWeight = null;
                     }
+                    m_emulatedTareWeight = null;
                     this.SetCurrentWeight(m_netWeight, tareWeight, m_stable);
 				}
 			}
@@ -735,7 +736,7 @@ namespace Seagull.Scales
                         {
                             // request for a Tare Weight Sample
 
-                            string gross = Convert.ToString(totalWeight.Value);
+                            string gross = Convert.ToString(totalWeight.Value, CultureInfo.InvariantCulture);
                             string commandString = System.Text.Encoding.ASCII.GetString(m_protocol.TareCommand);
                             string commandAndData = System.Text.RegularExpressions.Regex.Replace(commandString, "<GrossWeight>", gross);
                             SendData(System.Text.Encoding.ASCII.GetBytes(commandAndData));
