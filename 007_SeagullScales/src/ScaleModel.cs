@@ -114,6 +114,8 @@ namespace Seagull.Scales
             clone.Name = Name;
             clone.ManufacturerName = ManufacturerName;
             clone.SupportedProtocols.AddRange(SupportedProtocols);
+            clone.SupportedWeightUnits.AddRange(SupportedWeightUnits);
+            clone.OldNames = OldNames == null ? null : new List<string>(OldNames);
             clone.DefaultProtocol = DefaultProtocol;
             clone.DefaultConnectionType = DefaultConnectionType;
 
