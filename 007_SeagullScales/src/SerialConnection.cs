@@ -59,10 +59,18 @@ namespace Seagull.Scales
         /// UI thread to finish</summary>
         private void CloseSerialPortConnection()
         {
-            WaitHandle[] waitHandles = new WaitHandle[1];
-            waitHandles[0] = _closeConnectionEvent;
+            SerialPort port;
+            AutoResetEvent closeEvent;
+            lock (_serialPortSyncObject)
+            {
+                port = _serialPort;
+                closeEvent = _closeConnectionEvent;
+            }
 
-            while (_serialPort.IsOpen)
+            WaitHandle[] waitHandles = new WaitHandle[1];
+            waitHandles[0] = closeEvent;
+
+            while (port.IsOpen)
             {
                 int ret = WaitHandle.WaitAny(waitHandles, 5000, false);
 
@@ -72,22 +80,37 @@ namespace Seagull.Scales
                     case 0:
                         lock (_serialPortSyncObject)
                         {
-                            if (_serialPort != null)
+                            if (port != null)
                             {
-                                _serialPort.DataReceived -= SerialPortDataReceived;
+                                port.DataReceived -= SerialPortDataReceived;
 
-                                if (_serialPort.IsOpen)
+                                if (port.IsOpen)
                                 {
-                                    _serialPort.Close();
-                                    _serialPort.Dispose();
+                                    port.Close();
                                 }
+                                port.Dispose();
 
-                                _serialPort = null;
+                                if (_serialPort == port)
+                                {
+                                    _serialPort = null;
+                                }
                             }
                         }
                         
                         // End the thread
                         return;
+                }
+            }
+
+            // The port stopped being open on its own
+            lock (_serialPortSyncObject)
+            {
+                port.DataReceived -= SerialPortDataReceived;
+                port.Dispose();
+
+                if (_serialPort == port)
+                {
+                    _serialPort = null;
                 }
             }
         }
@@ -130,6 +153,7 @@ namespace Seagull.Scales
                     _serialPort.Open();
 
                     // This thread will be used to close the connection
+                    _closeConnectionEvent = new AutoResetEvent(false);
                     _closeConnectionThread = new Thread(CloseSerialPortConnection);
                     _closeConnectionThread.IsBackground = true;
                     _closeConnectionThread.Start();
