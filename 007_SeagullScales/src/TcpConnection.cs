@@ -43,12 +43,13 @@ namespace Seagull.Scales
 		private void DoReceiveScaleData()
 		{
 			var buffer = new byte[4096];
+			Socket socket = _socket;
 
 			try
 			{
-				while (!_stopReceivingData)
+				while (!_stopReceivingData && socket != null)
 				{
-					int length = _socket.Receive(buffer, SocketFlags.None);
+					int length = socket.Receive(buffer, SocketFlags.None);
 
 					if (length > 0)
 					{
@@ -74,6 +75,9 @@ namespace Seagull.Scales
 			{
 			}
 			catch (SocketException)
+			{
+			}
+			catch (ObjectDisposedException)
 			{
 			}
 		}
