@@ -88,6 +88,7 @@ namespace Seagull.Data
           {
             log = new Log();
             log.Assert("missing select command");
+            return null;
           }
           databaseInterface = new SAPIDocFileDatabaseInterface(databaseConnectionData.ConnectionString, credentials, recordSetData.SelectCommand.ProviderParameters);
           break;
