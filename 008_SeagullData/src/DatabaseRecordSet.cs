@@ -1408,6 +1408,7 @@ namespace Seagull.Data
                         NumColumns = schemaTable.Rows.Count;
                         _fieldNames = new FieldName[NumColumns];
                         _columnTypes = new DbType[NumColumns];
+                        _blobFilenamesForCurrentRecord = new string[NumColumns];
                         int curColumn = 0;
                         foreach (DataRow row in schemaTable.Rows)
                         {
@@ -1482,7 +1483,7 @@ namespace Seagull.Data
                 return;
             }
 
-            recordSetOptions.ShallowCopy();
+            recordSetOptions = recordSetOptions.ShallowCopy();
             recordSetOptions.ReadMethod = RecordSet.DatabaseReadMethod.ForwardReadOnly;
             recordSetOptions.GetSchemaOnly = true;
 
