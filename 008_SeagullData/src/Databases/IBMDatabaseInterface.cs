@@ -63,7 +63,7 @@ namespace Seagull.Data.Databases
         else
         {
           String fullPathEnv = System.Environment.GetEnvironmentVariable("Path");
-          String[] fullPathSplit = fullPathEnv.Split(';');
+          String[] fullPathSplit = (fullPathEnv ?? String.Empty).Split(';');
 
           foreach (String entry in fullPathSplit)
           {
