@@ -94,7 +94,7 @@ namespace Seagull.Data.Databases
                         }
                         else if (string.IsNullOrWhiteSpace(tableInfo))
                         {
-                            FieldName fieldName = sqlComponents.Fields.First(field => field.Name == queryData.FieldName.Name);
+                            FieldName fieldName = sqlComponents.Fields.FirstOrDefault(field => field.Name == queryData.FieldName.Name);
 
                             if (null != fieldName)
                             {
