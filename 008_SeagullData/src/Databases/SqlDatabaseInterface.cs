@@ -164,8 +164,19 @@ namespace Seagull.Data.Databases
 					return string.Empty;
 				}
 
-				selectStatement.Append(whereClause);
+				bool hasQueryFilter = !string.IsNullOrWhiteSpace(sqlComponents.Filter);
+				selectStatement.Append(hasQueryFilter ? "(" + whereClause + ")" : whereClause);
                 //MLORE-2684 - Filters not applied if Queries and Filter exist in XML
+                if (hasQueryFilter)
+                {
+                    string queryFilter = sqlComponents.Filter;
+                    if (sqlComponents.ReplaceFilterVariables)
+                    {
+                        sqlComponents.FilterVariables.DoReplacements(ref queryFilter);
+                    }
+
+                    selectStatement.Append(" AND (" + queryFilter + ")");
+                }
 			}
             else if (!string.IsNullOrWhiteSpace(sqlComponents.Filter))
             {
