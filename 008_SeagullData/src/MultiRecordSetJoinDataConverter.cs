@@ -60,6 +60,9 @@ namespace Seagull.Data
 
             if (!JoinRowInfoSortByUsage(multiDatabaseJoinRowInfoList: multiDatabaseJoinRowInfoList))
             {
+                errorCode = DatabaseErrorCode.JoinUnlinkedRow;
+                additionalErrorText.Clear();
+                additionalErrorText.Add(multiDatabaseJoinRowInfoList[multiDatabaseJoinRowInfoList.Count - 1].OriginalRowNumber.ToString());
                 return;
             }
 
@@ -174,7 +177,7 @@ namespace Seagull.Data
                 bool found = false;
                 for (int nextIndex = index + 1; nextIndex < multiDatabaseJoinRowInfoList.Count; ++nextIndex)
                 {
-                    for (int oldIndex = 0; oldIndex != nextIndex; ++oldIndex)
+                    for (int oldIndex = 0; oldIndex <= index; ++oldIndex)
                     {
                         // test left-left
                         if (multiDatabaseJoinRowInfoList[nextIndex].LeftRecordSet == multiDatabaseJoinRowInfoList[oldIndex].LeftRecordSet
