@@ -91,7 +91,7 @@ namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
                     // Dereference @data sources.
                     if(recordSetData.Connection[0] == '@')
                     {
-                        if(databaseSetupData.DatabaseConnections.Find(item => recordSetData.Name == item.Name) != null)
+                        if(databaseSetupData.DatabaseConnections.Find(item => recordSetData.Connection == item.Name) == null)
                         {
                             recordSets.RemoveAt(i);
                         }
