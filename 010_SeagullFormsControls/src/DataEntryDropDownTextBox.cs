@@ -525,7 +525,7 @@ namespace Seagull.Forms.Controls
 
         private void DataEntryDropDownTextBox_Validating(object sender, CancelEventArgs e)
         {
-            if (this.ValidationSettings != null && this.ValidationSettings.ValidateAndReportError(this.EditValue.ToString()))
+            if (this.ValidationSettings != null && this.ValidationSettings.ValidateAndReportError(Convert.ToString(this.EditValue)))
             {
                 this.ErrorText = this.ValidationSettings.ErrorMessage;
                 e.Cancel = true;
@@ -561,7 +561,7 @@ namespace Seagull.Forms.Controls
                 }
                 else
                 {
-                    finalString = e.OldValue as string;
+                    finalString = e.OldValue as string ?? string.Empty;
                 }
 
                 if (this.ValidationSettings != null)
