@@ -56,13 +56,13 @@ namespace Seagull.Forms.Controls
                 menu.Items.Add("Font...", null, (s, a) => ChooseFont());
             if (AllowFontSizeButtons)
             {
-                menu.Items.Add("Grow Font", null, (s, a) => SetSelectionFont(SelectionFont.Size + 1, SelectionFont.Style));
-                menu.Items.Add("Shrink Font", null, (s, a) => SetSelectionFont(Math.Max(1, SelectionFont.Size - 1), SelectionFont.Style));
+                menu.Items.Add("Grow Font", null, (s, a) => SetSelectionFont((SelectionFont ?? Font).Size + 1, (SelectionFont ?? Font).Style));
+                menu.Items.Add("Shrink Font", null, (s, a) => SetSelectionFont(Math.Max(1, (SelectionFont ?? Font).Size - 1), (SelectionFont ?? Font).Style));
             }
             if (AllowFontStyle)
             {
                 foreach (FontStyle style in new[] { FontStyle.Bold, FontStyle.Italic, FontStyle.Underline })
-                    menu.Items.Add(style.ToString(), null, (s, a) => SetSelectionFont(SelectionFont.Size, SelectionFont.Style ^ style));
+                    menu.Items.Add(style.ToString(), null, (s, a) => SetSelectionFont((SelectionFont ?? Font).Size, (SelectionFont ?? Font).Style ^ style));
             }
             if (AllowSuperscriptAndSubscript)
             {
@@ -94,6 +94,12 @@ namespace Seagull.Forms.Controls
                 menu.Items.Add("Find Next Selected", null, (s, a) => FindNext());
             if (AllowInsertPicture)
                 menu.Items.Add("Insert Picture...", null, (s, a) => InsertPicture());
+            foreach (ToolStripItem item in menu.Items)
+                item.Click += (s, a) =>
+                {
+                    if (BoundValueChanged != null)
+                        BoundValueChanged(this, EventArgs.Empty);
+                };
             ContextMenuStrip = menu;
         }
 
