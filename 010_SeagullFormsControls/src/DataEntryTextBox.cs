@@ -88,7 +88,7 @@ namespace Seagull.Forms.Controls
                     case "ISO646Invariant": _characterFilter = new Regex(@"[%&'()*+,\-./0-9:;<=>?!""A-Z_a-z]"); break;
                     case "Custom":
                         if (!string.IsNullOrEmpty(value.CharacterFilterCustomCharacters))
-                            _characterFilter = new Regex("[" + Regex.Escape(value.CharacterFilterCustomCharacters).Replace("]", @"\]") + "]");
+                            _characterFilter = new Regex("[" + Regex.Escape(value.CharacterFilterCustomCharacters).Replace("]", @"\]").Replace("-", @"\-") + "]");
                         break;
                     case "InputMask":
                         string mask = value.CharacterFilterInputMask ?? string.Empty;
