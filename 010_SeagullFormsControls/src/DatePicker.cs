@@ -56,12 +56,12 @@ namespace Seagull.Forms.Controls
         /// <summary>Whether the pattern uses a specifier beyond those of .NET (day of year, week numbers...).</summary>
         public static bool IsExtendedDateFormat(string pattern)
         {
-            return !string.IsNullOrEmpty(pattern) && pattern.Length > 1 && DateTimeTypeFormatter.PatternContainsSpecifier(pattern, ExtendedSpecifiers);
+            return !string.IsNullOrEmpty(pattern) && (pattern.Length > 1 || "uUY".IndexOf(pattern[0]) < 0) && DateTimeTypeFormatter.PatternContainsSpecifier(pattern, ExtendedSpecifiers);
         }
 
         internal static string FormatDate(DateTime value, string pattern)
         {
-            return pattern.Length == 1 ? value.ToString(pattern, CultureInfo.CurrentCulture) : new DateTimeTypeFormatter().Format(value, pattern);
+            return pattern.Length == 1 && !IsExtendedDateFormat(pattern) ? value.ToString(pattern, CultureInfo.CurrentCulture) : new DateTimeTypeFormatter().Format(value, pattern);
         }
 
         internal static bool TryParseDate(string text, string pattern, out DateTime value)
@@ -72,7 +72,7 @@ namespace Seagull.Forms.Controls
                 return false;
             }
             return DateTime.TryParseExact(text, pattern, CultureInfo.CurrentCulture, DateTimeStyles.None, out value)
-                || (pattern.Length > 1 && DateTimeExtendedParser.TryParseExtendedPatterns(text, pattern, out value))
+                || ((pattern.Length > 1 || IsExtendedDateFormat(pattern)) && DateTimeExtendedParser.TryParseExtendedPatterns(text, pattern, out value))
                 || DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out value);
         }
 
