@@ -39,7 +39,14 @@ namespace Seagull.Forms.Controls
             set
             {
                 _path = value ?? string.Empty;
-                _picture.Image = File.Exists(_path) ? new Bitmap(new MemoryStream(File.ReadAllBytes(_path))) : null;
+                try
+                {
+                    _picture.Image = File.Exists(_path) ? new Bitmap(new MemoryStream(File.ReadAllBytes(_path))) : null;
+                }
+                catch (ArgumentException)
+                {
+                    _picture.Image = null;
+                }
                 if (BoundValueChanged != null)
                     BoundValueChanged(this, EventArgs.Empty);
             }
