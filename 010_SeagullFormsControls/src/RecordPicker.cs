@@ -127,6 +127,7 @@ namespace Seagull.Forms.Controls
         {
             set
             {
+                _pendingSelection = RecordSelection;
                 _recordSet = value;
                 _table = null;
                 if (value != null)
