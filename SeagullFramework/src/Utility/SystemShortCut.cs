@@ -23,6 +23,7 @@ namespace Seagull.Framework.Utility
             if ((flags & 0x1) != 0) offset += 2 + BitConverter.ToUInt16(data, offset);  // LinkTargetIDList
             if ((flags & 0x2) == 0) return linkPath;                                     // no LinkInfo
             int localBasePathOffset = BitConverter.ToInt32(data, offset + 0x10);
+            if (localBasePathOffset == 0) return linkPath;                             // no local base path
             int start = offset + localBasePathOffset, end = start;
             while (end < data.Length && data[end] != 0) end++;
             return end > start ? Encoding.Default.GetString(data, start, end - start) : linkPath;
