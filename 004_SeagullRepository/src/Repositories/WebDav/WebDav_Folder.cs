@@ -183,7 +183,7 @@ namespace Seagull.Repository.Repositories.WebDav
 
                     if (!string.IsNullOrEmpty(searchPattern))
                     {
-                        string pattern = Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".");
+                        string pattern = "^" + Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
                         regex = new Regex(pattern, RegexOptions.IgnoreCase);
                         applyRegEx = true;
                     }
