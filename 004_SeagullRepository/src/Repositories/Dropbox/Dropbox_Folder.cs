@@ -257,7 +257,7 @@ namespace Seagull.Repository.Repositories.Dropbox
                 }
 
                 Uri newUri;
-                if (Path.HasDropboxPrefix(destination))
+                if (Path.HasDropboxPrefix(destination) || Path.HasCloudPrefix(destination))
                 {
                     //Make sure the destination is on the same account
                     if (!string.Equals(_dropboxClient.AccountName, SeagullDropboxClient.GetAccountNameFromUriString(destination), StringComparison.CurrentCultureIgnoreCase))
