@@ -208,7 +208,7 @@ namespace Seagull.Repository.Repositories.Ftp
         public override void Create()
         {
             FtpWebRequest request = FtpUtilities.CreateFTPWebRequest(FullName, WebRequestMethods.Ftp.MakeDirectory, Settings );
-            FtpUtilities.SendFTPRequest(request, default(CancellationToken?));
+            FtpUtilities.SendFTPRequest(request, default(CancellationToken?)).Close();
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace Seagull.Repository.Repositories.Ftp
             }
 
             FtpWebRequest request = FtpUtilities.CreateFTPWebRequest(FullName, WebRequestMethods.Ftp.RemoveDirectory, Settings);
-            FtpUtilities.SendFTPRequest(request, default(CancellationToken?));
+            FtpUtilities.SendFTPRequest(request, default(CancellationToken?)).Close();
         }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace Seagull.Repository.Repositories.Ftp
                 {
                     FtpWebRequest fileReq = FtpUtilities.CreateFTPWebRequest(tempFileInFolder, WebRequestMethods.Ftp.DeleteFile,
                         Settings);
-                    FtpUtilities.SendFTPRequest(fileReq, cancelToken);
+                    FtpUtilities.SendFTPRequest(fileReq, cancelToken).Close();
                 }
                 catch
                 {
@@ -497,8 +497,10 @@ namespace Seagull.Repository.Repositories.Ftp
             {
                 FtpWebRequest request = FtpUtilities.CreateFTPWebRequest(path, WebRequestMethods.Ftp.GetDateTimestamp, Settings);
 
-                FtpWebResponse response = FtpUtilities.SendFTPRequest(request, cancelToken);
-                return response.LastModified;
+                using (FtpWebResponse response = FtpUtilities.SendFTPRequest(request, cancelToken))
+                {
+                    return response.LastModified;
+                }
             }
             catch
             {
