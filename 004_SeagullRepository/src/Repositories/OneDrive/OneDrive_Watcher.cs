@@ -257,7 +257,7 @@ namespace Seagull.Repository.Repositories.OneDrive
 				{
 					// Trigger the next callback to be fired in dueTime milliseconds
 					// Because we don't want to be invoked at a fixed rate, so set the period to infinite.
-					_timer.Change(dueTime, Timeout.Infinite);
+					lock (_watcherLock) if (_watcherRunning && _timer != null) _timer.Change(dueTime, Timeout.Infinite);
 				}
 			}
 			catch (Exception ex)
@@ -445,16 +445,16 @@ namespace Seagull.Repository.Repositories.OneDrive
 							//raise the righ type of event
 							RepositoryItem rItem = null;
 
-                            if (newItem is SeagullOneDriveFolder && NotifingFor(NotifyFilters.DirectoryName))
+                            if (newItem is SeagullOneDriveFolder)
 							{
                                 rItem = new OneDrive_Folder(GetFullUriPath(newItem.Path), RepositorySettings);
 							}
-							else if (NotifingFor(NotifyFilters.FileName))
+							else
 							{
 								rItem = new OneDrive_File(GetFullUriPath(newItem.Path), RepositorySettings);
 							}
 
-							if (rItem != null)
+							if ((sizeChanged && NotifingFor(NotifyFilters.Size)) || (timeChaned && NotifingFor(NotifyFilters.LastWrite)))
 							{
 								OnChanged(new RepositoryWatcherEventArgs(WatcherChangeTypes.Changed,
 										rItem.FullName, rItem.Name, rItem));
@@ -600,7 +600,7 @@ namespace Seagull.Repository.Repositories.OneDrive
                         RepositoryFolder folder = new OneDrive_Folder(GetFullUriPath(addedItem.Path), RepositorySettings);
                         OnRenamed(new RepositoryRenameEventArgs(WatcherChangeTypes.Renamed, folder.FullName, folder.Name, oldFolderName, item.Name, folder));
 					}
-					else if (NotifingFor(NotifyFilters.FileName))
+					else if (!(addedItem is SeagullOneDriveFolder) && NotifingFor(NotifyFilters.FileName))
 					{
 						string oldFileName = GetFullUriPath(item.Path);
 						RepositoryFile file = new OneDrive_File(GetFullUriPath(addedItem.Path), RepositorySettings);
@@ -619,7 +619,7 @@ namespace Seagull.Repository.Repositories.OneDrive
 
 						rItem = new OneDrive_Folder(GetFullUriPath(item.Path), RepositorySettings);
 					}
-					else if (NotifingFor(NotifyFilters.FileName))
+					else if (!(item is SeagullOneDriveFolder) && NotifingFor(NotifyFilters.FileName))
 					{
 						rItem = new OneDrive_File(GetFullUriPath(item.Path), RepositorySettings);
 					}
