@@ -306,7 +306,7 @@ namespace Seagull.Repository.Repositories.WebDav
                             folder
                             ));
                     }
-                    else if(NotifingFor(NotifyFilters.FileName))
+                    else if(!renamedItem.IsFolder && NotifingFor(NotifyFilters.FileName))
                     {
                         string oldPath = item.FullUrl;
                         RepositoryFile file = new WebDav_File(renamedItem.FullUrl, this.RepositorySettings);
@@ -331,7 +331,7 @@ namespace Seagull.Repository.Repositories.WebDav
 
                         result = new WebDav_Folder(item.FullUrl, this.RepositorySettings);
                     }
-                    else if(NotifingFor(NotifyFilters.FileName))
+                    else if(!item.IsFolder && NotifingFor(NotifyFilters.FileName))
                     {
                         result = new WebDav_File(item.FullUrl, this.RepositorySettings);
                     }
@@ -395,16 +395,16 @@ namespace Seagull.Repository.Repositories.WebDav
                         {
                             changedItem = null;
 
-                            if (newItem.IsFolder && NotifingFor(NotifyFilters.DirectoryName))
+                            if (newItem.IsFolder)
                             {
                                 changedItem = new WebDav_Folder(newItem.FullUrl, this.RepositorySettings);
                             }
-                            else if (NotifingFor(NotifyFilters.FileName))
+                            else
                             {
                                 changedItem = new WebDav_File(newItem.FullUrl, this.RepositorySettings);
                             }
 
-                            if (changedItem != null)
+                            if ((sizeChanged && NotifingFor(NotifyFilters.Size)) || (writeTimeChanged && NotifingFor(NotifyFilters.LastWrite)))
                                 OnChanged(new RepositoryWatcherEventArgs(WatcherChangeTypes.Changed, changedItem.FullName, changedItem.Name, changedItem));
                         }
                     }
