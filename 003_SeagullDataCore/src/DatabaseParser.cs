@@ -256,11 +256,11 @@ namespace Seagull.Data.Core
             dbOperator = DbOperator.NotIn;
          }
          else if (includeLikes) {
-            if (sourceString.Substring(index, DatabaseSupport.OperatorLike.Length).StartsWith(DatabaseSupport.OperatorLike, StringComparison.CurrentCultureIgnoreCase)) {
+            if (index + DatabaseSupport.OperatorLike.Length <= sourceString.Length && sourceString.Substring(index, DatabaseSupport.OperatorLike.Length).StartsWith(DatabaseSupport.OperatorLike, StringComparison.CurrentCultureIgnoreCase)) {
                dbOperator = DbOperator.Like;
                index += DatabaseSupport.OperatorLike.Length;
             }
-            else if (sourceString.Substring(index, DatabaseSupport.OperatorNotLike.Length).StartsWith(DatabaseSupport.OperatorNotLike, StringComparison.CurrentCultureIgnoreCase)) {
+            else if (index + DatabaseSupport.OperatorNotLike.Length <= sourceString.Length && sourceString.Substring(index, DatabaseSupport.OperatorNotLike.Length).StartsWith(DatabaseSupport.OperatorNotLike, StringComparison.CurrentCultureIgnoreCase)) {
                dbOperator = DbOperator.NotLike;
                index += DatabaseSupport.OperatorNotLike.Length;
             }
