@@ -359,7 +359,7 @@ namespace Seagull.Data.Core
                     dataTypesSchema = BuildDataTypeSchema(connectionType);
                     if (dataTypesSchema != null)
                     {
-                        StoreTypesSchema(connectionType, dataTypesSchema);
+                        StoreTypesSchema(connectionType, dataTypesSchema, dbConnection.ConnectionString);
                     }
 
                     return dataTypesSchema;
