@@ -156,7 +156,7 @@ namespace Seagull.Data
           databaseInterface = new TextFileDatabaseInterface(databaseConnectionData.ConnectionString, credentials, selectCommandData == null ? null : selectCommandData.ProviderParameters);
           break;
         case ConnectionType.SAPIDocFile:
-          databaseInterface = new SAPIDocFileDatabaseInterface(databaseConnectionData.ConnectionString, credentials, selectCommandData.ProviderParameters);
+          databaseInterface = new SAPIDocFileDatabaseInterface(databaseConnectionData.ConnectionString, credentials, selectCommandData == null ? null : selectCommandData.ProviderParameters);
           break;
         case ConnectionType.DB2:
           databaseInterface = new DB2DatabaseInterface(databaseConnectionData.ConnectionString, credentials);
@@ -218,7 +218,7 @@ namespace Seagull.Data
           databaseInterface = new TextFileDatabaseInterface(connectionString, string.Empty, selectCommandData == null ? null : selectCommandData.ProviderParameters);
           break;
         case ConnectionType.SAPIDocFile:
-          databaseInterface = new SAPIDocFileDatabaseInterface(connectionString, "", selectCommandData.ProviderParameters);
+          databaseInterface = new SAPIDocFileDatabaseInterface(connectionString, "", selectCommandData == null ? null : selectCommandData.ProviderParameters);
           break;
         case ConnectionType.DB2:
           databaseInterface = new DB2DatabaseInterface(connectionString, "");
