@@ -177,7 +177,7 @@ namespace Seagull.Data.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Join database “{0}” is not linked to the primary database “{1}”. Check your database setup.
+        ///   Looks up a localized string similar to Join row “{0}” is not linked to the primary database. Check your database setup.
         ///.
         /// </summary>
         internal static string IDS_DB_ERRMSG_UNLINKED_JOIN_ROW_DATABASE {
