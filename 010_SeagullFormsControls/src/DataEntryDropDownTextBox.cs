@@ -318,6 +318,7 @@ namespace Seagull.Forms.Controls
             var workString = customCharacters;
             workString = workString.Replace("[", @"\[");
             workString = workString.Replace("]", @"\]");
+            workString = workString.Replace("-", @"\-");
             if (!string.IsNullOrEmpty(workString))
             {
                 _editMask = "[" + workString + "]";
