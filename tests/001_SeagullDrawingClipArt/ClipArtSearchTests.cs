@@ -94,6 +94,10 @@ namespace Seagull.Tests.ClipArt
             var found = Search("zebra", false);
             Assert.Empty(found.Item1);
             Assert.Null(found.Item2.Exception);
+
+            var empty = Search("", false);
+            Assert.Empty(empty.Item1);
+            Assert.Null(empty.Item2.Exception);
         }
 
         [Fact]

@@ -50,6 +50,20 @@ namespace Seagull.Tests.Security
                 Assert.Equal(DialogResult.Ignore, form.ShowDialog());
                 Assert.Equal(new[] { "Stop", "&Retry", "Skip" }, texts);
             }
+
+            // a layout of fewer buttons takes the texts on its visible buttons, from the first
+            using (MessageForm form = new MessageForm(MessageBoxIcon.Question, MessageForm.CustomMessageBoxButtons.YesNo,
+                    "Title", "Description", "Go", "Stay"))
+            {
+                string[] texts = null;
+                Press(f => {
+                    texts = f.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<Button>()
+                        .Where(b => b.Visible).OrderBy(b => b.TabIndex).Select(b => b.Text).ToArray();
+                    return f.CancelButton;
+                });
+                Assert.Equal(DialogResult.No, form.ShowDialog());
+                Assert.Equal(new[] { "Go", "Stay" }, texts);
+            }
         }
 
         [Fact]
@@ -64,6 +78,20 @@ namespace Seagull.Tests.Security
                 SecurityManager.Instance.DelayMessageTime = -1;
             }
             Assert.InRange(watch.Elapsed.TotalSeconds, 1, 15);
+        }
+
+        [Fact]
+        public void DelayMessage_ClosedBeforeTheDelayEndsWaitsItOut()
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            using (var form = new DelayMessageForm(2))
+            using (var close = new System.Windows.Forms.Timer { Interval = 1500 })
+            {
+                close.Tick += (sender, e) => { close.Stop(); form.Close(); };
+                form.Shown += (sender, e) => close.Start();
+                form.ShowDialog();
+            }
+            Assert.InRange(watch.Elapsed.TotalSeconds, 2, 15);
         }
     }
 }

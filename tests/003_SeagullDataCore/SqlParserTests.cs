@@ -43,6 +43,7 @@ namespace Seagull.Tests.DataCore
             "top=7 distinct=False fields=\"a\" joins=\"t\" Inner \"u\" t.idEqualu.id,\"u\" LeftOuter \"v\" u.idLessThanv.id order=")]
         [InlineData(ConnectionType.ODBC, "SELECT \"a\" FROM \"t\"", "top=0 distinct=False fields=\"a\" joins=\"t\" None  Equal order=")]
         [InlineData(ConnectionType.Oracle, "SELECT \"a\" FROM \"t\" WHERE ROWNUM <= 8", "top=8 distinct=False fields=\"a\" joins=\"t\" None  Equal order=")]
+        [InlineData(ConnectionType.TextFile, "SELECT [a] FROM t\nORDER BY [a]", "top=0 distinct=False fields=[a] joins=[t] None  Equal order=a Ascending")]
         public void ParsesSelectOfEachDialect(ConnectionType type, string sql, string expected)
         {
             bool ok;
@@ -77,6 +78,16 @@ namespace Seagull.Tests.DataCore
                 }, components.Queries.Select(q => $"{q.OpenBrace}|{q.FieldName}|{q.Operator}|{string.Join(",", q.Criteria)}|{q.CloseBrace}|{q.LogicalOperator}"));
                 Assert.Equal("qty Descending", string.Join(",", components.OrderBy.Select(o => o.FieldName + " " + o.SortDirection)));
             }
+        }
+
+        [Fact]
+        public void ParsesAColumnWhoseNameBeginsWithNot()
+        {
+            bool ok;
+            var components = Parse(ConnectionType.TextFile, "SELECT [a] FROM [t] WHERE notes = 'x'", new NpgsqlConnection(), out ok);
+
+            Assert.True(ok, components.FailurePoint + " " + components.ParserErrorMessage);
+            Assert.Equal("|t.notes|Equal|'x'", string.Join(",", components.Queries.Select(q => $"{q.OpenBrace}|{q.FieldName}|{q.Operator}|{string.Join(",", q.Criteria)}")));
         }
 
         [Theory]

@@ -100,6 +100,10 @@ namespace Seagull.Tests.DataCore
                 string again = "'?Fruit'";
                 components.FilterVariables.DoReplacements(ref again);
                 Assert.Equal("'O''Brien'", again);
+                components.FilterVariables["Fruit"] = "d'Arcy";
+                again = "'?Fruit'";
+                components.FilterVariables.DoReplacements(ref again);
+                Assert.Equal("'d''Arcy'", again);
 
                 components.IgnoreQueryPrompts = true;
                 Assert.Equal("1 = 1 AND 1 = 1", DatabaseUtility.CreateWhereClause(components, ConnectionType.PostgreSQL));

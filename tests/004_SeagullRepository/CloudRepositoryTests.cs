@@ -74,6 +74,9 @@ namespace Seagull.Tests.Repository
             a.CopyTo(root + "/b.txt", false);
             Assert.ThrowsAny<Exception>(() => a.CopyTo(root + "/b.txt", false));
             Assert.Equal(new[] { "a.txt", "b.txt" }, Names(folder));
+            RepositoryFile.FromPath(root + "/b.txt.bak", null).WriteAllText("backup", Utf8);
+            Assert.Equal(new[] { "a.txt", "b.txt" }, folder.GetFiles("*.txt").Cast<RepositoryFile>().Select(f => f.Name).OrderBy(n => n).ToArray());
+            RepositoryFile.FromPath(root + "/b.txt.bak", null).Delete();
 
             a.Rename("c.txt");
             RepositoryFolder sub = Seagull.Repository.Repository.CreateInstance(root + "/sub", null).RootFolder;
@@ -129,6 +132,14 @@ namespace Seagull.Tests.Repository
             Seagull.Repository.Repository.CreateInstance(bucket + "/a", null).RootFolder.MoveTo(bucket + "/b", false, null);
             Assert.Equal("a", file.ReadAllText(Encoding.UTF8)); // not moved over b/x.txt, so a/ stays
             Assert.Equal("b", RepositoryFile.FromPath(bucket + "/b/x.txt", null).ReadAllText(Encoding.UTF8));
+
+            Seagull.Repository.Repository.CreateInstance(bucket + "/c/sub", null).RootFolder.Create();
+            Seagull.Repository.Repository.CreateInstance(bucket + "/d/sub", null).RootFolder.Create();
+            RepositoryFile nested = RepositoryFile.FromPath(bucket + "/c/sub/y.txt", null);
+            nested.WriteAllText("c", Encoding.UTF8);
+            RepositoryFile.FromPath(bucket + "/d/sub/y.txt", null).WriteAllText("d", Encoding.UTF8);
+            Seagull.Repository.Repository.CreateInstance(bucket + "/c", null).RootFolder.MoveTo(bucket + "/d", false, null);
+            Assert.Equal("c", nested.ReadAllText(Encoding.UTF8)); // not moved over d/sub/y.txt, so c/ stays
             Seagull.Repository.Repository.CreateInstance(bucket, null).RootFolder.Delete(true);
         }
 

@@ -22,8 +22,6 @@ namespace Seagull.Tests.Repository
 
         public void Dispose()
         {
-            // A CopyTo or MoveTo that throws leaves the current directory in the source file's folder.
-            Directory.SetCurrentDirectory(_currentDirectory);
             Directory.Delete(_root, true);
         }
 
@@ -67,6 +65,7 @@ namespace Seagull.Tests.Repository
             Assert.Throws<RepositoryException>(() => empty.Rename(In("other/empty.txt")));
             RepositoryFile.FromPath(In("taken.txt"), null).WriteAllText("x", Utf8);
             Assert.ThrowsAny<IOException>(() => empty.CopyTo(In("taken.txt"), false));
+            Assert.Equal(_currentDirectory, Directory.GetCurrentDirectory()); // a copy that throws leaves the current directory as it was
             Assert.Throws<RepositoryFileNotFoundException>(() => RepositoryFile.FromPath(In("missing.txt"), null).Refresh());
         }
     }

@@ -54,6 +54,13 @@ namespace Seagull.Tests.Repository
             shortFile.WriteAllText("short", Utf8);
             shortFile.CopyTo(root + "/long.txt", true);
             Assert.Equal("short", RepositoryFile.FromPath(root + "/long.txt", null).ReadAllText(Utf8));
+            RepositoryFile other = RepositoryFile.FromPath(root + "/other.txt", null);
+            other.WriteAllText("other", Utf8);
+            Assert.Throws<RepositoryFileAlreadyExistsException>(() => other.CopyTo(root + "/long.txt", false));
+            Assert.Throws<RepositoryFileAlreadyExistsException>(() => other.MoveTo(root + "/long.txt", false));
+            Assert.Equal("short", RepositoryFile.FromPath(root + "/long.txt", null).ReadAllText(Utf8));
+            other.MoveTo(root + "/my file.txt", false);
+            Assert.Contains("my file.txt", RepositoryFolder.FromPath(root, null).GetFiles().Cast<RepositoryFile>().Select(f => f.Name));
 
             RepositoryFile missing = RepositoryFile.FromPath(root + "/missing.txt", null);
             Assert.False(missing.Exists());

@@ -58,6 +58,11 @@ namespace Seagull.Tests.DataFormatting
         [InlineData("Dec 5, 2008 07:08:09.25 PM", "MMM d, yyyy hh:mm:ss.ff tt", "2008-12-05 19:08:09.250")]
         [InlineData("2008/01/1", "yyyy/WW/w", "2008-01-07")]
         [InlineData("2008 02 1", "yyyy UU w", "2008-01-14")]
+        [InlineData("2023/01/1", "yyyy/WW/w", "2023-01-02")]
+        [InlineData("2024/01/1", "yyyy/WW/w", "2024-01-08")]
+        [InlineData("Dec 5, 2008 12:05:09.05 AM", "MMM d, yyyy hh:mm:ss.ff tt", "2008-12-05 00:05:09.050")]
+        [InlineData("2008-366 13:45", "yyyy'-'jjj HH:mm", "2008-12-31 13:45:00.000")]
+        [InlineData("2008-12-05 10:00", "yyyy-MM-dd HH:mmK", "2008-12-05 10:00:00.000")]
         public void ParsesExtendedPatterns(string text, string pattern, string expected)
         {
             DateTime parsed;

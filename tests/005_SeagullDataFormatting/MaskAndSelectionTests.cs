@@ -86,6 +86,7 @@ namespace Seagull.Tests.DataFormatting
             Assert.Null(SelectedRecordsParser.GetSelectedRecordsArray("5-8,7-9", 10, true, 1));
             Assert.Null(SelectedRecordsParser.GetSelectedRecordsArray("6(3)", 10, false, 1));
             Assert.Null(SelectedRecordsParser.GetSelectedRecordsArray("4-2", 10, true, 1));
+            Assert.Null(SelectedRecordsParser.GetSelectedRecordsArray("0", 10, true, 1));
             Assert.Single(SelectedRecordsParser.GetSelectedRecordsArray("1...", 10, true, 1));
 
             Assert.Equal("3-5(2),7...", SelectedRecordsParser.ValidateSelectedRecordsString("3-5(2),x,12,7...", 10, 1));

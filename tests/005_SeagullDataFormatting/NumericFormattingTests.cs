@@ -80,6 +80,8 @@ namespace Seagull.Tests.DataFormatting
             Assert.Equal("-2 1/3", formatter.FormatFraction(-2.3333m));
             Assert.Equal("3", formatter.FormatFraction(3m));
             Assert.Equal("0", formatter.FormatFraction(0.01m));
+            Assert.Equal("3", formatter.FormatFraction(2.99m));
+            Assert.Equal("-1/2", formatter.FormatFraction(-0.5m));
             formatter.Settings.ImproperFractionType = ImproperFractionType.Improper;
             Assert.Equal("7/4", formatter.FormatFraction(1.75m));
             formatter.Settings.FractionPrecision = FractionPrecisionType.Quarters;

@@ -35,6 +35,7 @@ namespace Seagull.Tests.Scales
             Weight weight = Parse(generic, "-2 lb 3 oz\r\n", out parsed);
             Assert.Equal(-35, weight.Value);
             Assert.Equal(Weight.WeightUnits.Ounces, weight.Units);
+            Assert.Equal(Weight.WeightUnits.Grain, Parse(generic, "5 Grain\r\n", out parsed).Units);
             Assert.Equal("User Defined Protocol", generic.Name);
         }
 
