@@ -44,7 +44,7 @@ namespace Seagull.Data
           { ConnectionType.MySQL, MySQLHelper }, { ConnectionType.PostgreSQL, PostgreSQLHelper },
           { ConnectionType.Firebird, FirebirdHelper }, { ConnectionType.SAPIDocFile, TextAndSAPIDocServerHelper },
           { ConnectionType.DevExpress, DevExpressHelper }, { ConnectionType.Unknown, QuotedHelper }
-        }; // SCR 48456/33750 - taking out Oracle ODBC since it isn't functional/supported, replaced Microsoft with SqlServer and did cleanup (alphabetizing by database name) as well
+        }; // taking out Oracle ODBC since it isn't functional/supported, replaced Microsoft with SqlServer and did cleanup (alphabetizing by database name) as well
     }
 
     public static DatabaseInterface CreateDatabaseInterface(DatabaseConnectionData databaseConnectionData, RecordSetData recordSetData)

@@ -1197,7 +1197,7 @@ namespace Seagull.Text.Symbols
 			characterMap.HasFocus = true;
 			this.recentCharacterMap.HasFocus = false;
 
-			//Fix for Bug 137938 - if mouse down, then wait until mouse up
+			//if mouse down, then wait until mouse up
 			MouseButtons mouse_button = MouseButtons;
 			if (mouse_button != MouseButtons.Left)
 			{
@@ -1223,7 +1223,7 @@ namespace Seagull.Text.Symbols
 			characterMap.HasFocus = false;
 			this.recentCharacterMap.HasFocus = true;
 
-			//Fix for Bug 137938 - if mouse down, then wait until mouse up
+			//if mouse down, then wait until mouse up
 			MouseButtons mouse_button = MouseButtons;
 			if (mouse_button != MouseButtons.Left)
 			{
@@ -1272,7 +1272,7 @@ namespace Seagull.Text.Symbols
 						range.High = range.Low;
 						SetSubSetByName(UnicodeUtility.MapUnicodeRangeToBlockName(range));
 
-						//Fix for Bug 137938 - update focus so the change is displayed.
+						//update focus so the change is displayed.
 						characterMap.HasFocus = true;
 						this.recentCharacterMap.HasFocus = false;
 						UpdateView();

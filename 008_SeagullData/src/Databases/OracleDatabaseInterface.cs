@@ -239,7 +239,7 @@ namespace Seagull.Data.Databases
 					}
 					
 					string tableSchemaName = table["OWNER"].ToString();
-					//MLORA-7612. Schema info from Access Source is not useful.
+					//Schema info from Access Source is not useful.
 					if (!string.IsNullOrWhiteSpace(tableSchemaName) && expectedSchemaList != null && expectedSchemaList.Any())
 					{
 						const bool caseInsensitive = true;

@@ -71,12 +71,12 @@ namespace Seagull.Data.Databases
 				selectStatement.Append("SELECT ");
 				if (sqlComponents.TopNRows > 0)
 				{
-					//MLORA-8507 Informix does not support TOP. Add FIRST to the SELECT clause instead.
+					//Informix does not support TOP. Add FIRST to the SELECT clause instead.
 					selectStatement.Append(" FIRST ");
 					selectStatement.Append(sqlComponents.TopNRows + " ");
 				}
 
-				//MLORA-8443 only use distinct if we want to eliminate duplicates
+				//only use distinct if we want to eliminate duplicates
 				if (! sqlComponents.AllowDuplicates)
 				{
 					selectStatement.Append(" DISTINCT ");
@@ -84,10 +84,10 @@ namespace Seagull.Data.Databases
 			}
 			else
 			{
-				//MLORA-8443 only use distinct if we want to eliminate duplicates
+				//only use distinct if we want to eliminate duplicates
 				selectStatement.Append(sqlComponents.AllowDuplicates ? "SELECT " : "SELECT DISTINCT ");
 
-                //MLORA-8477 add distinct with TOP
+                //add distinct with TOP
                 if (RowLimitStyle == LimitStyle.TopN && sqlComponents.TopNRows > 0)
 				{
 					//select top X columnNames from a table
@@ -102,15 +102,15 @@ namespace Seagull.Data.Databases
 			}
 			else // set the column names to retrieve
 			{
-				//MLORA-5600 Append sort columns to the select statement unless we are doing a union.
+				//Append sort columns to the select statement unless we are doing a union.
 				//Excel ODBC fails with the additonal column. (But Excel can only have tab name and 
 				//column names so this will not apply to Excel).
-                //MLORA-8195 Append sort columns to the select statement unless we are doing a union
+                //Append sort columns to the select statement unless we are doing a union
                 //or if order by columns are already in the select list. Some databases require the fields
                 //to be in the select list.
                 if (sqlComponents.OrderBy.Count != 0)
                 {
-                    //MLORA-8443 database must support it if we are removing duplicates
+                    //database must support it if we are removing duplicates
                     using (DbConnection connection = CreateDbConnection())
                     {
                         if (!sqlComponents.AllowDuplicates || ProviderDataSourceInformationSingleton.Instance.OrderByColumnsInSelect(DatabaseType,
@@ -151,7 +151,6 @@ namespace Seagull.Data.Databases
 			selectStatement.Append(" FROM ");
 			selectStatement.Append(CreateFromClause(sqlComponents.Joins));
 
-            //MLORAXPRIVATE-496
             bool isWherePredicateAdded = false;
             if (sqlComponents.Queries.Count() > 0)
 			{
@@ -166,7 +165,7 @@ namespace Seagull.Data.Databases
 
 				bool hasQueryFilter = !string.IsNullOrWhiteSpace(sqlComponents.Filter);
 				selectStatement.Append(hasQueryFilter ? "(" + whereClause + ")" : whereClause);
-                //MLORE-2684 - Filters not applied if Queries and Filter exist in XML
+                //Filters are applied too if Queries and Filter exist in XML
                 if (hasQueryFilter)
                 {
                     string queryFilter = sqlComponents.Filter;
@@ -194,8 +193,7 @@ namespace Seagull.Data.Databases
 
 			if (RowLimitStyle == LimitStyle.WhereRowNum && sqlComponents.TopNRows > 0)
 			{
-				//MLORA-8507 Oracle does not support TOP. Add ROWNUM to the WHERE clause instead.
-                //MLORAXPRIVATE-496
+				//Oracle does not support TOP. Add ROWNUM to the WHERE clause instead.
                 if (isWherePredicateAdded)
                 {
                     selectStatement.Append(" AND ROWNUM <= ");
@@ -216,7 +214,7 @@ namespace Seagull.Data.Databases
 
 			if (RowLimitStyle == LimitStyle.FetchFirstN && sqlComponents.TopNRows > 0)
 			{
-				//MLORA-8507 Teradata and MSSQLServer
+				//Teradata and MSSQLServer
 				selectStatement.Append(" FETCH FIRST ");
 				selectStatement.Append(sqlComponents.TopNRows);
 				selectStatement.Append(" ROWS ONLY");
@@ -263,7 +261,7 @@ namespace Seagull.Data.Databases
 
 			using (DbConnection connection = CreateDbConnection())
 			{
-				//MLORA-8192 Try to get data type prefix...
+				//Try to get data type prefix...
 				try
 				{
 					dataTypesSchema = ProviderDataTypesSingleton.Instance.GetDataTypesSchema(DatabaseType,
@@ -283,12 +281,12 @@ namespace Seagull.Data.Databases
 
 				using (DbCommand command = connection.CreateCommand())
 				{
-					//MLORA-8143 TOP is not supported by Ingres.
-					//MLORA-8192 Teradata does not have Top. Teradata has SAMPLE 1.
+					//TOP is not supported by Ingres.
+					//Teradata does not have Top. Teradata has SAMPLE 1.
 					var commandText = new StringBuilder(200);
 					commandText.Append("SELECT ");
 
-					//MLORA-8192 Teradata does not have Top. Teradata has SAMPLE 1. 
+					//Teradata does not have Top. Teradata has SAMPLE 1.
 					//Removed Teradata from this statement and added to below.
 					if (RowLimitStyle == LimitStyle.TopN)
 					{
@@ -312,7 +310,7 @@ namespace Seagull.Data.Databases
 				        string tableName = queryData.FieldName.TableQuotedAndEscaped;
 				        if (isSingleTable)
 				        {
-				            //MLORNC-110. single table does not need join info.
+				            //single table does not need join info.
 				            tableName = sqlComponents.Joins[0].LeftTable.FullyQualifiedWithQuotesEscaped;
 				        }
 				        else if (string.IsNullOrWhiteSpace(tableName))
@@ -330,7 +328,7 @@ namespace Seagull.Data.Databases
 				        else
 				        {
 				            string fullyQualifiedTableName;
-				            //MLORA-8133 ODBC multiple queries with join fail
+				            //ODBC multiple queries with join fail
 				            //Handle retrieving schema table names manually if the database has not
 				            //supplied them.
 				            if (
@@ -349,7 +347,7 @@ namespace Seagull.Data.Databases
 				            tablesNames.Add(tableName);
 				        }
 
-				        //MLORA-8133 ODBC multiple queries with join fail
+				        //ODBC multiple queries with join fail
 				        string newFieldName;
 				        if (isSingleTable)
 				        {
@@ -405,7 +403,7 @@ namespace Seagull.Data.Databases
 						isMultiple = true;
 					}
 
-					//MLORA-8192 Added Teradata row limit style.
+					//Added Teradata row limit style.
 					if (RowLimitStyle == LimitStyle.WhereRowNum)
 					{
 						commandText.Append(" WHERE ROWNUM <= 1");
@@ -469,7 +467,7 @@ namespace Seagull.Data.Databases
                                             {
                                                 queryData.ColumnInfo = providerDataType;
 
-                                                //MLORA-8192 Teradata queries are returning an empty
+                                                //Teradata queries are returning an empty
                                                 //string in the column prefixes.
                                                 CorrectColumnInfoIfNeeded(queryData);
 
@@ -524,7 +522,7 @@ namespace Seagull.Data.Databases
 			return true;
 		}
 
-		//MLORA-8192 - Teradata queries are returning an empty
+		//Teradata queries are returning an empty
 		//string in the column prefixes.
 		protected virtual void CorrectColumnInfoIfNeeded(QueryData queryData)
 		{
@@ -580,7 +578,6 @@ namespace Seagull.Data.Databases
 
 			//create opening parens before tablenames
 			int parenCount = 0;
-            //MLORAKIT-259
             for (int index = 1; index < joinTablesData.Count(); index++)
 			{
 				fromClause.Append("(");
@@ -593,7 +590,7 @@ namespace Seagull.Data.Databases
 			//Keep track of used tables to create the ON clause properly. During the first join,
 			//both the left and right tables are put into this List. Then following unused 
 			//tables are added to this list. There are no duplicates allowed on this list.
-			//MLORA-8196 HFSQL tablenames require fully qualifed tablenames
+			//HFSQL tablenames require fully qualifed tablenames
 			List<string> usedTables = new List<string>();
 
 			TableName leftTable = null;
@@ -625,11 +622,11 @@ namespace Seagull.Data.Databases
 						fromClause.Append("INNER JOIN ");
 						break;
 					case JoinMethod.LeftOuter:
-						//MLORA-5597 Do not use AInvF operator. Not all databases support it.
+						//Do not use AInvF operator. Not all databases support it.
 						fromClause.Append("LEFT OUTER JOIN ");
 						break;
 					case JoinMethod.RightOuter:
-						//MLORA-5597 Do not use AInvF operator. Not all databases support it.
+						//Do not use AInvF operator. Not all databases support it.
 						fromClause.Append("RIGHT OUTER JOIN ");
 						break;
 					case JoinMethod.FullOuter:
@@ -679,7 +676,7 @@ namespace Seagull.Data.Databases
 						fromClause.Append(DatabaseSupport.OperatorGreaterThanOrEqual);
 						break;
 
-					//MLORA-5597 Do not use AInvF operator. Not all databases support it.
+					//Do not use AInvF operator. Not all databases support it.
 					default:
 						return string.Empty;
 				}
@@ -730,7 +727,7 @@ namespace Seagull.Data.Databases
 				//This is the main complicated logic in this mess of a function.
 				//For the first join, the right table drives all subsequent joins. So the first join
 				//should put the cart before the horse, i.e. flip the tables to put the driver (t2) in left spot.
-				//MLORA-8196 HFSQL join requrires fully qualified tablenames in ON clause.
+				//HFSQL join requrires fully qualified tablenames in ON clause.
 				usedTables.Add(rightTable.FullyQualifiedWithQuotesEscaped);
 			}
 
@@ -750,8 +747,8 @@ namespace Seagull.Data.Databases
 			return isJoinOperandSwapped;
 		}
 
-		//MLORA-8197 HFSQL tablenames cannot be identified by schema information.
-		//MLORA-8133 ODBC multiple queries with join fail
+		//HFSQL tablenames cannot be identified by schema information.
+		//ODBC multiple queries with join fail
 		//Handle retrieving table/schema names manually if the database has not supplied them.
 		protected virtual bool GetFullyQualifiedTableName(SqlComponents sqlComponents, string tableName,
 		string connectionString, out string fullyQualifiedTableName)

@@ -7,7 +7,6 @@ namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
 	{
 
 		//Return List of JoinData. Using for backwards compatibility
-		//MLORA-7310            
 		public static List<JoinData> GetJoinDatas(this MultiRecordSetData multiRecordSetData)
 		{
 			if (multiRecordSetData.Joins != null && multiRecordSetData.Joins.Any())
