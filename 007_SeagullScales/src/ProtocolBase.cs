@@ -417,8 +417,7 @@ namespace Seagull.Scales
 					case Stability.Ignore: break;
 					case Stability.Stable:
 						{
-							bool flag1 = this.IsLastParsedWeightStable();
-							if (flag1 == false)
+							if (!this.IsLastParsedWeightStable())
 							{
 								throw new System.Exception(String.Format(@"Incorrect stability value: false instead of true."));
 							}
@@ -426,8 +425,7 @@ namespace Seagull.Scales
 						}
 					case Stability.Unstable:
 						{
-							bool flag2 = this.IsLastParsedWeightStable();
-							if (flag2 == true)
+							if (this.IsLastParsedWeightStable())
 							{
 								throw new System.Exception(String.Format(@"Incorrect stability value: true instead of false."));
 							}

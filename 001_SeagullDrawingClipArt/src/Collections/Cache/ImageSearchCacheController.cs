@@ -38,15 +38,15 @@ namespace Seagull.Drawing.ClipArt.Collections.Cache
         {
             if (_controller != null)
             {
-                bool flag = false;
+                bool lockTaken = false;
                 try
                 {
-                    Monitor.Enter(_maxSizeLock, ref flag);
+                    Monitor.Enter(_maxSizeLock, ref lockTaken);
                     _controller._maxSizeOnDisk = ImageSearchCacheController.ReadCacheLimitFromRegistry();
                 }
                 finally
                 {
-                    if (flag)
+                    if (lockTaken)
                     {
                         Monitor.Exit(_maxSizeLock);
                     }
@@ -223,16 +223,16 @@ namespace Seagull.Drawing.ClipArt.Collections.Cache
                 }
 
                 long maxSize = -1;
-                bool flag = false;
+                bool lockTaken = false;
                 try
                 {
-                    Monitor.Enter(_maxSizeLock, ref flag);
+                    Monitor.Enter(_maxSizeLock, ref lockTaken);
 
                     maxSize = (_maxSizeOnDisk * 1024L * 1024L); // convert MB to bytes.
                 }
                 finally
                 {
-                    if (flag)
+                    if (lockTaken)
                     {
                         Monitor.Exit(_maxSizeLock);
                     }

@@ -39,16 +39,16 @@ namespace Seagull.Drawing.ClipArt.Collections.OpenClipArt
 
         public bool IsSearching()
         {
-            bool flag = false;
+            bool lockTaken = false;
             bool isSearching;
             try
             {
-                Monitor.Enter(_isSearchingLock, ref flag);
+                Monitor.Enter(_isSearchingLock, ref lockTaken);
                 isSearching = _isSearching;
             }
             finally
             {
-                if (flag)
+                if (lockTaken)
                 {
                     Monitor.Exit(_isSearchingLock);
                 }
@@ -142,16 +142,16 @@ namespace Seagull.Drawing.ClipArt.Collections.OpenClipArt
                 }
                 finally
                 {
-                    bool flag = false;
+                    bool endLockTaken = false;
                     try
                     {
-                        Monitor.Enter(_isSearchingLock, ref flag);
+                        Monitor.Enter(_isSearchingLock, ref endLockTaken);
 
                         _isSearching = false;
                     }
                     finally
                     {
-                        if (flag)
+                        if (endLockTaken)
                         {
                             Monitor.Exit(_isSearchingLock);
                         }
