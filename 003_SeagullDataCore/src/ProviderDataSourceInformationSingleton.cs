@@ -18,7 +18,7 @@ namespace Seagull.Data.Core
         private ProviderDataSourceInformationSingleton()
         {
             _dataSourceInformationSchemaDictionary = new ConcurrentDictionary<ConnectionType, DataTable>();
-            _dataSourceInformationSchemaDictionary2 = new ConcurrentDictionary<string, DataTable>();
+            _dataSourceInformationSchemaDictionaryByConnectionString = new ConcurrentDictionary<string, DataTable>();
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace Seagull.Data.Core
         /// <summary>
         /// collection of sets of data source information schema.
         /// </summary>
-        private static ConcurrentDictionary<String, DataTable> _dataSourceInformationSchemaDictionary2 = null;
+        private static ConcurrentDictionary<String, DataTable> _dataSourceInformationSchemaDictionaryByConnectionString = null;
 
         #region Methods
         /// <summary>
@@ -70,7 +70,7 @@ namespace Seagull.Data.Core
                 case ConnectionType.ODBC:
                 case ConnectionType.UDL:
                     // this will return null if it can't find a match
-                    if (_dataSourceInformationSchemaDictionary2.TryGetValue(dbConnection.ConnectionString, out _dt))
+                    if (_dataSourceInformationSchemaDictionaryByConnectionString.TryGetValue(dbConnection.ConnectionString, out _dt))
                         return _dt;
                     break;
 
@@ -121,7 +121,7 @@ namespace Seagull.Data.Core
                 case ConnectionType.OLEDB:
                 case ConnectionType.ODBC:
                 case ConnectionType.UDL:
-                    _dataSourceInformationSchemaDictionary2.TryAdd(dbConnection.ConnectionString, _dt);
+                    _dataSourceInformationSchemaDictionaryByConnectionString.TryAdd(dbConnection.ConnectionString, _dt);
                     break;
 
                 default:

@@ -26,7 +26,7 @@ namespace Seagull.Data.Core
         private readonly List<string> _columnSuffixNames = new List<string> { "LiteralSuffix", "LITERAL_SUFFIX" };
 
         private Dictionary<ConnectionType, DataTable> _dataTypesSchemaDictionary = new Dictionary<ConnectionType, DataTable>();
-        private Dictionary<string, DataTable> _dataTypesSchemaDictionary2 = new Dictionary<string, DataTable>();
+        private Dictionary<string, DataTable> _dataTypesSchemaDictionaryByConnectionString = new Dictionary<string, DataTable>();
 
 
         private ReaderWriterLockSlim _collectionLock = new ReaderWriterLockSlim();
@@ -710,7 +710,7 @@ namespace Seagull.Data.Core
                     case ConnectionType.ODBC:
                     case ConnectionType.UDL:
                         // is each connection type's providerTypeInfo available?
-                        if (connectionString != null && _dataTypesSchemaDictionary2.TryGetValue(connectionString, out dataTypesTable))
+                        if (connectionString != null && _dataTypesSchemaDictionaryByConnectionString.TryGetValue(connectionString, out dataTypesTable))
                             return dataTypesTable;
                         break;
 
@@ -742,9 +742,9 @@ namespace Seagull.Data.Core
                     case ConnectionType.OLEDB:
                     case ConnectionType.ODBC:
                     case ConnectionType.UDL:
-                        if (!_dataTypesSchemaDictionary2.ContainsKey(connectionString))
+                        if (!_dataTypesSchemaDictionaryByConnectionString.ContainsKey(connectionString))
                         {
-                            _dataTypesSchemaDictionary2.Add(connectionString, dataTypesSchema);
+                            _dataTypesSchemaDictionaryByConnectionString.Add(connectionString, dataTypesSchema);
                         }
 
                         break;

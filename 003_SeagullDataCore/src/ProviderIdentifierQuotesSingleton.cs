@@ -43,8 +43,8 @@ namespace Seagull.Data.Core
       _beginQuoteDictionary = new System.Collections.Concurrent.ConcurrentDictionary<ConnectionType, string>();
       _endQuoteDictionary = new System.Collections.Concurrent.ConcurrentDictionary<ConnectionType, string>();
 
-      _beginQuoteDictionary2 = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
-      _endQuoteDictionary2 = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
+      _beginQuoteDictionaryByConnectionString = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
+      _endQuoteDictionaryByConnectionString = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
     }
 
     #endregion
@@ -62,7 +62,7 @@ namespace Seagull.Data.Core
         case ConnectionType.ODBC:
         case ConnectionType.UDL:
           {
-            if (_beginQuoteDictionary2.TryGetValue(connectionString, out beginQuote) && _endQuoteDictionary2.TryGetValue(connectionString, out endQuote))
+            if (_beginQuoteDictionaryByConnectionString.TryGetValue(connectionString, out beginQuote) && _endQuoteDictionaryByConnectionString.TryGetValue(connectionString, out endQuote))
               return true;
 
             break;
@@ -94,7 +94,7 @@ namespace Seagull.Data.Core
         case ConnectionType.ODBC:
         case ConnectionType.UDL:
           {
-            if (_beginQuoteDictionary2.TryGetValue(dbConnection.ConnectionString, out beginQuote) && _endQuoteDictionary2.TryGetValue(dbConnection.ConnectionString, out endQuote))
+            if (_beginQuoteDictionaryByConnectionString.TryGetValue(dbConnection.ConnectionString, out beginQuote) && _endQuoteDictionaryByConnectionString.TryGetValue(dbConnection.ConnectionString, out endQuote))
               return;
 
             break;
@@ -139,7 +139,7 @@ namespace Seagull.Data.Core
           case ConnectionType.OLEDB:
           case ConnectionType.ODBC:
           case ConnectionType.UDL:
-            _beginQuoteDictionary2.TryAdd(dbConnection.ConnectionString, beginQuote);
+            _beginQuoteDictionaryByConnectionString.TryAdd(dbConnection.ConnectionString, beginQuote);
 
             break;
           default:
@@ -153,7 +153,7 @@ namespace Seagull.Data.Core
           case ConnectionType.OLEDB:
           case ConnectionType.ODBC:
           case ConnectionType.UDL:
-            _endQuoteDictionary2.TryAdd(dbConnection.ConnectionString, endQuote);
+            _endQuoteDictionaryByConnectionString.TryAdd(dbConnection.ConnectionString, endQuote);
 
             break;
           default:
@@ -183,8 +183,8 @@ namespace Seagull.Data.Core
     private static System.Collections.Concurrent.ConcurrentDictionary<ConnectionType, string> _beginQuoteDictionary = null;
     private static System.Collections.Concurrent.ConcurrentDictionary<ConnectionType, string> _endQuoteDictionary = null;
 
-    private static System.Collections.Concurrent.ConcurrentDictionary<string, string> _beginQuoteDictionary2 = null;
-    private static System.Collections.Concurrent.ConcurrentDictionary<string, string> _endQuoteDictionary2 = null;
+    private static System.Collections.Concurrent.ConcurrentDictionary<string, string> _beginQuoteDictionaryByConnectionString = null;
+    private static System.Collections.Concurrent.ConcurrentDictionary<string, string> _endQuoteDictionaryByConnectionString = null;
 
     #endregion
   }

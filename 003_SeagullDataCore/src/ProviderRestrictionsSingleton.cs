@@ -18,7 +18,7 @@ namespace Seagull.Data.Core
         private ProviderRestrictionsSingleton()
         {
             _restrictionsDictionary = new ConcurrentDictionary<ConnectionType, DataTable>();
-            _restrictionsDictionary2 = new ConcurrentDictionary<string, DataTable>();
+            _restrictionsDictionaryByConnectionString = new ConcurrentDictionary<string, DataTable>();
         }
 
         /// <summary>
@@ -43,6 +43,6 @@ namespace Seagull.Data.Core
         /// <summary>
         /// collection of sets of restrictions.
         /// </summary>
-        private ConcurrentDictionary<string, DataTable> _restrictionsDictionary2;
+        private ConcurrentDictionary<string, DataTable> _restrictionsDictionaryByConnectionString;
     }
 }
