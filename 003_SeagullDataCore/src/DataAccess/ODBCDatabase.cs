@@ -60,12 +60,12 @@ namespace Seagull.Data.Core.DataAccess
          }
          catch (Exception) {
             // eat the exception and try it again below
-            return GetLiteralDelimiters2(dbConnection, fieldName, out startLiteralDelimiter, out endLiteralDelimiter, out exception);
+            return GetLiteralDelimitersFromTableColumns(dbConnection, fieldName, out startLiteralDelimiter, out endLiteralDelimiter, out exception);
          }
 
          if (dataTable == null || !dataTable.HasData()) {
             _log.Assert("Failed to GetSchema for column \"" + fieldName.ColumnName + "\"");
-            return GetLiteralDelimiters2(dbConnection, fieldName, out startLiteralDelimiter, out endLiteralDelimiter, out exception);
+            return GetLiteralDelimitersFromTableColumns(dbConnection, fieldName, out startLiteralDelimiter, out endLiteralDelimiter, out exception);
          }
 
          // The Columns schema has a DATA_TYPE column that looks something like the ProviderDataTypes schema SQLType column
@@ -73,7 +73,7 @@ namespace Seagull.Data.Core.DataAccess
          System.Data.DataTable dataTypes = ProviderDataTypesSingleton.Instance.GetDataTypesSchema(_connectionType, dbConnection, out exception);
          if (dataTypes.IsNullOrEmpty()) {
             _log.Assert("ProviderDataTypesSingleton.GetDataTypesSchema returned null.");
-            return GetLiteralDelimiters2(dbConnection, fieldName, out startLiteralDelimiter, out endLiteralDelimiter, out exception);
+            return GetLiteralDelimitersFromTableColumns(dbConnection, fieldName, out startLiteralDelimiter, out endLiteralDelimiter, out exception);
          }
 
          foreach (System.Data.DataRow curRow in dataTypes.Rows) {
@@ -85,10 +85,10 @@ namespace Seagull.Data.Core.DataAccess
          }
 
          _log.Assert("Matching types not found.");
-         return GetLiteralDelimiters2(dbConnection, fieldName, out startLiteralDelimiter, out endLiteralDelimiter, out exception);
+         return GetLiteralDelimitersFromTableColumns(dbConnection, fieldName, out startLiteralDelimiter, out endLiteralDelimiter, out exception);
       }
 
-      private bool GetLiteralDelimiters2(DbConnection dbConnection, FieldName fieldName, out string startLiteralDelimiter, out string endLiteralDelimiter, out Exception exception)
+      private bool GetLiteralDelimitersFromTableColumns(DbConnection dbConnection, FieldName fieldName, out string startLiteralDelimiter, out string endLiteralDelimiter, out Exception exception)
       {
          startLiteralDelimiter = null;
          endLiteralDelimiter = null;
