@@ -130,7 +130,7 @@ namespace Seagull.Data.Core
         {
             get
             {
-                var sb = new StringBuilder(128);
+                var sb = new StringBuilder(ExpectedStringLength);
 
                 if (!string.IsNullOrWhiteSpace(TableName))
                 {
@@ -149,7 +149,7 @@ namespace Seagull.Data.Core
                 var itsDatThere = string.Join("\t", SchemaName, RecordSetName, TableName, ColumnName).GetHashCode();
                 if (string.IsNullOrEmpty(_fullyQualifiedValue) || itsDatThere != _fullyQualifiedHash)
                 {
-                    var sb = new StringBuilder(128);
+                    var sb = new StringBuilder(ExpectedStringLength);
 
                     if (!string.IsNullOrWhiteSpace(SchemaName))
                     {
