@@ -110,18 +110,18 @@ namespace Seagull.Data.Formatting
                 _availableCultures.Insert(0, new CultureListItem(CultureInfo.CurrentCulture));
 
                 _availableCultures.Insert(1, new CustomCultureListItem(Resources.IdsUseWindowsDefault,
-                    -3, CultureInfo.CurrentCulture));
+                    CustomCultureID.WindowsCultureID, CultureInfo.CurrentCulture));
 
                 _availableCultures.Insert(2, new CustomCultureListItem(Resources.IdsLanguageIndependentGeneric,
-                    -1, CultureInfo.InvariantCulture));
+                    CustomCultureID.GenericCultureID, CultureInfo.InvariantCulture));
 
                 _availableCultures.Insert(3, new CustomCultureListItem(Resources.IdsLanguageIndependentISO8601,
-                    -2, CultureInfo.InvariantCulture));
+                    CustomCultureID.ISO8601CultureID, CultureInfo.InvariantCulture));
 
                 if (_supportLegacyFormats)
                 {
                     _availableCultures.Insert(4, new CustomCultureListItem(LegacyFormatCultureName,
-                        -4, CultureInfo.InvariantCulture));
+                        CustomCultureID.LegacyCultureID, CultureInfo.InvariantCulture));
                 }
             }
             else
@@ -131,14 +131,14 @@ namespace Seagull.Data.Formatting
 
                 Predicate<CultureListItem> findLegacy = delegate(CultureListItem item)
                 {
-                    return item.ID == -4;
+                    return item.ID == CustomCultureID.LegacyCultureID;
                 };
 
                 CultureListItem legacyItem = _availableCultures.Find(findLegacy);
                 if (_supportLegacyFormats && legacyItem == null)
                 {
                     _availableCultures.Insert(4, new CustomCultureListItem(LegacyFormatCultureName,
-                        -4, CultureInfo.InvariantCulture));
+                        CustomCultureID.LegacyCultureID, CultureInfo.InvariantCulture));
                 }
                 else if (!_supportLegacyFormats && legacyItem != null)
                 {
@@ -206,7 +206,7 @@ namespace Seagull.Data.Formatting
             string resYear = Resources.IdsYear;
             string dateFormat = "{0}{3}{1}{3}{2}";
 
-            if (Settings.CultureID == -4)
+            if (Settings.CultureID == CustomCultureID.LegacyCultureID)
             {
                 if (_getLegacyPatternListEventHandler != null)
                 {
@@ -219,7 +219,7 @@ namespace Seagull.Data.Formatting
                     }
                 }
             }
-            else if (Settings.CultureID == -3)
+            else if (Settings.CultureID == CustomCultureID.WindowsCultureID)
             {
                 AddGenericPattern(ref formats, "MMMM dd, yyyy", "");
                 AddGenericPattern(ref formats, "dddd, dd MMMM, yyyy", "");
@@ -239,7 +239,7 @@ namespace Seagull.Data.Formatting
                 AddGenericPattern(ref formats, "@m", String.Format("{0} + {1}", resMonth, resDay));
                 AddGenericPattern(ref formats, "@y", String.Format("{0} + {1}", resMonth, resYear));
             }
-            else if (Settings.CultureID == -1)
+            else if (Settings.CultureID == CustomCultureID.GenericCultureID)
             {
                 AddGenericPattern(ref formats, "MM'/'dd'/'yy", String.Format(dateFormat, resMonth, resDay, resYear, '/'));
                 AddGenericPattern(ref formats, "dd'/'MM'/'yy", String.Format(dateFormat, resDay, resMonth, resYear, '/'));
@@ -279,7 +279,7 @@ namespace Seagull.Data.Formatting
                 AddGenericPattern(ref formats, "WWWW", String.Format(Resources.IdsDateDescWeekOfYear2, 2, "01-54"));
                 AddGenericPattern(ref formats, "WWW", String.Format(Resources.IdsDateDescWeekOfYear2, "1-2", "1-54"));
             }
-            else if (Settings.CultureID == -2)
+            else if (Settings.CultureID == CustomCultureID.ISO8601CultureID)
             {
                 AddGenericPattern(ref formats, "yyyy'-'MM'-'dd", Resources.IdsDate);
                 AddGenericPattern(ref formats, "yyyy'-'MM", Resources.IdsMonth);
@@ -340,11 +340,11 @@ namespace Seagull.Data.Formatting
                 }
             }
 
-            if (Settings.CultureID != -4)
+            if (Settings.CultureID != CustomCultureID.LegacyCultureID)
             {
                 // Create a custom one 
                 formats.Add(new DateTimePatternListItem(
-                    Resources.IdsCustomBracketed, String.Empty, -2));
+                    Resources.IdsCustomBracketed, String.Empty, DateTimePatternListItem.CustomPattern));
             }
 
             return formats;
@@ -360,7 +360,7 @@ namespace Seagull.Data.Formatting
         {
             DateTimePatternList formats = new DateTimePatternList();
 
-            if (Settings.CultureID == -4)
+            if (Settings.CultureID == CustomCultureID.LegacyCultureID)
             {
                 if (_getLegacyPatternListEventHandler != null)
                 {
@@ -373,7 +373,7 @@ namespace Seagull.Data.Formatting
                     }
                 }
             }
-            else if (Settings.CultureID == -3)
+            else if (Settings.CultureID == CustomCultureID.WindowsCultureID)
             {
                 string hd12 = String.Format(Resources.IdsTimeDescHourFormat, 12);
                 string hd24 = String.Format(Resources.IdsTimeDescHourFormat, 24);
@@ -390,7 +390,7 @@ namespace Seagull.Data.Formatting
                 AddGenericPattern(ref formats, "@t", Resources.IdsTimeDescShortTime);
                 AddGenericPattern(ref formats, "@T", Resources.IdsTimeDescLongTime);
             }
-            else if (Settings.CultureID == -1)
+            else if (Settings.CultureID == CustomCultureID.GenericCultureID)
             {
                 AddGenericPattern(ref formats, "hh", String.Format(Resources.IdsTimeDescHourFormatDigits, 12, 2));
                 AddGenericPattern(ref formats, "h", String.Format(Resources.IdsTimeDescHourFormatDigits, 12, "1-2"));
@@ -405,7 +405,7 @@ namespace Seagull.Data.Formatting
                 AddGenericPattern(ref formats, "HH0000", Resources.IdsTimeDesc24HrHROnly);
                 AddGenericPattern(ref formats, "HHmm", Resources.IdsTimeDesc24HrMin);
             }
-            else if (Settings.CultureID == -2)
+            else if (Settings.CultureID == CustomCultureID.ISO8601CultureID)
             {
                 // Date and time, middle endian
                 AddGenericPattern(ref formats, "yyyy'-'MM'-'dd' 'HH':'mm", ""); // hM 
@@ -453,10 +453,10 @@ namespace Seagull.Data.Formatting
                 }
             }
 
-            if (Settings.CultureID != -4)
+            if (Settings.CultureID != CustomCultureID.LegacyCultureID)
             {
                 // Create a custom one last
-                formats.Add(new DateTimePatternListItem(Resources.IdsCustomBracketed, String.Empty, -2));
+                formats.Add(new DateTimePatternListItem(Resources.IdsCustomBracketed, String.Empty, DateTimePatternListItem.CustomPattern));
             }
 
             return formats;
@@ -464,7 +464,7 @@ namespace Seagull.Data.Formatting
 
         public string FormatDate(DateTime dateTime)
         {
-            if (Settings.CultureID == -4)
+            if (Settings.CultureID == CustomCultureID.LegacyCultureID)
             {
                 return FormatLegacyDateString(Settings.LegacyPatternIndex, dateTime);
             }
@@ -474,7 +474,7 @@ namespace Seagull.Data.Formatting
 
         public string FormatTime(DateTime dateTime)
         {
-            if (Settings.CultureID == -4)
+            if (Settings.CultureID == CustomCultureID.LegacyCultureID)
             {
                 return FormatLegacyTimeString(Settings.LegacyPatternIndex, dateTime);
             }
@@ -659,7 +659,7 @@ namespace Seagull.Data.Formatting
             string sampleText = Format(SampleDate, pattern);
             if (!String.IsNullOrEmpty(description))
                 sampleText = sampleText + " (" + description + ")";
-            patternList.Add(new DateTimePatternListItem(sampleText, pattern, -1));
+            patternList.Add(new DateTimePatternListItem(sampleText, pattern, DateTimePatternListItem.NonLegacyPattern));
         }
 
         private void AddLegacyTimePattern(ref DateTimePatternList patternList, int legacyFormatIndex, string description)

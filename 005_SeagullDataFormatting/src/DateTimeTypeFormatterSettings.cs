@@ -97,9 +97,9 @@ namespace Seagull.Data.Formatting
             {
                 switch (value)
                 {
-                    case -4:
-                    case -2:
-                    case -1:
+                    case CustomCultureID.LegacyCultureID:
+                    case CustomCultureID.ISO8601CultureID:
+                    case CustomCultureID.GenericCultureID:
                     {
                         _culture = CultureInfo.InvariantCulture;
                         break;
@@ -112,7 +112,7 @@ namespace Seagull.Data.Formatting
                         break;
                     }
 
-                    case -3:
+                    case CustomCultureID.WindowsCultureID:
                     {
                         _culture = CultureInfo.CurrentCulture;
                         break;
@@ -157,7 +157,7 @@ namespace Seagull.Data.Formatting
 
         public DateTimeTypeFormatterSettings()
         {
-            this.LegacyPatternIndex = -1;
+            this.LegacyPatternIndex = DateTimePatternListItem.NonLegacyPattern;
             this.TimeZoneUTC = false;
             this.UsingPrinterClock = false;
         }

@@ -47,9 +47,9 @@ namespace Seagull.Data.Formatting
         public CultureList GetAvailableNumberCultures()
         {
             CultureList availableCultures = GetAvailableCultures();
-            availableCultures.Insert(1, (CultureListItem)new CustomCultureListItem(Properties.Resources.IdsHexadecimalSpecial, HexadecimalCultureID, CultureInfo.CurrentCulture));
-            availableCultures.Insert(2, (CultureListItem)new CustomCultureListItem(Properties.Resources.IdsRomanNumeralsSpecial, RomanNumeralsCultureID, CultureInfo.CurrentCulture));
-            availableCultures.Insert(3, (CultureListItem)new CustomCultureListItem(Properties.Resources.IdsScientificNotationSpecial, ScientificNotationCultureID, CultureInfo.CurrentCulture));
+            availableCultures.Insert(1, new CustomCultureListItem(Properties.Resources.IdsHexadecimalSpecial, HexadecimalCultureID, CultureInfo.CurrentCulture));
+            availableCultures.Insert(2, new CustomCultureListItem(Properties.Resources.IdsRomanNumeralsSpecial, RomanNumeralsCultureID, CultureInfo.CurrentCulture));
+            availableCultures.Insert(3, new CustomCultureListItem(Properties.Resources.IdsScientificNotationSpecial, ScientificNotationCultureID, CultureInfo.CurrentCulture));
             return availableCultures;
         }
 
