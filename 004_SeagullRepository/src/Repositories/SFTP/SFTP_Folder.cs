@@ -498,7 +498,7 @@ namespace Seagull.Repository.Repositories.SFTP
             if (_sftpClient == null)
             {
                 _sftpClient = new TElSimpleSFTPClient();
-                _sftpClient.KeyStorage = (TElSSHCustomKeyStorage)new TElSSHMemoryKeyStorage();
+                _sftpClient.KeyStorage = new TElSSHMemoryKeyStorage();
                 _sftpClient.OnKeyValidate += _sftpClient_OnKeyValidate;
                 _sftpClient.ThreadSafe = true;
             }
