@@ -899,8 +899,7 @@ namespace Seagull.Data.Formatting
             int year = dtThursday.Year;
             DateTime dtJan1 = new DateTime(year, 1, 1);
             TimeSpan ts = dtThursday.Subtract(dtJan1);
-            int week = 1 + (ts.Days / 7);
-            return week;
+            return 1 + (ts.Days / 7);
         }
 
         /// <summary>

@@ -83,8 +83,7 @@ namespace Seagull.Data.Databases
 				object providerParameterValue;
 				if (!providerParameters.TryGetValue("IDocFilePathName", out providerParameterValue)) return ""; // providerParameters has no Input file
 
-				string iDocFilePathName = (string)providerParameterValue;
-				return iDocFilePathName;
+				return (string)providerParameterValue;
 			}
 
 			set
@@ -117,8 +116,7 @@ namespace Seagull.Data.Databases
 		{
 			_log.Assert(ProviderParametersString != null, "ProviderParametersString is null");
 
-			Seagull.Data.SAPIDocFileClient.SAPIDocFileDbConnection dbConnection = new Seagull.Data.SAPIDocFileClient.SAPIDocFileDbConnection(ConnectionString, ProviderParametersString);
-			return dbConnection;
+			return new Seagull.Data.SAPIDocFileClient.SAPIDocFileDbConnection(ConnectionString, ProviderParametersString);
 		}
 
 		public override void GetColumnNames(DbConnection dbConnection, string tableName, out List<String> columns, out List<String> dataTypes, out String adoDotNetErrorMessage)

@@ -27,8 +27,7 @@ namespace Seagull.Data.XmlSerialization.XmlSerializationUtility
                 return null;
             }
 
-            RecordSetData primaryRecordSetData = databaseSetupData.RecordSets.Find(recordSetData => recordSetData.Primary);
-            return primaryRecordSetData;
+            return databaseSetupData.RecordSets.Find(recordSetData => recordSetData.Primary);
         }
 
         #region Public Methods
