@@ -1121,7 +1121,7 @@ namespace Seagull.Data.Core
 		/// </summary>
 		/// <param name="expression"></param>
 		/// <returns></returns>
-		private static string GetQuoteEscapedExpresssion(string expression)
+		private static string GetQuoteEscapedExpression(string expression)
 		{
 			StringBuilder escapedCriteriaToReturn = new StringBuilder(200);
 

@@ -16,7 +16,7 @@ namespace Seagull.Scales
 		private delegate Weight ParseWeightDelegate(string data, ref int foundIndex,
 													ref int foundLength, out Weight netWeight, out Weight grossWeight, out Weight tareWeight);
 
-		private const int MaxDataLenght = 512;
+		private const int MaxDataLength = 512;
 		private string _data = string.Empty;
 
 		public TextProtocol(string name) : base(name)
@@ -90,9 +90,9 @@ namespace Seagull.Scales
 			else
 			{
 				// Limit data in order not to waste memory
-				if (_data.Length > MaxDataLenght)
+				if (_data.Length > MaxDataLength)
 				{
-					_data = _data.Substring(_data.Length - MaxDataLenght);
+					_data = _data.Substring(_data.Length - MaxDataLength);
 				}
 			}
 		}
