@@ -176,7 +176,7 @@ namespace Seagull.Repository.Repositories.AmazonS3
 
 				if (!String.IsNullOrEmpty(searchPattern))
 				{
-					string pattern = "^" + Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
+					string pattern = Seagull.Framework.Utility.StringUtility.WildcardToRegexPattern(searchPattern);
 					regex = new Regex(pattern, RegexOptions.IgnoreCase);
 					useFilter = true;
 				}

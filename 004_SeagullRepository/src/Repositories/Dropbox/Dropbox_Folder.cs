@@ -179,7 +179,7 @@ namespace Seagull.Repository.Repositories.Dropbox
                 if (!string.IsNullOrEmpty(searchPattern))
                 {
                     //Convert the search pattern into a regular expression
-                    string regExText        = "^" + Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
+                    string regExText        = Seagull.Framework.Utility.StringUtility.WildcardToRegexPattern(searchPattern);
                     rx                      = new Regex(regExText, RegexOptions.IgnoreCase);
                     useRegex                = true;
                 }

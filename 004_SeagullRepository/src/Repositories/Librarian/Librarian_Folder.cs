@@ -136,7 +136,7 @@ namespace Seagull.Repository.Repositories.Librarian
             Regex regex = null;
             if (hasPattern)
             {
-                string pattern = "^" + Regex.Escape(searchPattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
+                string pattern = Seagull.Framework.Utility.StringUtility.WildcardToRegexPattern(searchPattern);
                 regex = new Regex(pattern, RegexOptions.IgnoreCase);
             }
 

@@ -123,7 +123,7 @@ namespace Seagull.Repository.Repositories.OneDrive
             Regex regexSearchPattern = null;
             if (!string.IsNullOrEmpty(searchPattern))
             {
-                string regexText = "^" + Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
+                string regexText = Seagull.Framework.Utility.StringUtility.WildcardToRegexPattern(searchPattern);
                 regexSearchPattern = new Regex(regexText, RegexOptions.IgnoreCase);
                 useRegex = true;
             }

@@ -172,7 +172,7 @@ namespace Seagull.Repository.Repositories.OneDrive
 			{
 				if (!string.IsNullOrEmpty(value))
 				{
-					string searchPattern = "^" + Regex.Escape(value).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
+					string searchPattern = Seagull.Framework.Utility.StringUtility.WildcardToRegexPattern(value);
 					regexSearchPattern = new Regex(searchPattern, RegexOptions.IgnoreCase);
 				}
 				else

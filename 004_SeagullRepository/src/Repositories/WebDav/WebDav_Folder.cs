@@ -183,7 +183,7 @@ namespace Seagull.Repository.Repositories.WebDav
 
                     if (!string.IsNullOrEmpty(searchPattern))
                     {
-                        string pattern = "^" + Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
+                        string pattern = Seagull.Framework.Utility.StringUtility.WildcardToRegexPattern(searchPattern);
                         regex = new Regex(pattern, RegexOptions.IgnoreCase);
                         applyRegEx = true;
                     }
