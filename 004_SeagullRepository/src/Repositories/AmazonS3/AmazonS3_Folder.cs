@@ -142,7 +142,7 @@ namespace Seagull.Repository.Repositories.AmazonS3
 					{
 						foreach (var o in _client.ListObjects(_bucket, _folderPath))
 						{
-							if (o.Key.EndsWith("/") || o.Key.Substring(_folderPath.Length).TrimStart('/').Contains("/"))
+							if (!IsFileOfThisFolder(o.Key))
 								continue;
 
 							var f = new AmazonS3_File($"{o.FullPath}", this.Settings, _client) { FileInfo = new AmazonS3_FileInfo(o, _prefix) };
@@ -191,7 +191,7 @@ namespace Seagull.Repository.Repositories.AmazonS3
 						{
 							if (!useFilter || regex.IsMatch(o.Key.Substring(o.Key.LastIndexOf('/') + 1)))
 							{
-								if (!o.Key.EndsWith("/") && !o.Key.Substring(_folderPath.Length).TrimStart('/').Contains("/"))
+								if (IsFileOfThisFolder(o.Key))
 									files.Add(new AmazonS3_File($"{o.FullPath}", this.Settings, _client) { FileInfo = new AmazonS3_FileInfo(o, _prefix) });
 							}
 						}
@@ -352,6 +352,12 @@ namespace Seagull.Repository.Repositories.AmazonS3
 		public override System.Drawing.Image GetPreview(System.Drawing.Size thumbnailSize, System.Drawing.Color backgroundColor)
 		{
 			throw new NotImplementedException();
+		}
+
+		/// <summary>True for an object key that is a file directly in this folder, not a folder or a file of a subfolder.</summary>
+		private bool IsFileOfThisFolder(string key)
+		{
+			return !key.EndsWith("/") && !key.Substring(_folderPath.Length).TrimStart('/').Contains("/");
 		}
 
 		private void UpdateName(string path)
