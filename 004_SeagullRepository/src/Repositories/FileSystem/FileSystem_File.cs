@@ -501,24 +501,15 @@ namespace Seagull.Repository.Repositories.FileSystem
             }
 
             //Used for relative operation
-            FileSystem_File copy;
-            lock (CurrentDirectoryLock)
+            FileSystem_File copy = null;
+            InFileFolder(() =>
             {
-                string currentDir = System.IO.Directory.GetCurrentDirectory();
-                System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
-                try
+                if (!FileUtility.CopyFileEx(_realFileName, destination, overwrite, cancelToken))
                 {
-                    if (!FileUtility.CopyFileEx(_realFileName, destination, overwrite, cancelToken))
-                    {
-                        ThrowIfWin32Error();
-                    }
-                    copy = new FileSystem_File(destination, Settings);
+                    ThrowIfWin32Error();
                 }
-                finally
-                {
-                    System.IO.Directory.SetCurrentDirectory(currentDir);
-                }
-            }
+                copy = new FileSystem_File(destination, Settings);
+            });
             
             //Check the return target is correctly built (relative or not)
             return copy;
@@ -538,23 +529,14 @@ namespace Seagull.Repository.Repositories.FileSystem
             }
 
             //Used for relative operation
-            lock (CurrentDirectoryLock)
+            InFileFolder(() =>
             {
-                string currentDir = System.IO.Directory.GetCurrentDirectory();
-                System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
-                try
+                if (!FileUtility.MoveFileEx(_realFileName, destination, overwrite, cancelToken))
                 {
-                    if (!FileUtility.MoveFileEx(_realFileName, destination, overwrite, cancelToken))
-                    {
-                        ThrowIfWin32Error();
-                    }
-                    ChangeName(destination);
+                    ThrowIfWin32Error();
                 }
-                finally
-                {
-                    System.IO.Directory.SetCurrentDirectory(currentDir);
-                }
-            }
+                ChangeName(destination);
+            });
 
             Refresh(null);
         }
@@ -728,6 +710,26 @@ namespace Seagull.Repository.Repositories.FileSystem
         public override void AppendBytes(byte[] data, CancellationToken? token)
         {
             SaveBytes(data, token, FileMode.Append);
+        }
+
+        /// <summary>
+        /// Runs an operation with the current directory set to the file's folder, for relative paths, and sets it back after.
+        /// </summary>
+        private void InFileFolder(Action operation)
+        {
+            lock (CurrentDirectoryLock)
+            {
+                string currentDir = System.IO.Directory.GetCurrentDirectory();
+                System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(_realFileName));
+                try
+                {
+                    operation();
+                }
+                finally
+                {
+                    System.IO.Directory.SetCurrentDirectory(currentDir);
+                }
+            }
         }
 
         private void ThrowIfWin32Error()
