@@ -35,19 +35,27 @@ namespace Seagull.Tests.Security
             Assert.Equal("Security Center: Message #1001", title);
         }
 
+        // shows the form and cancels it; gives its result and the texts of its visible buttons in tab order
+        private static DialogResult ShowAndCancel(MessageForm form, out string[] texts)
+        {
+            string[] seen = null;
+            Press(f => {
+                seen = f.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<Button>()
+                    .Where(b => b.Visible).OrderBy(b => b.TabIndex).Select(b => b.Text).ToArray();
+                return f.CancelButton;
+            });
+            DialogResult result = form.ShowDialog();
+            texts = seen;
+            return result;
+        }
+
         [Fact]
         public void MessageForm_KeepsEachButtonsResult_WhenItsTextIsReplaced()
         {
             using (MessageForm form = new MessageForm(MessageBoxIcon.Warning, MessageForm.CustomMessageBoxButtons.AbortRetryIgnore,
                     "Title", "Description", "Stop", null, "Skip"))
             {
-                string[] texts = null;
-                Press(f => {
-                    texts = f.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<Button>()
-                        .Where(b => b.Visible).OrderBy(b => b.TabIndex).Select(b => b.Text).ToArray();
-                    return f.CancelButton;
-                });
-                Assert.Equal(DialogResult.Ignore, form.ShowDialog());
+                Assert.Equal(DialogResult.Ignore, ShowAndCancel(form, out string[] texts));
                 Assert.Equal(new[] { "Stop", "&Retry", "Skip" }, texts);
             }
 
@@ -55,13 +63,7 @@ namespace Seagull.Tests.Security
             using (MessageForm form = new MessageForm(MessageBoxIcon.Question, MessageForm.CustomMessageBoxButtons.YesNo,
                     "Title", "Description", "Go", "Stay"))
             {
-                string[] texts = null;
-                Press(f => {
-                    texts = f.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<Button>()
-                        .Where(b => b.Visible).OrderBy(b => b.TabIndex).Select(b => b.Text).ToArray();
-                    return f.CancelButton;
-                });
-                Assert.Equal(DialogResult.No, form.ShowDialog());
+                Assert.Equal(DialogResult.No, ShowAndCancel(form, out string[] texts));
                 Assert.Equal(new[] { "Go", "Stay" }, texts);
             }
         }
