@@ -555,11 +555,6 @@ namespace Seagull.Data.Formatting
 								return false;
 							}
 
-							if (fractionalSeconds > 999)
-							{
-								fractionalSeconds = Int32.Parse(fractionalSeconds.ToString().Substring(0, 3));
-							}
-
 							millisecond = Int32.Parse(stringIn.Substring(strIndex, Math.Min(numDigits, 3)).PadRight(3, '0'));
 
 							patIndex += tokenLen;
@@ -579,16 +574,6 @@ namespace Seagull.Data.Formatting
 							}
 							else
 							{
-								if (numDigits < tokenLen)
-								{
-									fractionalSeconds *= ((int)Math.Pow(10, tokenLen-numDigits));
-								}
-
-								if (fractionalSeconds > 999)
-								{
-									fractionalSeconds = Int32.Parse(fractionalSeconds.ToString().Substring(0, 3));
-								}
-
 								millisecond = Int32.Parse(stringIn.Substring(strIndex, Math.Min(numDigits, 3)).PadRight(3, '0'));
 							}
 
