@@ -443,7 +443,7 @@ namespace Seagull.Repository.Repositories.OneDrive
 						if (sizeChanged || timeChaned)
 						{
 							//raise the righ type of event
-							RepositoryItem rItem = null;
+							RepositoryItem rItem;
 
                             if (newItem is SeagullOneDriveFolder)
 							{

@@ -393,8 +393,6 @@ namespace Seagull.Repository.Repositories.WebDav
 
                         if (sizeChanged || writeTimeChanged)
                         {
-                            changedItem = null;
-
                             if (newItem.IsFolder)
                             {
                                 changedItem = new WebDav_Folder(newItem.FullUrl, this.RepositorySettings);
