@@ -8,6 +8,7 @@ using System.Threading;
 using Microsoft.Win32;
 using Seagull.Drawing.ClipArt.Collections;
 using Seagull.Drawing.ClipArt.Collections.Cache;
+using Seagull.Drawing.ClipArt.Collections.OpenClipArt;
 using Xunit;
 
 namespace Seagull.Tests.ClipArt
@@ -86,6 +87,14 @@ namespace Seagull.Tests.ClipArt
             var refreshed = Search("circle", true);
             Assert.All(refreshed.Item1, e => Assert.True(e.Refreshed));
             Assert.Equal(Names(first.Item1), Names(refreshed.Item1));
+
+            // a cache file holding other types than a search saves is not read: the server is asked again
+            var foreign = new PictureCollectionItem("circle");
+            foreign.MetaData["id"] = new Version(1, 0);
+            new OpenClipArtSearchCacheItem("circle", new List<PictureCollectionItem> { foreign }, true, 1).Save(Path.Combine(_cache.BaseStorageDirectory, "OpenClipArt", "circle.bsc"));
+            var notRestored = Search("circle", false);
+            Assert.All(notRestored.Item1, e => Assert.True(e.Refreshed));
+            Assert.Equal(Names(first.Item1), Names(notRestored.Item1));
         }
 
         [Fact]

@@ -111,6 +111,7 @@ namespace Seagull.Drawing.ClipArt.Collections.Cache
         {
             try
             {
+                formatter.Binder = new CacheItemBinder();
                 _searchTerm = formatter.Deserialize(stream) as string;
                 _items = formatter.Deserialize(stream) as List<PictureCollectionItem>;
 
@@ -121,6 +122,25 @@ namespace Seagull.Drawing.ClipArt.Collections.Cache
                 // some kind of error occured during serialization...
             }
             return false;
+        }
+
+        /// <summary>
+        /// Gives the types that a cache item saves (the search term, the list of items with their meta data,
+        /// a derived item's flags) and refuses any other that a cache file names.
+        /// </summary>
+        private sealed class CacheItemBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !(type.IsPrimitive || type == typeof(string) || typeof(PictureCollectionItem).IsAssignableFrom(type)
+                    || type == typeof(List<PictureCollectionItem>) || type == typeof(Dictionary<string, object>)
+                    || type == typeof(KeyValuePair<string, object>) || type == EqualityComparer<string>.Default.GetType()))
+                {
+                    throw new SerializationException(typeName);
+                }
+                return type;
+            }
         }
     }
 }
