@@ -130,8 +130,9 @@ namespace Seagull.Forms
                     bool displayForm = IsFormShown(formName, changedVariablesIntPtr);
                     if (!displayForm)
                     {
-                        if (okPressed)
+                        if (okPressed || index == 0)
                         {
+                            okPressed = true;
                             index++;
                         }
                         else
@@ -253,6 +254,12 @@ namespace Seagull.Forms
                     }
                 }
 
+
+                if (Validating == null)
+                {
+                    form.VariablesOut(_currentVariables);
+                    return;
+                }
 
                 DataEntryVariables formVariables = new DataEntryVariables();
                 form.VariablesOut(formVariables);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Seagull.Forms;
@@ -80,6 +81,23 @@ namespace Seagull.Tests.Forms
 			}));
 			Assert.Equal("Smith", name);
 			Assert.Equal(new Point(40, 30), location);
+		}
+
+		[Fact]
+		public void BackOnTheFirstFormShownStaysThereWhenTheHostHidesTheFormBeforeAndValidatesNothing()
+		{
+			FormsHost host = new FormsHost("TwoForms.btx", Value(5, "G"));
+			host.Engine.IsFormShown += (name, handle) => name != "Customer";
+			typeof(DataEntryEngine).GetField("Validating", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host.Engine, null);
+			Assert.True(host.Run(
+				form => FormsHost.Click(form, "Back"),
+				form =>
+				{
+					Control<DataEntryComboBox>(form, "ColorList").BoundValue = "B";
+					FormsHost.Click(form, "Print");
+				}));
+			Assert.Equal(new[] { "Options", "Options" }, host.Shown);
+			Assert.Equal("B", host.Engine.ChangedVariables[FormsHost.Id(5)]);
 		}
 
 		[Fact]
