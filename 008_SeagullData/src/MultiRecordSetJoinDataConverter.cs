@@ -1,6 +1,7 @@
 namespace Seagull.Data
 {
     using System.Collections.Generic;
+    using System.Data;
     using System.Linq;
     using Seagull.Data.Core;
     using Seagull.Data.XmlSerialization;
@@ -204,6 +205,17 @@ namespace Seagull.Data
                             int checkVal = multiDatabaseJoinRowInfo.LeftFieldNumber;
                             multiDatabaseJoinRowInfo.LeftFieldNumber = multiDatabaseJoinRowInfo.RightFieldNumber;
                             multiDatabaseJoinRowInfo.RightFieldNumber = checkVal;
+
+                            DbType checkType = multiDatabaseJoinRowInfo.LeftDbType;
+                            multiDatabaseJoinRowInfo.LeftDbType = multiDatabaseJoinRowInfo.RightDbType;
+                            multiDatabaseJoinRowInfo.RightDbType = checkType;
+
+                            // the values change sides, so a comparison turns round (a < b is b > a): the pairs
+                            // LessThan/GreaterThan and LessThanOrEqual/GreaterThanOrEqual differ in the lowest bit
+                            if (multiDatabaseJoinRowInfo.Operator >= DbOperator.LessThan && multiDatabaseJoinRowInfo.Operator <= DbOperator.GreaterThanOrEqual)
+                            {
+                                multiDatabaseJoinRowInfo.Operator ^= (DbOperator)1;
+                            }
 
                             multiDatabaseJoinRowInfoList.RemoveAt(nextIndex);
                             multiDatabaseJoinRowInfoList.Insert(index + 1, multiDatabaseJoinRowInfo);

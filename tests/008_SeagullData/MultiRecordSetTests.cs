@@ -9,7 +9,7 @@ namespace Seagull.Tests.Data
     /// <summary>MultiRecordSet: record sets of two databases (PostgreSQL and MariaDB) joined in memory.</summary>
     public class MultiRecordSetTests
     {
-        private static string Setup(string joins)
+        private static string Setup(string joins, string moreRecordSets = "")
         {
             string myHost = Settings.Get("SEAGULL_MYSQL_HOST", "127.0.0.1"), myPort = Settings.Get("SEAGULL_MYSQL_PORT", "53306"),
                 myUser = Settings.Get("SEAGULL_MYSQL_USER", "seagull"), myPassword = Settings.Get("SEAGULL_MYSQL_PASSWORD", "seagull"),
@@ -23,7 +23,7 @@ namespace Seagull.Tests.Data
                 $"<DatabaseConnection Name=\"@My\" Type=\"MySQL\" Credentials=\"{Credentials(myUser, myPassword)}\">Server={myHost};Port={myPort};Database={myDatabase}</DatabaseConnection>" +
                 "</DatabaseConnections><RecordSets><MultiRecordSet Name=\"All\" Primary=\"true\"><Joins>" + joins + "</Joins><RecordSets>" +
                 "<RecordSet Name=\"Parts\" Connection=\"@Pg\"><SelectCommand>SELECT \"part\", \"customer\" FROM \"join_parts\" ORDER BY \"part\"</SelectCommand></RecordSet>" +
-                "<RecordSet Name=\"Customers\" Connection=\"@My\"><SelectCommand>SELECT `code`, `city` FROM `join_customers`</SelectCommand></RecordSet>" +
+                "<RecordSet Name=\"Customers\" Connection=\"@My\"><SelectCommand>SELECT `code`, `city` FROM `join_customers`</SelectCommand></RecordSet>" + moreRecordSets +
                 "</RecordSets></MultiRecordSet></RecordSets></DatabaseSetup>";
         }
 
@@ -41,6 +41,26 @@ namespace Seagull.Tests.Data
                 rows.Add(part + "|" + city);
             }
             Assert.Equal(new[] { "bolt|Lyon", "nut|Oslo", "washer|Lyon" }, rows);
+        }
+
+        [Fact]
+        public void JoinRowWhoseRightSideIsJoinedBeforeComparesItsValuesTheWayRoundItIsWritten()
+        {
+            Execute(Postgres(), "DROP TABLE IF EXISTS join_limits", "CREATE TABLE join_limits (box text, most numeric(5,1))",
+                "INSERT INTO join_limits VALUES ('small', 6.5), ('big', 100)");
+            var recordSet = new RecordSet(Setup("<Join Type=\"Inner\">[Parts].[join_parts].[customer] = [Customers].[join_customers].[code]</Join>" +
+                "<Join Type=\"Inner\">[Limits].[join_limits].[most] &gt; [Parts].[join_parts].[qty]</Join>",
+                "<RecordSet Name=\"Limits\" Connection=\"@Pg\"><SelectCommand>SELECT \"box\", \"most\" FROM \"join_limits\" ORDER BY \"box\"</SelectCommand></RecordSet>"),
+                new RecordSetOptions { FetchAllFields = true });
+            Assert.False(recordSet.HasError, recordSet.ErrorCode + " " + recordSet.ErrorMessage);
+            var rows = new List<string>();
+            while (recordSet.Read())
+            {
+                recordSet.GetString(new FieldKey(0, 0), out string part);
+                recordSet.GetString(new FieldKey(2, 0), out string box);
+                rows.Add(part + "|" + box);
+            }
+            Assert.Equal(new[] { "bolt|big", "nut|big", "nut|small", "washer|big" }, rows);
         }
 
         [Theory]
