@@ -27,20 +27,26 @@ namespace Seagull.Tests.Data
                 "</RecordSets></MultiRecordSet></RecordSets></DatabaseSetup>";
         }
 
+        /// <summary>The joined rows: the two fields of each, "|" between.</summary>
+        private static List<string> Rows(RecordSet recordSet, FieldKey first, FieldKey second)
+        {
+            Assert.False(recordSet.HasError, recordSet.ErrorCode + " " + recordSet.ErrorMessage);
+            var rows = new List<string>();
+            while (recordSet.Read())
+            {
+                recordSet.GetString(first, out string one);
+                recordSet.GetString(second, out string two);
+                rows.Add(one + "|" + two);
+            }
+            return rows;
+        }
+
         [Fact]
         public void JoinsRowsOfTwoDatabasesInMemory()
         {
             var recordSet = new RecordSet(Setup("<Join Type=\"Inner\">[Parts].[join_parts].[customer] = [Customers].[join_customers].[code]</Join>"),
                 new RecordSetOptions());
-            Assert.False(recordSet.HasError, recordSet.ErrorCode + " " + recordSet.ErrorMessage);
-            var rows = new List<string>();
-            while (recordSet.Read())
-            {
-                recordSet.GetString(new FieldKey(0, 0), out string part);
-                recordSet.GetString(new FieldKey(1, 1), out string city);
-                rows.Add(part + "|" + city);
-            }
-            Assert.Equal(new[] { "bolt|Lyon", "nut|Oslo", "washer|Lyon" }, rows);
+            Assert.Equal(new[] { "bolt|Lyon", "nut|Oslo", "washer|Lyon" }, Rows(recordSet, new FieldKey(0, 0), new FieldKey(1, 1)));
         }
 
         [Fact]
@@ -52,15 +58,7 @@ namespace Seagull.Tests.Data
                 "<Join Type=\"Inner\">[Limits].[join_limits].[most] &gt; [Parts].[join_parts].[qty]</Join>",
                 "<RecordSet Name=\"Limits\" Connection=\"@Pg\"><SelectCommand>SELECT \"box\", \"most\" FROM \"join_limits\" ORDER BY \"box\"</SelectCommand></RecordSet>"),
                 new RecordSetOptions { FetchAllFields = true });
-            Assert.False(recordSet.HasError, recordSet.ErrorCode + " " + recordSet.ErrorMessage);
-            var rows = new List<string>();
-            while (recordSet.Read())
-            {
-                recordSet.GetString(new FieldKey(0, 0), out string part);
-                recordSet.GetString(new FieldKey(2, 0), out string box);
-                rows.Add(part + "|" + box);
-            }
-            Assert.Equal(new[] { "bolt|big", "nut|big", "nut|small", "washer|big" }, rows);
+            Assert.Equal(new[] { "bolt|big", "nut|big", "nut|small", "washer|big" }, Rows(recordSet, new FieldKey(0, 0), new FieldKey(2, 0)));
         }
 
         [Theory]
